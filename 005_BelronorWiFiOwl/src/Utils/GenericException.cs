@@ -19,6 +19,9 @@ namespace Belronor.WiFiOwl.Utils
 		public GenericException(string msg, params object[] par) : base(string.Format(msg,par))
 		{
 		}
+		public GenericException(Exception inner, string msg, params object[] par) : base(string.Format(msg,par), inner)
+		{
+		}
 		public bool IsAlreadyLogged { get { return m_isAlreadyLogged; } }
 		public virtual void writeToLog()
 		{
