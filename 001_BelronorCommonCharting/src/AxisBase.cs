@@ -1,5 +1,6 @@
 namespace Belronor.Common.Charting
 {
+	using System;
 	using System.Drawing;
 	using System.Web.UI;
 
@@ -155,6 +156,40 @@ namespace Belronor.Common.Charting
 		/// maxTicksLabelsSize is known before the scale is laid out.
 		/// </summary>
 		public abstract void InitializeTicksLabels(Graphics grfxIn, float maxLengthIn);
+		/// <summary>
+		/// Measures the given tick texts in the ticks font: maxNonRotatedTicksLabelsSize gets the
+		/// largest unturned size, its width capped by maxLengthIn, and maxTicksLabelsSize that
+		/// size turned as DrawLabels turns the labels.
+		/// </summary>
+		protected void MeasureTicksLabelsHelper(Graphics grfxIn, float maxLengthIn, string[] textsIn)
+		{
+			ChartLabel chartLabel = new ChartLabel();
+			chartLabel.FontFamily = settings.TicksLabelsFontFamily;
+			chartLabel.FontSize = settings.TicksLabelsFontSize;
+			chartLabel.FontStyle = settings.TicksLabelsFontStyle;
+			SizeF maxSize = SizeF.Empty;
+			foreach (string text in textsIn)
+			{
+				chartLabel.Text = text;
+				maxSize.Width = Math.Max(maxSize.Width, Math.Min(chartLabel.Width(grfxIn), maxLengthIn));
+				maxSize.Height = Math.Max(maxSize.Height, chartLabel.Height(grfxIn));
+			}
+			maxNonRotatedTicksLabelsSize = maxSize;
+
+			int angle = 0;
+			switch (settings.TicksLabelsOrientationType)
+			{
+				case TicksLabelsOrientationType.Vertical:
+					angle = -90;
+					break;
+				case TicksLabelsOrientationType.Angle:
+					angle = settings.TicksLabelsOrientationAngle;
+					break;
+			}
+			double angleInRadians = angle * Math.PI / 180;
+			maxTicksLabelsSize.Width = (float)(maxSize.Width * Math.Abs(Math.Cos(angleInRadians)) + maxSize.Height * Math.Abs(Math.Sin(angleInRadians)));
+			maxTicksLabelsSize.Height = (float)(maxSize.Width * Math.Abs(Math.Sin(angleInRadians)) + maxSize.Height * Math.Abs(Math.Cos(angleInRadians)));
+		}
 		/// <summary>
 		/// Sets start, end and length along this axis from the available length, leaving room for
 		/// the crossing axis's labels, and works out where that axis crosses and puts its labels.

@@ -26,6 +26,14 @@ namespace Belronor.Common.Charting
 		/// <summary> Chart type - Pyramid. </summary>
 		Pyramid,
 		/// <summary> Chart type - XY. </summary>
-		XY
+		XY,
+		/// <summary> Chart type - Bar, under the name the report engine uses. </summary>
+		ChartTypeBars = Bar,
+		/// <summary> Chart type - Column, under the name the report engine uses. </summary>
+		ColumnChart = Column,
+		/// <summary> Chart type - Line, under the name the report engine uses. </summary>
+		LineChart = Line,
+		/// <summary> Chart type - Pie, under the name the report engine uses. </summary>
+		PieChart = Pie
 	}
 }

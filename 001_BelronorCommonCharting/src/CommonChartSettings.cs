@@ -17,8 +17,7 @@ namespace Belronor.Common.Charting
 		#region Fields
 
 		/// <summary>
-		/// Both title labels start as null, so the ChartTitleText and ReportTitleText accessors
-		/// throw until a ChartLabel is assigned.
+		/// Both title labels are created empty by the constructor; an empty title takes no room.
 		/// </summary>
 		private ChartLabel chartTitle;
 		private ChartLabel reportTitle;
@@ -61,6 +60,34 @@ namespace Belronor.Common.Charting
 
 		private float vGapOverride;
 		private float hGapOverride;
+
+		#endregion
+
+		#region Constructors
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="CommonChartSettings"/> class with empty
+		/// titles, a white background and a bordered white legend with black Tahoma texts.
+		/// </summary>
+		public CommonChartSettings()
+		{
+			this.chartTitle = new ChartLabel();
+			this.reportTitle = new ChartLabel();
+			this.chartPixelFormat = PixelFormat.Format32bppArgb;
+			this.drawAreaSize = new SizeF(400, 300);
+			this.chartAreaStartBackgroundColor = Color.White;
+			this.chartAreaEndBackgroundColor = Color.White;
+			this.chartAreaBorderColor = Color.Black;
+			this.legendBackgroundColor = Color.White;
+			this.legendFontFamily = "Tahoma";
+			this.legendFontSize = 8;
+			this.legendTextColor = Color.Black;
+			this.legendBorderWidth = 1;
+			this.legendBorderColor = Color.Black;
+			this.dataPointFontFamily = "Tahoma";
+			this.dataPointFontSize = 9;
+			this.dataPointLabelColor = Color.Black;
+		}
 
 		#endregion
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
@@ -26,6 +28,65 @@ namespace Belronor.Common.Charting
 
 		int colsNumber;				//Legend columns number
 		int rowsNumber;				//Legend rows number
+
+		/// <summary>
+		/// Makes one item per series (name, colour, mark) or, when category labels are given (pie
+		/// charts), one per label in the colour of the first series' matching point. The items are
+		/// measured in the legend font and set in one column for a legend on the right, or in as
+		/// many columns as fit the draw area width for one at the bottom.
+		/// </summary>
+		public Legend(CommonChartSettings settingsIn, ArrayList categoryLabelsIn)
+		{
+			this.settings = settingsIn;
+			ArrayList seriesArray = settingsIn.ChartSeriesCollection;
+			int itemsCount = categoryLabelsIn == null ? seriesArray.Count :
+				Math.Min(categoryLabelsIn.Count, ((ChartSeries)seriesArray[0]).DataPointsCount);
+			this.legendItemsTextArray = new string[itemsCount];
+			this.legendItemsColorArray = new Color[itemsCount];
+			this.legendItemsMarkArray = new SeriesMarkType[itemsCount];
+			for (int i = 0; i < itemsCount; i++)
+			{
+				ChartSeries series = (ChartSeries)seriesArray[categoryLabelsIn == null ? i : 0];
+				this.legendItemsTextArray[i] = categoryLabelsIn == null ? series.Name : (string)categoryLabelsIn[i];
+				this.legendItemsColorArray[i] = categoryLabelsIn == null ? series.Color : ((ChartDataPoint)series.DataPoints[i]).Color;
+				this.legendItemsMarkArray[i] = series.MarkType;
+			}
+
+			//Measure the item texts as Draw writes them
+			Bitmap bitmapLocal = new Bitmap(1, 1);
+			Graphics grfxLocal = Graphics.FromImage(bitmapLocal);
+			ChartLabel legendItemLabelLocal = new ChartLabel();
+			legendItemLabelLocal.FontFamily = settingsIn.LegendFontFamily;
+			legendItemLabelLocal.FontSize = settingsIn.LegendFontSize;
+			legendItemLabelLocal.FontStyle = settingsIn.LegendFontStyle;
+			SizeF textSize = SizeF.Empty;
+			foreach (string itemText in this.legendItemsTextArray)
+			{
+				legendItemLabelLocal.Text = itemText;
+				textSize.Width = Math.Max(textSize.Width, legendItemLabelLocal.Width(grfxLocal));
+				textSize.Height = Math.Max(textSize.Height, legendItemLabelLocal.Height(grfxLocal));
+			}
+			grfxLocal.Dispose();
+			bitmapLocal.Dispose();
+
+			this.hGap = 5;
+			this.vGap = 5;
+			this.markLabelGap = 5;
+			this.markSize = new SizeF(textSize.Height, textSize.Height);
+			this.legendItemSize = new SizeF(this.markSize.Width + this.markLabelGap + textSize.Width, textSize.Height);
+
+			this.colsNumber = 1;
+			if (LegendPositionType.Bottom == settingsIn.LegendPositionType)
+			{
+				this.colsNumber = (int)((settingsIn.DrawAreaSize.Width - this.hGap) / (this.legendItemSize.Width + this.hGap));
+			}
+			this.colsNumber = Math.Max(1, Math.Min(this.colsNumber, itemsCount));
+			this.rowsNumber = (itemsCount + this.colsNumber - 1) / this.colsNumber;
+
+			this.legendSize = new SizeF(this.hGap + this.colsNumber * (this.legendItemSize.Width + this.hGap),
+				this.vGap + this.rowsNumber * (this.legendItemSize.Height + this.vGap));
+			this.legendRealSize = this.legendSize;
+		}
 
 		/// <summary>
 		/// Gets the size of this instance.

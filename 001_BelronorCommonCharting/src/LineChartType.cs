@@ -16,6 +16,8 @@ namespace Belronor.Common.Charting
 		/// <summary> The data points are connected by smoothed lines, without data point markers displayed </summary>
 		SmoothLinesWithoutMarkers,
 		/// <summary> The data points are connected by stair-like areas, with the area below the connected points filled with a color </summary>
-		AreaLinesWithoutMarkers
+		AreaLinesWithoutMarkers,
+		/// <summary> The data points are connected by straight lines, with data point markers displayed (the report engine's name) </summary>
+		Point = StraightLinesWithMarkers
 	}
 }

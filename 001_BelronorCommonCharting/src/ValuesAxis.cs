@@ -80,6 +80,27 @@ namespace Belronor.Common.Charting
 		}
 
 		/// <summary>
+		/// Measures the label of every major tick, with the same loop and texts as
+		/// CollectTicksLabelsPositions.
+		/// </summary>
+		public override void InitializeTicksLabels(Graphics grfxIn, float maxLengthIn)
+		{
+			ValuesAxisSettings settings = (ValuesAxisSettings) AxisSettings;
+			ArrayList tempArrayLabels = new ArrayList();
+			int labelIndex = 0;
+
+			for (float i = settings.MinValue; i <= settings.MaxValue && tempArrayLabels.Count <= majorTicksNumber; i += settings.MajorScale)
+			{
+				if (!settings.IsAutoScaleMajorScale && settings.CustomValuesLabels.Count > 0)
+					tempArrayLabels.Add(labelIndex < settings.CustomValuesLabels.Count ? (string)settings.CustomValuesLabels[labelIndex++] : "-");
+				else
+					tempArrayLabels.Add(i.ToString("F2"));
+			}
+
+			this.MeasureTicksLabelsHelper(grfxIn, maxLengthIn, (string[]) tempArrayLabels.ToArray(typeof(string)));
+		}
+
+		/// <summary>
 		/// Builds one start/end point pair per major tick, from MinValue upward in MajorScale
 		/// steps.
 		/// </summary>
