@@ -6,11 +6,11 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build WiFiOwl.sln -nologo -v q -clp:ErrorsOnly || { echo "0 passed, 1 failed"; exit 1; }
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-mapfile -t dlls < <(ls tests/*/bin/*.Tests.dll)
+mapfile -t dlls < <(dotnet sln WiFiOwl.sln list | grep '^tests/' | sed -E 's|^(tests/[^/]+)/([^/]+)\.csproj$|\1/bin/\2.dll|')
 log=$(mktemp)
 mono "$runner" "${dlls[@]}" -parallel none -noshadow "$@" 2>&1 | tee "$log"
 rc=$?
-grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$log" | tr -d ',' |
+grep -oE 'Total: +[0-9]+, Errors: +[0-9]+, Failed: +[0-9]+, Skipped: +[0-9]+' "$log" | tr -d ',' |
   awk '{t+=$2; e+=$4; f+=$6; s+=$8} END{printf "%d passed, %d failed\n", t-f-s, f+e}'
 rm -f "$log"
 exit $rc
