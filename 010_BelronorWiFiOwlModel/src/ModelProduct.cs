@@ -1344,7 +1344,7 @@ namespace Belronor.WiFiOwl.Model
                     System.IO.Path.Combine(modelPath, @"bin\") : "";
 
                 if (modelFullPath == null || modelFullPath == "")
-                    modelFullPath = System.AppDomain.CurrentDomain.BaseDirectory;
+                    modelFullPath = System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\') + System.IO.Path.DirectorySeparatorChar;
 
                 return modelFullPath;
             }

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 
 namespace Belronor.WiFiOwl.InstallTools
 {
-    public class InstallTools
+    public partial class InstallTools
     {
         // Static Variables
         public static string s_test;

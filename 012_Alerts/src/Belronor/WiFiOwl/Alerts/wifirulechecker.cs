@@ -20,7 +20,7 @@ namespace Belronor.WiFiOwl.Alerts
     }
     #endregion
 
-    public class Checker
+    public partial class Checker
     {
         public Checker()
         {
