@@ -101,8 +101,8 @@ namespace Belronor.WiFiOwl.ClassesMethods
                         row["ProcessorStatus"] = "Active";
                         // The Status value must be a key of the model's list values; otherwise
                         // this throws and the row ends up Disconnected.
-                        row["ProcessorStatusDescription"] = m_ctx.Model.ModelClasses["Agent"].AllMembers["Status"]
-                            .ListValues[att.getValue("Status")].elementDisplay;
+                        row["ProcessorStatusDescription"] = ((Model.ListElement)m_ctx.Model.ModelClasses["Agent"].AllMembers["Status"]
+                            .ListValues[att.getValue("Status")]).elementDisplay;
                         statusCode[3] = 10;
                     }
                     else if (interval < new TimeSpan(0, 1, 0, 0))
@@ -143,8 +143,8 @@ namespace Belronor.WiFiOwl.ClassesMethods
                             break;
                         default:
                             // Show the meta info depending on the model.
-                            row["OverallStatusDescription"] = m_ctx.Model.ModelClasses["Agent"].AllMembers["Status"]
-                                .ListValues[theAgentAttributes.getValue("Status")].elementDisplay;
+                            row["OverallStatusDescription"] = ((Model.ListElement)m_ctx.Model.ModelClasses["Agent"].AllMembers["Status"]
+                                .ListValues[theAgentAttributes.getValue("Status")]).elementDisplay;
                             break;
                     }
 

@@ -46,6 +46,22 @@ namespace Belronor.WiFiOwl.ClassesMethods
 		internal System.Data.DataTable m_results;
 		private int m_modelId;
 
+		internal BaseDbVariable(ICfgContext ctx, Int32 in_id, DateTime in_dt1, DateTime in_dt2, Double minReliability)
+		{
+			this.m_startTime = System.DateTime.Now;
+			this.m_ctx = ctx;
+			this.m_conf = ctx.Cfg;
+			this.m_model = ctx.Model;
+			this.m_id = in_id;
+			this.m_dt1 = in_dt1;
+			this.m_dt2 = in_dt2;
+			this.m_minReliability = minReliability;
+			this.m_results = new DataTable();
+			this.m_instance = this.m_conf.getInstance(ctx, in_id);
+			this.m_idStatus = ctx.DbModel.getMemberId("BasicAccessPoint", "Status");
+			this.m_idSysUpTime = ctx.DbModel.getMemberId("AccessPoint", "SysUpTime");
+		}
+
 		#region Destructeur et IDisposable
 
 		~BaseDbVariable()

@@ -19,6 +19,16 @@ namespace Belronor.WiFiOwl.ClassesMethods
 		private string m_type;
 		private bool m_bDebug;
 
+		internal PreSave(ICfgContext ctx)
+		{
+			m_ctx = ctx;
+			// Raw counter copies are kept at timestamp + m_timespanOfLastOctets, all of them at or
+			// after m_timestampOfLastOctets, far past any real sample.
+			m_timestampOfLastOctets = new DateTime(5000, 1, 1);
+			m_timespanOfLastOctets = m_timestampOfLastOctets - new DateTime(1900, 1, 1);
+			m_bDebug = System.Configuration.ConfigurationSettings.AppSettings["debug"] == "true";
+		}
+
 		internal void migrateOctets()
 		{
 			int inOctetsId = m_ctx.DbModel.getMemberId(ModelClassNames.NetworkInterface, ModelAttrNames.NetworkInterface.InOctets);

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Collections;
 using Belronor.WiFiOwl.DbApi;
-using Belronor.WiFiOwl.Tools;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Config;
 
@@ -141,7 +140,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
         protected override bool calculate(int id)
         {
             Instance curObj = m_conf.getInstance(m_ctx, id);
-            Class curClass = curObj.Class;
+            ModelClass curClass = curObj.Class;
 
             m_idIfInOctets = m_ctx.DbModel.getMemberId("VlanInterface", "InOctets");
             m_idIfOutOctets = m_ctx.DbModel.getMemberId("VlanInterface", "OutOctets");

@@ -6,6 +6,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
     using System;
     using System.Collections;
     using System.Data;
+    using Type = System.Type;
 
     /// <summary>
     /// Serves model variables by name. Each call reads its inputs from a Hashtable and, for most
@@ -545,7 +546,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                         }
                         else if (inst.Class.IsInstanceOfClass("Site"))
                         {
-                            Instance[] apInsts = ctx.Cfg.getMemberInstances(ctx, inst, ctx.Model.ModelClasses["Site"].AllMembers["AccessPoint"]);
+                            Instance[] apInsts = ctx.Cfg.getMemberInstances(ctx, inst, ctx.Model.ModelClasses["Site"].AllMembers["AccessPoints"]);
                             foreach (Instance apInst in apInsts)
                             {
                                 if (apInst.Class.IsInstanceOfClass("CiscoAccessPoint"))
@@ -644,7 +645,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                 ex = new ApplicationException("An error occured while retrieving a variable: incorrect object instance.");
                 throw ex;
             }
-			Class cls = instance.Class;
+			ModelClass cls = instance.Class;
 
             object ret = 0;
             // Start at the extremes so the first instance sets both bounds. With no instances,

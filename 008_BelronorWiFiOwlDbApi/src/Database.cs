@@ -23,7 +23,7 @@ namespace Belronor.WiFiOwl.DbApi
 	[Transaction(TransactionOption.Required)]
 	[EventTrackingEnabled(true)]
 	[JustInTimeActivation(true)]
-	public class Database : ServicedComponent
+	public class Database : ServicedComponentEx
 	{
 		private const string          s_staticPartVersion = "2.6";
 		private const string          s_dynamicPartVersion = "1.1";

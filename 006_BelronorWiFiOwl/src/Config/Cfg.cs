@@ -3,8 +3,6 @@ using System.Xml;
 using System.Collections;
 
 using Belronor.WiFiOwl.CommonTools;
-using Belronor.WiFiOwl.CommonTools.DataLink;
-using Belronor.WiFiOwl.CommonTools.DataLink.ADO;
 using Belronor.WiFiOwl.DbApi;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.Model;

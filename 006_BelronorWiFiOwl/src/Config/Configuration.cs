@@ -26,7 +26,7 @@ using Belronor.WiFiOwl.Config.ModelMigration;
 [EventTrackingEnabled(true)]
 [JustInTimeActivation(true)]
 [Transaction(TransactionOption.Supported)]
-public class Configuration : ServicedComponent
+public class Configuration : DbApi.ServicedComponentEx
 {
     /// <summary>
     /// Non-xml characters which needed to be remove in text strings

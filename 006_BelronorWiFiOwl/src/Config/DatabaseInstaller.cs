@@ -16,7 +16,7 @@ namespace Belronor.WiFiOwl.Config
     [JustInTimeActivation(true)]
     [EventTrackingEnabled(true)]
     [Transaction(TransactionOption.Required, Timeout=3600)]
-    public class DatabaseInstaller : ServicedComponent
+    public class DatabaseInstaller : ServicedComponentEx
     {
         // --------------------------------------------------------
         public static void createNewDatabase(SqlConnection conn, string dbname)

@@ -9,7 +9,7 @@ namespace Belronor.WiFiOwl.Utils{
 	/// <summary>
 	/// Утилиты для работы с моделью
 	/// </summary>
-	public class Model{
+	public static class Model{
 		/// <summary>
 		/// Each name here is also a table suffix (drwifi_&lt;name&gt;). getTableSuffix must only
 		/// return values from this list, or measurement counting will miss a table.
@@ -48,7 +48,7 @@ namespace Belronor.WiFiOwl.Utils{
 			}
 		}
 
-		public static string getTableSuffix(ModelMember member){
+		public static string getTableSuffix(this ModelMember member){
 			switch (member.MemberType){
 				case ModelType.boolean:
 					return "boolean";
@@ -143,7 +143,7 @@ namespace Belronor.WiFiOwl.Utils{
 			return member.MemberType == ModelType.reference && (member.DefinitionType == MemberDefinitionType.configuration || member.DefinitionType == MemberDefinitionType.hiddenConfiguration);
 		}
 
-		public static bool isCollAttribute(ModelMember member){
+		public static bool isCollAttribute(this ModelMember member){
 			return member.DefinitionType == MemberDefinitionType.collection && member.IsPrimitive;
 		}
 

@@ -143,7 +143,7 @@ namespace Belronor.WiFiOwl.Config.ModelMigration
                             changedAttrs.Add(new Attribute(changedAttrs.Class.AllMembers["AccessControlListMACMode"], newValues));
                             if (mode == "2")
                                 mode = "3";
-                            if (mode == "3")
+                            else if (mode == "3")
                                 mode = "2";
                             changedAttrs.Add(new Attribute(changedAttrs.Class.AllMembers["AccessControlListMode"], mode));
                             bool isDifferent;
