@@ -5,6 +5,9 @@ set -o pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build WiFiOwl.sln -nologo -v q -clp:ErrorsOnly || { echo "0 passed, 1 failed"; exit 1; }
+# the SQL Server stand-in that the database tests run against
+stubs/SqlServer/sqlserver.sh start >/dev/null || { echo "0 passed, 1 failed"; exit 1; }
+trap 'stubs/SqlServer/sqlserver.sh stop' EXIT
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 mapfile -t dlls < <(dotnet sln WiFiOwl.sln list | grep '^tests/' | sed -E 's|^(tests/[^/]+)/([^/]+)\.csproj$|\1/bin/\2.dll|')
 log=$(mktemp)
