@@ -1,0 +1,10 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Belronor.WiFiOwl.UI.Status.SiteStatusPage" %>
+<!-- view of Belronor.WiFiOwl.UI.Status.SiteStatusPage (sites with rescan / fingerprints / add-AP actions) -->
+<html><head><script type="text/javascript">var p = window.parent; if (!p.navigate) p.navigate = function (u) { p.location.href = u; };</script></head><body>
+<form id="Form1" method="post" runat="server">
+<asp:Panel id="pnlException" runat="server" Visible="false"><asp:TextBox id="txtException" runat="server" TextMode="MultiLine" ReadOnly="true" /></asp:Panel>
+<asp:Table id="tbl_report" runat="server" />
+<asp:Button id="ButtonAddNewSite" runat="server" Text="Add new site" />
+<asp:Button id="ButtonBack" runat="server" Text="Back" />
+</form>
+</body></html>

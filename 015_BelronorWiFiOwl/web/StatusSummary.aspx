@@ -1,0 +1,7 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Belronor.WiFiOwl.UI.Status.StatusSummary" %>
+<!-- view of Belronor.WiFiOwl.UI.Status.StatusSummary (one dashboard summary line, ?item=user|monitoring|wifinet|background|schedule) -->
+<html><body>
+<form id="Form1" method="post" runat="server">
+<span id="spanResult" runat="server"></span>
+</form>
+</body></html>
