@@ -25,7 +25,7 @@ namespace Belronor.WiFiOwl.DataReceiver
 	[JustInTimeActivation (true)]
 	[Transaction (TransactionOption.NotSupported)]
 	[EventTrackingEnabled]
-	public class BackgroundTasks : ServicedComponent
+	public class BackgroundTasks : ServicedComponentEx
 	{
 		private const string ACTION_TABLE = "drwifi_task_action";
 		private const string EVENT_TABLE = "drwifi_task_event";

@@ -219,7 +219,7 @@ namespace Belronor.WiFiOwl.DataReceiver
             {
                 // Aborts the surrounding COM+ transaction so partial merge changes are rolled
                 // back; the report is still built below with status failed.
-                ContextUtil.SetAbort();
+                ServicedComponentEx.SetAbort();
                 ctx.BTasks.addEvent(ctx.Action, EventType.criticalError,
                     "Error while processing results - '" + ex.Message + "'", ex.ToString());
                 coreException = ex;

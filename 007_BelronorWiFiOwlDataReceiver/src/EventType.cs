@@ -9,7 +9,11 @@ namespace Belronor.WiFiOwl.DataReceiver
         info=8,
         warning=4,
         error=2,
-        criticalError=1
+        criticalError=1,
+
+        // Other names that callers use for the same types
+        Error=error, CATEGORY_ERROR=error, SMTP_ERROR=error,
+        Info=info, FINISHED_DISCOVERY=info, WAITSTART=info, Neu=info
     }
     
 }

@@ -11,7 +11,7 @@ namespace Belronor.WiFiOwl.DataReceiver
 {
 	public class InspectTask : AgentTask, IProcessTaskResult
 	{
-		public InspectTask() : base()
+		public InspectTask() : base("inspect", "", false)
 		{
 		}
 

@@ -15,7 +15,7 @@ namespace Belronor.WiFiOwl.DataReceiver
         JustInTimeActivation(true),
         Transaction(TransactionOption.Required, Timeout = 0)
     ]
-    public class TaskResultProcessor:ServicedComponent
+    public class TaskResultProcessor:ServicedComponentEx
     {
         /// <summary>
         /// AutoComplete commits the transaction when the method returns normally and aborts it if

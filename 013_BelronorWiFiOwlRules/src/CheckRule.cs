@@ -2,7 +2,6 @@ using System.Collections;
 using System;
 using System.IO;
 using System.Xml;
-using Belronor.WiFiOwl.Runtime;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.RuleChecker;
 using System.EnterpriseServices;

@@ -145,7 +145,7 @@ namespace Belronor.WiFiOwl.Rules
 
 			DataTable dtResTable = ctx.Cfg.Db.executeIntoDataTable(
 				@"SELECT COUNT(inst.id) 
-                FROM [drwifi_instance] inst, [drwifis_class] class
+                FROM [drwifi_instance] inst, [drwifi_class] class
                 WHERE inst.classId=class.id AND
                 class.name='rule' AND class.modelId=@0",
 				((IModelContext)ctx).DbModel.ModelId);

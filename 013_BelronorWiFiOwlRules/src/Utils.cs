@@ -6,7 +6,6 @@ namespace Belronor.WiFiOwl.Rules
 	using System.Xml.XPath;
 	using System.IO;
 	using System.Collections;
-	using Belronor.WiFiOwl.Common;
 	using Belronor.WiFiOwl.Config;
 	using Belronor.WiFiOwl.Model;
 	using Belronor.WiFiOwl.Rules;

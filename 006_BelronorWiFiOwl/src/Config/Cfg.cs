@@ -286,6 +286,8 @@ namespace Belronor.WiFiOwl.Config{
 		/// <summary>
 		/// не определено, существует ли цепочка, т.к. сравнивать не по чему (значения атрибутов, объявленных уникальными, не заданы)
 		/// </summary>
-		undefined
+		undefined,
+		// Names the merge (007) uses: a match is Equal (Identical); JustHave = no unique value to compare
+		Equal = equal, Identical = equal, JustHave = undefined
 	}
 }
