@@ -132,7 +132,7 @@ namespace Belronor.WiFiOwl.ControllerService
 					DiscoveryTask task = db.getAgentTaskByAction(
 						new AgentTaskFactory(), action.Id) as DiscoveryTask;
 					task.changeReport(new FullContext(
-						new ModelProduct(), db, new Configuration(), btasks, action )
+						new ModelProduct(), db, new Config.Configuration(), btasks, action )
 						);
 					
 					doc = new XmlDocument();

@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 
 namespace Belronor.WiFiOwl.ScheduledTasks
 {
-	public class TaskCollection : IEnumerable, IDisposable
+	public class TaskCollection : MarshalByRefObject, IEnumerable, IDisposable
 	{
 		private string m_dir;
 
@@ -45,11 +45,13 @@ namespace Belronor.WiFiOwl.ScheduledTasks
 			}
 		}
 
-		/// <summary>Yields the task names.</summary>
+		/// <summary>Enumerates the task names (a list, so that it can cross remoting).</summary>
 		public IEnumerator GetEnumerator()
 		{
+			ArrayList names = new ArrayList();
 			foreach (string f in Directory.GetFiles(m_dir, "*.xml"))
-				yield return Path.GetFileNameWithoutExtension(f);
+				names.Add(Path.GetFileNameWithoutExtension(f));
+			return names.GetEnumerator();
 		}
 
 		/// <summary>Lookup and enumeration read the folder each time, so there is nothing to reload.</summary>
@@ -90,6 +92,7 @@ namespace Belronor.WiFiOwl.ScheduledTasks
 		public void Dispose() {}
 	}
 
+	[Serializable]
 	public class Task
 	{
 		[Flags] public enum TaskFlags { DISABLED = 4 }
@@ -130,6 +133,7 @@ namespace Belronor.WiFiOwl.ScheduledTasks
 		}
 	}
 
+	[Serializable]
 	public class TriggerCollection : List<Trigger>
 	{
 		public Trigger add()
@@ -140,6 +144,7 @@ namespace Belronor.WiFiOwl.ScheduledTasks
 		}
 	}
 
+	[Serializable]
 	public class Trigger
 	{
 		public enum Type { Daily, Weekly, MonthlyDate, MonthlyDOW }
