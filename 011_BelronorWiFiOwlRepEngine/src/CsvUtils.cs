@@ -2,15 +2,10 @@ using System.Web;
 using System.Web.UI;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.RepEngine.Templates;
-using Belronor.WiFiOwl.RepEngine.Templates.Filter;
-using Belronor.WiFiOwl.RepEngine.TemplateObjects;
 using Belronor.WiFiOwl.RepEngine.Layout;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.Db;
 using Belronor.WiFiOwl.Model;
-using Belronor.WiFiOwl.Csv;
 using System.Web.UI.WebControls;
-using Belronor.WiFiOwl.RepEngine.TemplateObjects.InventoryReportObjects;
 
 namespace Belronor.WiFiOwl.RepEngine
 {

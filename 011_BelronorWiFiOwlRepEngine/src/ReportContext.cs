@@ -53,7 +53,8 @@ namespace Belronor.WiFiOwl.RepEngine
 		private ReportDataset m_dataset = null;
 		private string m_reportPage = "RepEngine.aspx";
 		
-		public enum SummaryMode { none, full, titleonly};
+		public enum SummaryMode { none, full, titleonly,
+			Never = none, NONE = none, Always = full, DETAILED = full, Checked = titleonly};
 
 		ReportContext.SummaryMode m_summaryMode = ReportContext.SummaryMode.full;
 		private double m_reliability = 100;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using Belronor.Common.Charting;
 using Belronor.WiFiOwl.RepEngine.Layout;
-using Belronor.WiFiOwl.RepEngine.Tests;
 using Belronor.WiFiOwl.RepEngine.Values;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.RepEngine.Templates.Parameters;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.Utils.Rules;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.CommonTools;
 

@@ -45,7 +45,7 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 					Log.write(LogLevel.DETAIL, "Add summary function '{0}'", t);
 				}
 				Log.write(LogLevel.DETAIL, "Executing sql for grouping sub query {0}", GetHashCode());
-				int sid = Log.writeStart(LogLevel.DETAIL, "Executing sql for grouping sub query {0}", GetHashCode());
+				int sid = Log.writeStartEx(LogLevel.DETAIL, "Executing sql for grouping sub query {0}", GetHashCode());
 				DataTable dt = db.executeIntoDataTable("select " + sql + m_afterSelectSql, pars);
 				// The query may return several rows; each row's per-type value is folded into a
 				// counter, so the final value is a summary over all returned rows.

@@ -5,9 +5,8 @@ using System.Xml;
 
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.Utils.Xml;
 using Belronor.WiFiOwl.RepEngine.Values;
-using Belronor.WiFiOwl.Utils.Calc;
+using static Belronor.WiFiOwl.Utils.Calc;
 
 namespace Belronor.WiFiOwl.RepEngine.Dataset {
 	internal class GroupDataTableTemplate:DataTableTemplate {

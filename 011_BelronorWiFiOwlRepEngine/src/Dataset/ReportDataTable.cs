@@ -3,7 +3,6 @@ using System.Data;
 
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.Utils.Xml;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.RepEngine.Values;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.Utils.Calc;
-using Belronor.WiFiOwl.Utils.Rules;
-using Belronor.WiFiOwl.Utils.Log;
+using static Belronor.WiFiOwl.Utils.Calc;
 using Belronor.WiFiOwl.Config;
 
 namespace Belronor.WiFiOwl.RepEngine.Dataset

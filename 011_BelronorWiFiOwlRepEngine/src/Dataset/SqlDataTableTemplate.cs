@@ -3,11 +3,9 @@ using System.Collections;
 using System.Data;
 using System.Xml;
 
-using Belronor.WiFiOwl.Data;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.Utils.Xml;
-using Belronor.WiFiOwl.Utils.Calc;
+using static Belronor.WiFiOwl.Utils.Calc;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.RepEngine.Values;
 using Belronor.WiFiOwl.RepEngine.Templates;

@@ -9,7 +9,7 @@ namespace Belronor.WiFiOwl.RepEngine.Functions {
 		private static int getAgentId(ICfgContext ctx) {
 			// This takes the id of the first "Agent" instance, and it throws when there is none.
 			ModelClass agentClass = ctx.Model.ModelClasses["Agent"];
-			Instance[] all = ctx.Cfg.getClassInstances(ctx.Model, agentClass, false);
+			Instance[] all = ctx.Cfg.getClassInstances(ctx, agentClass, false);
 			return all[0].Id;
 		}
 	}

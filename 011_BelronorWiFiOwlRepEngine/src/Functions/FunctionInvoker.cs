@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.CommonTools;
+using Type = System.Type;
 namespace Belronor.WiFiOwl.RepEngine.Functions {
 	//------------------------------------------------------------------------------
 	internal class FunctionInvoker {

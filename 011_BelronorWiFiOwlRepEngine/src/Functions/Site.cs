@@ -9,7 +9,7 @@ namespace Belronor.WiFiOwl.RepEngine.Functions {
 		private static int getSiteId(ICfgContext ctx) {
 			// This takes the id of the first "Site" instance, and it throws when there is none.
 			ModelClass siteClass = ctx.Model.ModelClasses["Site"];
-			Instance[] all = ctx.Cfg.getClassInstances(ctx.Model, siteClass, false);
+			Instance[] all = ctx.Cfg.getClassInstances(ctx, siteClass, false);
 			return all[0].Id;
 		}
 	}

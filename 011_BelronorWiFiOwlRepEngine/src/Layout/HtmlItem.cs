@@ -2,7 +2,6 @@ using System.Xml;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.Config;
-using Belronor.WiFiOwl.RepEngine.Utils;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.RepEngine.Templates;
 namespace Belronor.WiFiOwl.RepEngine.Layout {

@@ -3,7 +3,6 @@ using System.Xml;
 
 namespace Belronor.WiFiOwl.RepEngine.Layout
 {
-	using Tests;
 	class LayoutItem
 	{
 		protected ArrayList m_layoutItems = new ArrayList();

@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 	using System.Web.UI;
-	using Belronor.WiFiOwl.Db;
 	using Belronor.WiFiOwl.Model;
 	using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.RepEngine.Dataset;

@@ -431,7 +431,9 @@ namespace Belronor.WiFiOwl.RepEngine.Templates {
 		public enum RTType {
 			basic = 0,
 			canned = 1,
-			user_defined = 2
+			user_defined = 2,
+			// Other names that callers use; a recently run report is a canned one
+			ApplicationDefinedReport = basic, RecentlyRunReport = canned, UserDefinedReport = user_defined
 		}
 
 		#endregion

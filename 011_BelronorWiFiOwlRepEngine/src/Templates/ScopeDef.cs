@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.Utils;
+using Type = System.Type;
 
 
 namespace Belronor.WiFiOwl.RepEngine.Templates

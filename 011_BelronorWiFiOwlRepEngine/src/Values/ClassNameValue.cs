@@ -3,6 +3,7 @@ using System.Xml;
 
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.Model;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {
@@ -34,7 +35,7 @@ namespace Belronor.WiFiOwl.RepEngine.Values
             // A direct cast, so it throws unless the id is a boxed int; a null id throws as well.
             int instId = (int)m_value.getValue(cctx);
 
-            AppContext ctx = cctx.getAppCtx();
+            Config.ICfgContext ctx = cctx.getAppCtx();
             Config.Instance inst = ctx.Cfg.getInstance(ctx, instId);
 
             // Returns the class of the instance as configured, not of the report's current class.
@@ -43,7 +44,7 @@ namespace Belronor.WiFiOwl.RepEngine.Values
 
         protected override string inner_toSql(BuildContext ctx)
         {
-            throw new Values.InvalidTermException("toSql", "class-name value");
+            throw new InvalidTermException("toSql", "class-name value");
         }
 
         protected override bool inner_isNeedCalculate()

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.RepEngine.Dataset;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {
@@ -36,7 +37,7 @@ namespace Belronor.WiFiOwl.RepEngine.Values
 
         protected override string inner_toSql(BuildContext ctx)
 		{
-			throw new Values.InvalidTermException( "toSql", "data-table value");
+			throw new InvalidTermException( "toSql", "data-table value");
 		}
 
 		protected override bool inner_isNeedCalculate()

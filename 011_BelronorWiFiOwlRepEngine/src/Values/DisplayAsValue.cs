@@ -5,6 +5,7 @@ using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.RepEngine.Dataset;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

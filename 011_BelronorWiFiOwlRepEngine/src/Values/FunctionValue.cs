@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
 using System.Xml;
-using Belronor.WiFiOwl.Db;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.RepEngine.Functions;
+using Type = System.Type;
 namespace Belronor.WiFiOwl.RepEngine.Values
 {
 	/// <summary>

@@ -7,6 +7,7 @@ using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.RepEngine.Where;
 using Belronor.WiFiOwl.Utils;
 using SummaryType = Belronor.WiFiOwl.Utils.Calc.SummaryType;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {
@@ -34,15 +35,15 @@ namespace Belronor.WiFiOwl.RepEngine.Values
             switch (type)
             {
                 case "avg":
-                    return SummaryType.Avg;
+                    return SummaryType.avg;
                 case "sum":
-                    return SummaryType.Sum;
+                    return SummaryType.sum;
                 case "count":
-                    return SummaryType.Count;
+                    return SummaryType.count;
                 case "max":
-                    return SummaryType.Max;
+                    return SummaryType.max;
                 case "min":
-                    return SummaryType.Min;
+                    return SummaryType.min;
             }
 
             throw new InvalidTermException("grouping function", type);
@@ -56,15 +57,15 @@ namespace Belronor.WiFiOwl.RepEngine.Values
         {
             switch (type)
             {
-                case SummaryType.Avg:
+                case SummaryType.avg:
                     return "AVG";
-                case SummaryType.Sum:
+                case SummaryType.sum:
                     return "SUM";
-                case SummaryType.Count:
+                case SummaryType.count:
                     return "COUNT";
-                case SummaryType.Max:
+                case SummaryType.max:
                     return "MAX";
-                case SummaryType.Min:
+                case SummaryType.min:
                     return "MIN";
                 default:
                     throw new InvalidTermException("grouping function", type.ToString());

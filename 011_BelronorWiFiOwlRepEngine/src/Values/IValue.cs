@@ -2,6 +2,7 @@ using System;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.Utils;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

@@ -5,6 +5,7 @@ using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using System.Collections;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {
@@ -90,7 +91,7 @@ namespace Belronor.WiFiOwl.RepEngine.Values
 			if( m_member.DefinitionType != MemberDefinitionType.parameter )
 			{
 				if( period != null )
-					throw new Values.InvalidTermException("using of non-collectable member in grouping with period", m_member.Name);
+					throw new InvalidTermException("using of non-collectable member in grouping with period", m_member.Name);
 				else
 					return inner_toSql(ctx);
 			}

@@ -3,6 +3,7 @@ using System.Xml;
 
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.Model;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

@@ -4,6 +4,7 @@ using System.Xml;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

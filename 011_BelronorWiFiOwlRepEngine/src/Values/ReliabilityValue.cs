@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.RepEngine.Dataset;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

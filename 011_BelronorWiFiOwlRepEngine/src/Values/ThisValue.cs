@@ -3,6 +3,7 @@ using System.Xml;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using System.Collections;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Xml;
-using Belronor.WiFiOwl.Db;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.RepEngine.Dataset;
 using Belronor.WiFiOwl.RepEngine;
+using Type = System.Type;
 
 namespace Belronor.WiFiOwl.RepEngine.Values
 {

@@ -206,7 +206,9 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Impl2 {
 			tr.XmlResolver = null;
 			XmlValidatingReader vr = new XmlValidatingReader(tr);
 			try {
-				vr.XmlResolver = null;
+				// Without a resolver the validating reader never looks into Schemas, so every
+				// element would be reported as undeclared.
+				vr.XmlResolver = new XmlUrlResolver();
 				vr.ValidationType = ValidationType.Schema;
 				vr.ValidationEventHandler += new ValidationEventHandler(onValidationError);
 				vr.Schemas.Add(ReportXmlSchema);
@@ -225,17 +227,17 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Impl2 {
 		/// Read once and cached in a static; not locked, so concurrent first calls may each read
 		/// the file.
 		/// </summary>
-		private static XmlSchema ReportXmlSchema {
+		private static System.Xml.Schema.XmlSchema ReportXmlSchema {
 			get {
 				if (m_reportXmlSchema == null) {
 					Stream stm = File.OpenRead(RTIndex.Path + "basic_report.xsd");
-					m_reportXmlSchema = XmlSchema.Read(stm, null);
+					m_reportXmlSchema = System.Xml.Schema.XmlSchema.Read(stm, null);
 				}
 
 				return m_reportXmlSchema;
 			}
 		}
-		private static XmlSchema m_reportXmlSchema = null;
+		private static System.Xml.Schema.XmlSchema m_reportXmlSchema = null;
 		#endregion
 
 		#endregion

@@ -234,7 +234,7 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Impl2
             }
         }
 
-        public Actions Actions
+        public Actions.Actions Actions
         {
             get
             {

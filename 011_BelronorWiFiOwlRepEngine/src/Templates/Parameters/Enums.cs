@@ -2,7 +2,9 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Parameters
 {
 	public enum PieChartType 
 	{ 
-		_2d, _3d
+		_2d, _3d,
+		// Other names that callers use for the same values
+		simple2D = _2d, simple3D = _3d
 	};
 	
 	/// <summary>
@@ -10,21 +12,25 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Parameters
 	/// </summary>
 	public enum TimePeriods 
 	{ 
-		none, one, two
+		none, one, two,
+		Multiple = two
 	};
 
 	public enum UsedChartType 
 	{
-		bar, pie, column, line
+		bar, pie, column, line,
+		barChart = bar, pieChart = pie, columnChart = column, lineChart = line
 	};
 
 	public enum Representation 
 	{	
-		datasheet, chart, both
+		datasheet, chart, both,
+		table = datasheet, onlyData = datasheet, onlyGraph = chart, bothGraphAndData = both
 	}; 
 
 	public enum DetailsLevel 
 	{ 
-		all, totals 
+		all, totals,
+		onlyTotals = totals
 	};
 }
