@@ -34,18 +34,17 @@ namespace SqlServerStandIn
 	{
 		public static string DataDir;
 		public static readonly ConcurrentDictionary<int, Session> All = new ConcurrentDictionary<int, Session>();
-		static readonly ConcurrentDictionary<string, string> DbOpts = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		static readonly ConcurrentDictionary<string, ProcDef> ProcCache = new ConcurrentDictionary<string, ProcDef>();
 		static int nextSpid = 50, schemaVersion;
 		int cacheVersion;
 		const int MaxSteps = 5000000;
-		public const string Version = "Microsoft SQL Server 2012 - 11.0.2100.60 (SQL Server stand-in on SQLite)";
+		public const string Version = "Microsoft SQL Server 2000 - 8.00.2039 (SQL Server stand-in on SQLite)";
 
 		public int Spid; public string Login = "sa", Db, LoginDb, App = "";
 		public IOut Out; public Action Kill;
 		SqliteConnection Conn;
 		readonly Dictionary<string, List<Col>> cache = new Dictionary<string, List<Col>>(StringComparer.OrdinalIgnoreCase);
-		object Identity; long RowCount; long FetchStatus = -1; int TranCount; bool NoCount;
+		string Trig; object Identity; long RowCount; long FetchStatus = -1; int TranCount; bool NoCount;
 		readonly Dictionary<string, Cursor> Global = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
 		Frame F = new Frame();
 		public readonly Dictionary<int, string[]> Prepared = new Dictionary<int, string[]>();
@@ -141,6 +140,7 @@ CREATE TEMP TABLE sysprocesses(spid smallint, kpid smallint, blocked smallint, d
 		// ------------------------------------------------------------------ ISchema
 		public List<Col> Columns(string table)
 		{
+			if (Trig != null && (table.Equals("inserted", StringComparison.OrdinalIgnoreCase) || table.Equals("deleted", StringComparison.OrdinalIgnoreCase))) table = Trig;
 			string schema = "main", name = table;
 			if (table.StartsWith("temp.", StringComparison.OrdinalIgnoreCase)) { schema = "temp"; name = table.Substring(5); }
 			else if (table.StartsWith("#")) schema = "temp";
@@ -335,6 +335,7 @@ CREATE TEMP TABLE sysprocesses(spid smallint, kpid smallint, blocked smallint, d
 				case CursorOp co: CursorOp(b, co); return Flow.Next;
 				case CreateProc cp:
 					{
+						if (cp.Trigger) { CreateTrigger(cp.Src); return Flow.Next; }
 						var def = Parser.ParseProc(cp.Src);
 						bool exists = Scalar("SELECT count(*) FROM __procs WHERE name = @a", def.Name) is long n && n > 0;
 						if (exists && !cp.Alter) throw new SqlError(2714, "There is already an object named '" + def.Name + "' in the database.");
@@ -346,6 +347,46 @@ CREATE TEMP TABLE sysprocesses(spid smallint, kpid smallint, blocked smallint, d
 				case Simple sm: return Simple(b, sm);
 			}
 			throw new SqlError(40000, "Statement not supported by this SQL Server stand-in.");
+		}
+
+		/// <summary>CREATE TRIGGER name ON table {INSTEAD OF | AFTER | FOR} events AS statements: a SQLite trigger per event that runs
+		/// the statements for each row, with inserted / deleted standing for that row (NEW / OLD).</summary>
+		void CreateTrigger(string src)
+		{
+			var t = Lexer.Lex(src);
+			int i = 2;
+			Func<string> name = () => { while (t[i + 1].Is(".")) i += 2; return t[i++].Text; };
+			string trig = name();
+			if (!t[i++].Is("ON")) throw Tr.Syntax(t[i - 1]);
+			string table = name(), timing = t[i].Is("INSTEAD") ? "INSTEAD OF" : "AFTER";
+			i += t[i].Is("INSTEAD") ? 2 : 1;
+			var events = new List<string>();
+			while (!t[i].Is("AS")) { if (!t[i].Is(",")) events.Add(t[i].Text.ToUpperInvariant()); if (t[i++].Kind == K.End) throw Tr.Syntax(t[i - 1]); }
+			var cols = Columns(table);
+			if (cols == null) throw new SqlError(208, "Invalid object name '" + table + "'.");
+			var b = Parser.Parse(src.Substring(t[i].Pos + 2));
+			foreach (var ev in events)
+			{
+				var sqls = new List<string>();
+				var pseudo = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+				if (ev != "DELETE") pseudo["inserted"] = "(SELECT " + string.Join(", ", cols.Select(c => "NEW." + Tr.Q(c.Name) + " AS " + Tr.Q(c.Name))) + ")";
+				if (ev != "INSERT") pseudo["deleted"] = "(SELECT " + string.Join(", ", cols.Select(c => "OLD." + Tr.Q(c.Name) + " AS " + Tr.Q(c.Name))) + ")";
+				Trig = table;
+				try
+				{
+					foreach (var s in b.Body)
+					{
+						var d = s as Dml;
+						var plan = d == null ? null : new Tr(b.T, d.S0, d.S1, this) { Pseudo = pseudo }.Statement();
+						if (plan == null || plan.Params.Count > 0 || plan.Kind == 'S') throw new SqlError(40000, "Only INSERT, UPDATE and DELETE without variables are supported in a trigger by this SQL Server stand-in.");
+						sqls.Add(plan.Sql);
+					}
+				}
+				finally { Trig = null; }
+				NonQuery("CREATE TRIGGER " + Tr.Q(trig + "__" + ev) + " " + timing + " " + ev + " ON " + Tr.Q(table) + " FOR EACH ROW BEGIN " + string.Join("; ", sqls) + "; END", null);
+			}
+			Interlocked.Increment(ref schemaVersion);
+			RowCount = 0;
 		}
 
 		object Scalar(string sql, params object[] args)
@@ -646,20 +687,10 @@ CREATE TEMP TABLE sysprocesses(spid smallint, kpid smallint, blocked smallint, d
 			switch (name.ToLowerInvariant())
 			{
 				case "sp_executesql": return ExecuteSql(V.ToStr(arg(0)), args.Count > 1 ? V.ToStr(arg(1)) : null, args.Skip(2).ToList());
-				case "sp_dboption":
-					{
-						string db = V.ToStr(arg(0) ?? Db), opt = V.ToStr(arg(1) ?? "").Replace('_', ' ');
-						if (args.Count > 2) { DbOpts[db + "|" + opt] = V.ToStr(arg(2)).ToLowerInvariant() == "true" || V.ToStr(arg(2)).ToLowerInvariant() == "on" ? "on" : "off"; return 0; }
-						string cur;
-						if (!DbOpts.TryGetValue(db + "|" + opt, out cur)) cur = "off";
-						Out.Result(new List<Item> { new Item { Name = "OptionName" }, new Item { Name = "CurrentSetting" } }, new List<SType> { sv, sv }, new List<object[]> { new object[] { opt, cur } });
-						Done(0xC1, 1, true);
-						return 0;
-					}
 				case "xp_msver":
 					{
 						var rows = new List<object[]> {
-							new object[] { 1L, "ProductName", null, "Microsoft SQL Server" }, new object[] { 2L, "ProductVersion", 720896L, "11.0.2100.60" },
+							new object[] { 1L, "ProductName", null, "Microsoft SQL Server" }, new object[] { 2L, "ProductVersion", 524288L, "8.00.2039" },
 							new object[] { 3L, "Language", 1033L, "English (United States)" }, new object[] { 4L, "Platform", null, "NT x64" } };
 						Out.Result(new[] { "Index", "Name", "Internal_Value", "Character_Value" }.Select(n => new Item { Name = n }).ToList(), new List<SType> { SType.SmallInt, sv, SType.Int, sv }, rows);
 						Done(0xC1, rows.Count, true);

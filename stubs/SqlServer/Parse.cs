@@ -21,7 +21,7 @@ namespace SqlServerStandIn
 	class ExecProc : Stmt { public string Ret, Proc, ProcVar; public List<Arg> Args = new List<Arg>(); }
 	class CursorOp : Stmt { public string Op, Name, Var, Dir; public int N0, N1; public List<string> Into; }
 	class Simple : Stmt { public string Op, Arg; public int E0, E1; }
-	class CreateProc : Stmt { public string Src; public bool Alter; }
+	class CreateProc : Stmt { public string Src; public bool Alter, Trigger; }
 
 	class Batch
 	{
@@ -132,6 +132,7 @@ namespace SqlServerStandIn
 							SkimTo();
 							return new Simple { Op = "CREATEDB", Arg = name };
 						}
+						if (n.Is("TRIGGER") && k.Is("CREATE")) { var ct = new CreateProc { Src = b.Text.Substring(k.Pos), Trigger = true }; p = t.Count - 1; return ct; }
 						if (n.Is("FUNCTION") || n.Is("TRIGGER") || n.Is("SCHEMA") || n.Is("TYPE")) throw new SqlError(40000, "CREATE " + n.Text.ToUpperInvariant() + " is not supported by this SQL Server stand-in.");
 						return Dml();
 					}

@@ -140,12 +140,12 @@ namespace SqlServerStandIn
 			EnvStr(1, S.Db, "master");
 			w.Write((byte)0xE3); w.Write((ushort)(1 + 1 + 5 + 1)); w.Write((byte)7); w.Write((byte)5); w.Write(Collation); w.Write((byte)0);
 			EnvStr(2, "us_english", "");
-			// LOGINACK: interface SQL_TSQL, TDS 7.4, program name and version 11.0.2100
+			// LOGINACK: interface SQL_TSQL, TDS 7.4, program name and version 8.0.2039 (SQL Server 2000, the version the product's setup requires)
 			var name = "Microsoft SQL Server";
 			w.Write((byte)0xAD); w.Write((ushort)(1 + 4 + 1 + name.Length * 2 + 4));
 			w.Write((byte)1); w.Write(new byte[] { 0x74, 0, 0, 4 });
 			BVar(name);
-			w.Write(new byte[] { 11, 0, 0x08, 0x34 });
+			w.Write(new byte[] { 8, 0, 0x07, 0xF7 });
 			EnvStr(4, pktSize.ToString(), pktSize.ToString());
 			DoneTok(0xFD, 0, 0, 0);
 			return true;

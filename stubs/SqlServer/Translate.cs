@@ -42,6 +42,8 @@ namespace SqlServerStandIn
 		static readonly HashSet<string> SysTables = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "sysdatabases", "sysprocesses" };
 
 		readonly List<Tok> t; int p; readonly int end; readonly ISchema S; Scope Sc = new Scope();
+		/// <summary>In a trigger: the SQL that stands for the inserted / deleted tables.</summary>
+		public Dictionary<string, string> Pseudo;
 		public readonly Plan P = new Plan();
 		static readonly Tok EndTok = new Tok { Kind = K.End, Text = "" };
 
@@ -71,7 +73,7 @@ namespace SqlServerStandIn
 			sys = SysTables.Contains(n) || n.Equals("sysobjects", StringComparison.OrdinalIgnoreCase);
 			return n;
 		}
-		string TableRef(string n) { if (SysTables.Contains(n)) { P.Sys = true; return "temp." + Q(n.ToLowerInvariant()); } return n.Equals("sysobjects", StringComparison.OrdinalIgnoreCase) ? "temp.sysobjects" : Q(n); }
+		string TableRef(string n) { string ps; if (Pseudo != null && Pseudo.TryGetValue(n, out ps)) return ps; if (SysTables.Contains(n)) { P.Sys = true; return "temp." + Q(n.ToLowerInvariant()); } return n.Equals("sysobjects", StringComparison.OrdinalIgnoreCase) ? "temp.sysobjects" : Q(n); }
 
 		public void Done() { if (p < end) throw Syntax(); }
 
@@ -506,7 +508,8 @@ namespace SqlServerStandIn
 			src.Table = name;
 			if (sys) src.Cols = S.Columns("temp." + name.ToLowerInvariant());
 			sc.Srcs.Add(src);
-			return TableRef(name) + (a != name ? " AS " + Q(a) : "");
+			string tref = TableRef(name);
+			return tref + (a != name || tref.StartsWith("(") ? " AS " + Q(a) : "");
 		}
 
 		// ------------------------------------------------------------------ expressions

@@ -294,7 +294,7 @@ namespace Belronor.WiFiOwl.Config
                     @"
                             DECLARE @dbName sysname;
                             SET @dbName = DB_NAME();
-                            EXEC sp_dboption @dbName, 'recursive_triggers'"))
+                            SELECT 'recursive triggers' AS OptionName, CASE DATABASEPROPERTYEX(@dbName, 'IsRecursiveTriggersEnabled') WHEN 1 THEN 'on' ELSE 'off' END AS CurrentSetting"))
                 {
                     while (sdr.Read())
                     {
@@ -321,7 +321,7 @@ namespace Belronor.WiFiOwl.Config
                 string command = @"
                         DECLARE @dbName sysname;
                         SET @dbName = DB_NAME();
-                        EXEC sp_dboption @dbName, 'recursive_triggers', 'true'
+                        EXEC('ALTER DATABASE [' + @dbName + '] SET RECURSIVE_TRIGGERS ON')
                     ";
 
                 // execute command with arguments ON SERVER with dbname = under current context database
