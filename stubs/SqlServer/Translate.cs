@@ -830,6 +830,7 @@ namespace SqlServerStandIn
 				case "DB_NAME": P.Params.Add("g_dbname"); return new X("@g_dbname", new SType(T.Str) { Len = 128 });
 				case "USER_NAME": case "SCHEMA_NAME": return new X("'dbo'", new SType(T.Str) { Len = 128 });
 				case "SUSER_SNAME": case "SUSER_NAME": P.Params.Add("g_login"); return new X("@g_login", new SType(T.Str) { Len = 128 });
+				case "IS_SRVROLEMEMBER": return new X("1", SType.Int);   // every login may do everything here
 				case "HOST_NAME": return new X("'localhost'", SType.Str);
 				case "APP_NAME": return new X("''", SType.Str);
 				case "DB_ID": return new X("1", SType.SmallInt);
