@@ -20,6 +20,7 @@ using Belronor.WiFiOwl.UI.Setup;
 
 namespace Belronor.WiFiOwl.Agent
 {
+	using global::Controller;
 	/// <summary>
 	/// Encapsulates logic specific to local agent
 	/// </summary>
@@ -276,7 +277,7 @@ namespace Belronor.WiFiOwl.Agent
 			            Log.write(LogLevel.DEBUG, "revoking admin rights");
 			            // A failed revoke is only logged so that the original grant failure is the
 			            // one reported.
-			            Config.DatabaseInstaller.revokeDdlAdmin(connectionString);
+			            Config.DatabaseInstaller.revokeDdlAdmin(user);
 			        }
 			        catch (Exception e1)
 			        {

@@ -4,10 +4,10 @@ using System.Web;
 using Belronor.WiFiOwl.Agent;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Config;
-using Belronor.WiFiOwl.Tools.Scheduler;
 
 namespace Belronor.WiFiOwl.ScheduledTasks
 {
+    using global::Controller;
     /// <summary>
     /// Wraps the scheduler's tasks whose Creator starts with CREATOR plus a category suffix, keyed
     /// by task name; Dispose releases the scheduler collection.

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Config;
-using Belronor.WiFiOwl.Tools.Scheduler;
 using Belronor.WiFiOwl.UI;
 using Belronor.WiFiOwl.Utils;
 using System.Xml;

@@ -9,7 +9,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Belronor.WiFiOwl.CommonTools;
-using Belronor.WiFiOwl.Utils.TechSupport;
+using static Belronor.WiFiOwl.Utils.TechSupport;
 
 namespace Belronor.WiFiOwl.UI
 {

@@ -620,14 +620,14 @@ namespace Belronor.WiFiOwl.UI
 
 				foreach(Model.ModelMember modelMember in Utils.Model.orderMembers(modelClass.AllMembersEx))
 				{
-					if (modelMember.DefinitionType == Model.MemberDefinitionType.Configurable)
+					if (modelMember.DefinitionType == Belronor.WiFiOwl.Model.MemberDefinitionType.Configurable)
 					{
 						// For members that isHaveWrongNotEditableFlag matches, the notEditable
 						// flag is ignored so they still show as configurable.
 						if (!modelMember.notEditable || isHaveWrongNotEditableFlag(modelMember))
 						{
 							string memberDescription = string.Format("<P><B><I>{0}</I></B></P><DIV style=\"margin-left:20px\">{1}</DIV>", getMemberTitle(modelMember), modelMember.Explanation);
-							if (modelMember.MemberType == Model.Type.property)
+							if (modelMember.MemberType == Belronor.WiFiOwl.Model.Type.property)
 							{
 								refs.Add("C_"+modelMember.Class.Name);
 								rightMembers += memberDescription;
@@ -660,10 +660,10 @@ namespace Belronor.WiFiOwl.UI
 				foreach(Model.ModelMember modelMember in Utils.Model.orderMembers(modelClass.AllMembersEx))
 				{
 					// Members whose name contains "$" are left out of the collectable list.
-					if (modelMember.DefinitionType == Model.MemberDefinitionType.Incoming && (modelMember.Name.IndexOf("$")<0))
+					if (modelMember.DefinitionType == Belronor.WiFiOwl.Model.MemberDefinitionType.Incoming && (modelMember.Name.IndexOf("$")<0))
 					{
 						string memberDescription = string.Format("<P><B><I>{0}</I></B></P><DIV style=\"margin-left:20px\">{1}</DIV>", getMemberTitle(modelMember), modelMember.Explanation);
-						if (modelMember.MemberType == Model.Type.property)
+						if (modelMember.MemberType == Belronor.WiFiOwl.Model.Type.property)
 						{
 							refs.Add("C_"+modelMember.Class.Name);
 							rightMembers += memberDescription;

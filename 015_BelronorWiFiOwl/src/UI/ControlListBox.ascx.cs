@@ -249,7 +249,7 @@ namespace Belronor.WiFiOwl.UI
         // Получает данные из скрытых полей 
         // (ячейку по номеру колонки и строки)
         //
-        private string GetValue(int nCol,int nRow)
+        protected string GetValue(int nCol,int nRow)
         {
             string sColDataName="CellData_" + nCol.ToString();
             string sColLenName="CellLen_" + nCol.ToString();

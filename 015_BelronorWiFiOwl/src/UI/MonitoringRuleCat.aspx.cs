@@ -10,12 +10,12 @@ namespace Belronor.WiFiOwl.UI
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
 	using Microsoft.Web.UI.WebControls;
+	using TreeNode = Microsoft.Web.UI.WebControls.TreeNode;
 
 	using Belronor.WiFiOwl.Model;
 	using Belronor.WiFiOwl.Config;
 	using Belronor.WiFiOwl.Rules;
 	using Belronor.WiFiOwl.DataReceiver;
-	using Belronor.WiFiOwl.Rules.checkerRemoteCall;
 	using Belronor.WiFiOwl;
 	using Belronor.WiFiOwl.CommonTools;
 

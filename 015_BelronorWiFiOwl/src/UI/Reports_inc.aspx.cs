@@ -111,7 +111,7 @@ namespace Belronor.WiFiOwl.UI {
                 Instance ap = ctx.Cfg.getInstance(ctx, m_instanceId);
 
                 if (ap != null) {
-                    return "No interfaces were found for <a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='" + SiteLayout.CfgExplorer + "?id=" + m_instanceId + "'>" + Cfg.getDisplayAs(ctx, ap) + "</a>.";
+                    return "No interfaces were found for <a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='" + SiteLayout.CfgExplorer + "?id=" + m_instanceId + "'>" + Utils.Cfg.getDisplayAs(ctx, ap) + "</a>.";
                 }
 
                 return "No interfaces were found for Access Point, but it has been already deleted";
@@ -142,7 +142,7 @@ namespace Belronor.WiFiOwl.UI {
             }
             public string buildHtmlText(ICfgContext ctx) {
                 Instance ap = ctx.Cfg.getInstance(ctx, m_instanceId);
-                return "<a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='" + SiteLayout.CfgExplorer + "?id=" + m_instanceId + "'>" + Cfg.getDisplayAs(ctx, ap) + "</a> has '<a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='javascript:pageID=\"C_" + jsEscape(m_cfgClass) + "\";showHelpWindow()'>" + HttpUtility.HtmlEncode(m_cfgClass) + "</a>  class, but '<a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='javascript:pageID=\"C_" + jsEscape(m_discClass) + "\";showHelpWindow()'>" + HttpUtility.HtmlEncode(m_discClass) + "</a>' class was found.";
+                return "<a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='" + SiteLayout.CfgExplorer + "?id=" + m_instanceId + "'>" + Utils.Cfg.getDisplayAs(ctx, ap) + "</a> has '<a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='javascript:pageID=\"C_" + jsEscape(m_cfgClass) + "\";showHelpWindow()'>" + HttpUtility.HtmlEncode(m_cfgClass) + "</a>  class, but '<a style='FONT-SIZE: 9pt; FONT-FAMILY: Verdana' href='javascript:pageID=\"C_" + jsEscape(m_discClass) + "\";showHelpWindow()'>" + HttpUtility.HtmlEncode(m_discClass) + "</a>' class was found.";
             }
 
             private static string jsEscape(string s) {

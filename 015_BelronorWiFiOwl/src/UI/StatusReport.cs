@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using ADODB;
 
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.CommonTools;
@@ -20,7 +19,6 @@ using Belronor.WiFiOwl.DataReceiver;
 using Belronor.WiFiOwl.Config;
 using config = Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.RepEngine;
-using Belronor.WiFiOwl.RepEngine.Rules;
 using Belronor.WiFiOwl.RepEngine.Templates.Parameters;
 using Belronor.WiFiOwl.Model;
 
@@ -28,9 +26,7 @@ using Belronor.WiFiOwl.UI;
 using Belronor.WiFiOwl.UI.Reports;
 
 using rep = Belronor.WiFiOwl.RepEngine.Templates;
-using de = Belronor.WiFiOwl.DataReceiver.Exceptions;
 using Belronor.WiFiOwl.DbApi;
-using Belronor.WiFiOwl.Utils.Exceptions;
 
 namespace Belronor.WiFiOwl.UI
 {

@@ -1,4 +1,4 @@
-namespace Belronor.WiFiOwl.UI
+namespace Belronor.WiFiOwl.UI.CommonCtrls
 {
 	using System;
 	using System.Web;
@@ -8,9 +8,9 @@ namespace Belronor.WiFiOwl.UI
 	using System.Globalization;	
 
     /// <summary>
-	///		Summary description for TimeControl.
+	///		Summary description for DateTimeControl.
 	/// </summary>
-	public class TimeControl : System.Web.UI.UserControl
+	public class DateTimeControl : System.Web.UI.UserControl
 	{
 		protected System.Web.UI.HtmlControls.HtmlInputText dt;
 		protected System.Web.UI.HtmlControls.HtmlTable Table1;

@@ -229,7 +229,7 @@ namespace Belronor.WiFiOwl.UI
 		{
 			CommonTools.Log.write(CommonTools.LogLevel.WebEvent, "Button 'btnUpdate' was pressed.");
 
-			if(AccessLevel != Authentication.AccessPriviledge.Administrator) return;
+			if(AccessLevel != AccessLevelWrite) return;
 
 			try
 			{
@@ -254,7 +254,7 @@ namespace Belronor.WiFiOwl.UI
 		{
 			CommonTools.Log.write(CommonTools.LogLevel.WebEvent, "Button 'btnAdd' was pressed.");
 
-			if(AccessLevel != Authentication.AccessPriviledge.Administrator) return;
+			if(AccessLevel != AccessLevelWrite) return;
 
 			try
 			{
@@ -315,7 +315,7 @@ namespace Belronor.WiFiOwl.UI
 			chkAllowChgPassword.Checked = false;
 			sltUserStatus.SelectedIndex = 2;
 
-			if(AccessLevel != Authentication.AccessPriviledge.Administrator)
+			if(AccessLevel != AccessLevelWrite)
 			{
 				btnAdd.Enabled = false;
 				sltUserStatus.Enabled = false;
@@ -377,7 +377,7 @@ namespace Belronor.WiFiOwl.UI
 				buttonFlag = false;
 			}
 
-			if(AccessLevel != Authentication.AccessPriviledge.Administrator)
+			if(AccessLevel != AccessLevelWrite)
 			{
 				btnAdd.Enabled = false;
 				sltUserStatus.Enabled = false;
@@ -396,7 +396,7 @@ namespace Belronor.WiFiOwl.UI
 		{
 			CommonTools.Log.write(CommonTools.LogLevel.WebEvent, "Button 'btnDelete' was pressed.");
 
-			if(AccessLevel != Authentication.AccessPriviledge.Administrator) return;
+			if(AccessLevel != AccessLevelWrite) return;
 
 			if(sltUser.SelectedItem == null) return;
 
@@ -432,7 +432,7 @@ namespace Belronor.WiFiOwl.UI
 		{
 			CommonTools.Log.write(CommonTools.LogLevel.WebEvent, "Button 'btnReset' was pressed.");
 
-			if(AccessLevel != Authentication.AccessPriviledge.Administrator) return;
+			if(AccessLevel != AccessLevelWrite) return;
 
 			if(sltUser.SelectedItem == null) return;
 

@@ -12,10 +12,11 @@ using Belronor.WiFiOwl.License;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.UI;
-using Belronor.WiFiOwl.UI.Common.SendMail;
+using static Belronor.WiFiOwl.UI.Common.SendMail;
 
 namespace Belronor.WiFiOwl.Utils
 {
+	using global::Controller;
 	public class TechSupport
 	{
 		public static string EventLogFilePath

@@ -5,7 +5,6 @@ namespace Belronor.WiFiOwl.UI.Alerts
 	using System.Web;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-    using Belronor.WiFiOwl.UI.Base.Collections;
 	using Belronor.WiFiOwl.UI;
     using Belronor.WiFiOwl.CommonTools;
     using System.Collections;

@@ -15,8 +15,6 @@ namespace Belronor.WiFiOwl.UI.Alerts
     using Belronor.WiFiOwl.Model;
     using Belronor.WiFiOwl.Config;
     using Belronor.WiFiOwl.CommonTools;
-    using Belronor.WiFiOwl.WorkPlace;
-    using Belronor.WiFiOwl.UI.ClassPresentation;
     using Belronor.WiFiOwl.UI.CommonCtrls;
     
     /// <summary>

@@ -14,6 +14,7 @@ namespace Belronor.WiFiOwl.UI.Authentication
 	{
 		public const short Windows = 0;
 		public const short Remote = 1;
+		public const short Local = Windows;
 
 		private short m_type;
 
@@ -42,6 +43,7 @@ namespace Belronor.WiFiOwl.UI.Authentication
 		public const short Administrator = 0;
 		public const short Manager = 1;
 		public const short Guest = 2;
+		public const short Administration = Administrator;
 
 		private short m_status;
 

@@ -9,7 +9,6 @@ using System.Globalization;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.DataReceiver;
 using Belronor.WiFiOwl.Utils;
-using Belronor.WiFiOwl.BTasks;
 
 namespace Belronor.WiFiOwl.UI.BTasks
 {
@@ -52,14 +51,14 @@ namespace Belronor.WiFiOwl.UI.BTasks
 
         if( Request.QueryString["id"] != null )
         {
-	        LogAction action = Belronor.WiFiOwl.BTasks.BTasks.getAction(Convert.ToInt32(Request.QueryString["id"]));
+	        LogAction action = BTasks.getAction(Convert.ToInt32(Request.QueryString["id"]));
 	        btnViewCustomReport.Visible = (action != null && action.ReportType != null);
 	    }
 
         if(Request.QueryString["id"] != null)
         {
             int id2	= Convert.ToInt32(Request.Params["id"]);
-            LogAction action	= Belronor.WiFiOwl.BTasks.BTasks.getAction(id2);
+            LogAction action	= BTasks.getAction(id2);
             if(action == null)
             {
                 Response.Write("<HTML><H1>Can't get task by id -'" + HttpUtility.HtmlEncode(Request.Params["id"]) + "'</H1></HMTL>");
@@ -108,7 +107,7 @@ namespace Belronor.WiFiOwl.UI.BTasks
                 LogEvent evt;
                 try
                 {
-                    evt = Belronor.WiFiOwl.BTasks.BTasks.getEvent(Convert.ToInt32(Request.QueryString["eid"]));
+                    evt = BTasks.getEvent(Convert.ToInt32(Request.QueryString["eid"]));
                 }
                 catch(Exception exc)
                 {
@@ -166,7 +165,7 @@ namespace Belronor.WiFiOwl.UI.BTasks
         LogAction action;
         try
         {
-            action				= Belronor.WiFiOwl.BTasks.BTasks.getAction(Convert.ToInt32(Request.QueryString["id"]));
+            action				= BTasks.getAction(Convert.ToInt32(Request.QueryString["id"]));
         }
         catch(Exception exc)
         {
@@ -185,7 +184,7 @@ namespace Belronor.WiFiOwl.UI.BTasks
         txtDesc.Text		+= action.Details.Replace("<", "&lt;").Replace(">", "&gt;");
         txtDesc.Text		+= "</TEXTAREA>";
 
-        ArrayList	vec			= Belronor.WiFiOwl.BTasks.BTasks.enumEvents(action);
+        ArrayList	vec			= BTasks.enumEvents(action);
         dt						= new DataTable();
         string	emptyString		= "";
         int		emptyInt		= 0;

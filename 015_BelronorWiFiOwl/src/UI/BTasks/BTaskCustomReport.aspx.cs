@@ -32,9 +32,9 @@ namespace Belronor.WiFiOwl.UI.BTasks
         string  _getHtml()
         {
             int xid						= Convert.ToInt32(Request.QueryString["id"]);
-	        LogAction action			= Belronor.WiFiOwl.BTasks.BTasks.getAction(xid);
+	        LogAction action			= BTasks.getAction(xid);
 
-            string reportXml			= Belronor.WiFiOwl.BTasks.BTasks.getReportForAction(action);
+            string reportXml			= BTasks.getReportForAction(action);
             XmlDocument    xmlDoc		= new XmlDocument();
             xmlDoc.LoadXml( reportXml );
 

@@ -19,11 +19,8 @@ using System.Web.Security;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.DataReceiver;
 using Belronor.WiFiOwl.RepEngine;
-using Belronor.WiFiOwl.Rules.Report;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.Model;
-using Belronor.WiFiOwl.DbAccess;
-using Belronor.WiFiOwl.UI.Reporter;
 
 
 namespace Belronor.WiFiOwl.UI.BTasks

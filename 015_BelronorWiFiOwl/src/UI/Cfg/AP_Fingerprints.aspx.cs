@@ -449,7 +449,7 @@ namespace Belronor.WiFiOwl.UI.Cfg {
 			item.Attributes.SetNamedItem(attr_name);
 
 			XmlElement sub = doc.CreateElement("item");
-			sub.InnerText = Model.string2ip(values[0]);
+			sub.InnerText = Utils.Model.string2ip(values[0]);
 			item.AppendChild(sub);
 
 			sub = doc.CreateElement("model");

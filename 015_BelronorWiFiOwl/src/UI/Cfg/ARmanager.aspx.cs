@@ -492,7 +492,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
         private Boolean IsRightsOKforWrite()
         {
             // Only the readWrite access level may write; every other level is read-only.
-            if (this.AccessLevel == (Int32)CUsers.UserAccessLevel.readWrite)
+            if (this.AccessLevel == AccessLevelWrite)
                 return true;
             return false;
         }

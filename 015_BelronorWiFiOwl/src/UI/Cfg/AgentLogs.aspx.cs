@@ -89,7 +89,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			}
 
 			btnSend.Enabled = btnDelete.Enabled = LogsData.Rows.Count > 0;
-			if (AccessLevel != AccessLevels.FullControl) {
+			if (AccessLevel != AccessLevelWrite) {
 				btnDelete.Enabled = false;
 			}
 
@@ -155,7 +155,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 		private void btnDelete_Click(object sender, System.EventArgs e)
 		{
 			Log.write(LogLevel.Events, "Button 'btnDelete' was pressed.");
-			if (AccessLevel != AccessLevels.FullControl) {
+			if (AccessLevel != AccessLevelWrite) {
 				return;
 			}
 			DataView dv = LogsData.DefaultView;

@@ -205,7 +205,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 
 		private bool IsRightsOKforWrite()
 		{
-			if (AccessLevel == AccessLevels.FullControl) {
+			if (AccessLevel == AccessLevelWrite) {
 				return true;
 			}
 			return false;
@@ -246,7 +246,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			if (isSet == false )
 				Cfg.addReference(this, _wc, ExcludedMember, _ap);
 			else
-				Cfg.removeReferences(this, _wc, ExcludedMember, _ap);
+				Cfg.removeReferences(this, _wc, ExcludedMember, new Instance[] { _ap });
 		}
 
 		private void DoWithAllReferences(bool isSet)

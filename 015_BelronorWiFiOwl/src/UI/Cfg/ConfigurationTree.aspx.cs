@@ -490,7 +490,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
             inputCell.Attributes.Add("colspan", "2");
             inputCell.Controls.Add(newEditCtrl);
 
-            bool editMode = newEditCtrl.Edit;
+            bool editMode = newEditCtrl.Enable;
 
             if (cci.tooltip != null)
                 newEditCtrl.ToolTip = cci.tooltip;

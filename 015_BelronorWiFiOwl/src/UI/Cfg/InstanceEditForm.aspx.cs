@@ -239,7 +239,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
         {
             Log.writeFailed(LogLevel.Error, "Page failed with the exception : " + ex.ToString());
 
-            ContextUtil.SetAbort();
+            Belronor.WiFiOwl.DbApi.ServicedComponentEx.SetAbort();
             this.pnlException.Visible = true;
             this.txtException.Text = ex.Message;
         }
@@ -298,7 +298,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
                 return;
             }
 
-            ContextUtil.SetComplete();
+            Belronor.WiFiOwl.DbApi.ServicedComponentEx.SetComplete();
             // set default return to explorer
             if (m_memberToAdd.Class.Name == "AlertReceiver")
             {

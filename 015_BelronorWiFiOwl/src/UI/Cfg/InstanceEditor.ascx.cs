@@ -242,7 +242,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			cell = parent.Cells[parent.Cells.Count - 1];
 			cell.Attributes.Add("colspan", "2");
 			cell.Controls.Add(vel);
-			bool isEditable = vel.Edit;
+			bool isEditable = vel.Enable;
 			
 			if (cci.tooltip != null)
 			{

@@ -11,11 +11,8 @@ namespace Belronor.WiFiOwl.UI.Common
     using System.IO;
     using Microsoft.Win32;
 
-    using Belronor.WiFiOwl.Data;
-	using Belronor.WiFiOwl.Repository;
 	using Belronor.WiFiOwl.Utils;
 	using Belronor.WiFiOwl.CommonTools;
-	using Belronor.WiFiOwl.Classes;
     using Belronor.WiFiOwl.InstallTools;
     using Belronor.WiFiOwl.UI.Common;
 

@@ -10,17 +10,12 @@ using System.Security.Principal;
 
 using Controller;
 
-using OWLInfoModel = Belronor.WiFiOwl.Model.WiFiOwlInfoModel;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.License;
-using DE = Belronor.WiFiOwl.DataExchange;
 using CT = Belronor.WiFiOwl.CommonTools;
-using DC = Belronor.WiFiOwl.DataCollector;
 using Belronor.WiFiOwl.Model;
-using Belronor.WiFiOwl.Repository;
 using CS = System.ComponentModel;
-using Merge.Collections;
 using Belronor.WiFiOwl.UI.Cfg;
 
 namespace Belronor.WiFiOwl.UI.Common

@@ -13,7 +13,6 @@ using System.Reflection;
 using System.Text;
 using System.Net.Sockets;
 using Belronor.WiFiOwl.CommonTools;
-using Belronor.WiFiOwl.CommonTools.ExceptionTools;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.Config;
 using Belronor.WiFiOwl.Model;

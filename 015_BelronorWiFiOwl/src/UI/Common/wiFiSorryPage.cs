@@ -4,9 +4,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using DataTable = Belronor.WiFiOwl.DbApi.wiFiMessageSet.DataTable;
-using DataSet   = Belronor.WiFiOwl.DbApi.wiFiMessageSet;
-using DataRow   = Belronor.WiFiOwl.DbApi.wiFiMessageSet.DataRow;
 
 using Belronor.WiFiOwl.CommonTools;
 

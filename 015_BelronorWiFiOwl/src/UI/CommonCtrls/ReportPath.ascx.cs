@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Model;
 using Belronor.WiFiOwl.RepEngine.Templates;
-using Belronor.WiFiOwl.UI.ConstCollection;
 
 namespace Belronor.WiFiOwl.UI.CommonCtrls
 {

@@ -9,10 +9,8 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
 	using Belronor.WiFiOwl.CommonTools;
 	using Belronor.WiFiOwl.ClassesMethods;
 	using Belronor.WiFiOwl.Model;
-	using Belronor.WiFiOwl.Model.ModelMemLists;
 	using Belronor.WiFiOwl.Rules;
 	using Belronor.WiFiOwl.Config;
-	using Belronor.WiFiOwl.Rule.Validator;
 
 	/// <summary>
 	///		Summary description for TimePeriodControlEx.

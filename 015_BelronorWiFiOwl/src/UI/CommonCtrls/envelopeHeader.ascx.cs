@@ -17,13 +17,9 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
     using Belronor.WiFiOwl.CommonTools;
     using Belronor.WiFiOwl.UI.Authentication;
     using Belronor.WiFiOwl.Model;
-    using Belronor.WiFiOwl.UI.pages;
-    using Belronor.WiFiOwl.Repository;
     using Belronor.WiFiOwl.UI.Common;
-    using Belronor.WiFiOwl.Data;
     using Belronor.WiFiOwl.RepEngine.Charting;
 
-    using SiteLayout = Common.SiteLayout;
 
 	/// <summary>
 	///		Summary description for envelopeHeader.

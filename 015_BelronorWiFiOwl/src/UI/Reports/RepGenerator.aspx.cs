@@ -11,22 +11,13 @@ namespace Belronor.WiFiOwl.UI.Reports
 	using System.Security.Principal;
 	using System.ComponentModel;
 	
-	using Belronor.WiFiOwl.CommonData.Tasks;
-	using Belronor.WiFiOwl.CommonData;
 	using Belronor.WiFiOwl.CommonTools;
 	using Belronor.WiFiOwl.UI.CommonCtrls;
-	using Belronor.WiFiOwl.UI.Tasks;
-	using Belronor.WiFiOwl.DbApi.Tasks;
 	using Belronor.WiFiOwl.Rules;
-	using Belronor.WiFiOwl.Engine;
 	using Belronor.WiFiOwl.Utils;
 	using Belronor.WiFiOwl.RepEngine;
-	using Belronor.WiFiOwl.RepEngine.Plugins;
 	using Belronor.WiFiOwl.RepEngine.Templates;
-	using Belronor.WiFiOwl.RepEngine.Templates.Schemas;
 	using Belronor.WiFiOwl.RepEngine.Templates.Parameters;
-	using Belronor.WiFiOwl.RepEngine.Templates.DisplayOptions;
-	using Belronor.WiFiOwl.RepEngine.Templates.HtmlControls;
 
 	/// <summary>
 	/// Summary description for RepGenerator.

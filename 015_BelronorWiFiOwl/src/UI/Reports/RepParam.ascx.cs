@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Belronor.WiFiOwl.CommonTools;
-using Belronor.WiFiOwl.UI.ConstCollection;
 using Belronor.WiFiOwl.UI.CommonCtrls;
 
 namespace Belronor.WiFiOwl.UI.Reports

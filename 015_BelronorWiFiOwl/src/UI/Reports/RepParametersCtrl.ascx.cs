@@ -1508,7 +1508,7 @@ namespace Belronor.WiFiOwl.UI.Reports {
                 sClassName = drpdn1.ID.Split('_')[2];
                 drpdn1.Items.Clear();
 
-                Model sourceModel = Model.Model;
+                ModelProduct sourceModel = Model.Model;
                 ModelMember mbr = null;
                 
                 ModelClass cls = null;

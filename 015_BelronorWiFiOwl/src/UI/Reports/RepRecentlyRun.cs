@@ -11,16 +11,16 @@ namespace Belronor.WiFiOwl.UI.Reports
 
 	using Belronor.WiFiOwl.CommonTools;
 	using Belronor.WiFiOwl.Model;
-	using Belronor.WiFiOwl.Model.Entities;
 	using Belronor.WiFiOwl.RepEngine;
 	using Belronor.WiFiOwl.RepEngine.Templates;
 	using Belronor.WiFiOwl.RepEngine.Templates.Impl2;
 	using Belronor.WiFiOwl.RepEngine.Templates.Parameters;
 	using Belronor.WiFiOwl.Rules;
-	using Belronor.WiFiOwl.Rules.Interfaces;
 	using Belronor.WiFiOwl.Utils;
 
 	using Microsoft.Web.UI.WebControls;
+	using TreeNode = Microsoft.Web.UI.WebControls.TreeNode;
+	using TreeNodeCollection = Microsoft.Web.UI.WebControls.TreeNodeCollection;
 
 
 	public class RepRecentlyRun : RegularPage

@@ -364,7 +364,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 					addLabel( row, vType, 1, "");
 					addHyperLink( row, "delete", "Delete this report results from repository",
 									"RepSavedResults.aspx?_cat=" + catPath + "&_rt=" + HttpUtility.UrlEncode(id) + 
-									"&act=delete&hld=" + Path.GetFileNameWithoutExtension(item), AccessLevel == AccessLevels.Full );
+									"&act=delete&hld=" + Path.GetFileNameWithoutExtension(item), AccessLevel == AccessLevelWrite );
 					for(int zappy = 0; zappy < name.Length; zappy ++) if(name[ zappy ] == '\'')	{
 						name = name.Insert(zappy, "\\");
 						zappy ++;
@@ -375,7 +375,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 					urlRename["_rt"] = HttpUtility.UrlEncode(id);
 					urlRename["_cat"] = catPath;
 					string onrename = String.Format("javascript:OnRename('{0}', '{1}')", name, urlRename.build() );
-					addHyperLink( row, "rename", "Rename report results", onrename, AccessLevel == AccessLevels.Full);
+					addHyperLink( row, "rename", "Rename report results", onrename, AccessLevel == AccessLevelWrite);
 					tblExplorer.Rows.Add( row );
 				}
 			}

@@ -248,7 +248,7 @@ namespace Belronor.WiFiOwl.UI.SchTasks
 
 					// Users who are not administrators still see the add link, but it has no
 					// target and is disabled.
-					if (AccessLevel != BaseRights.admin)
+					if (AccessLevel != AccessLevelWrite)
 					{
 						hrefAddNew.HRef = null;
 						hrefAddNew.Disabled = true;

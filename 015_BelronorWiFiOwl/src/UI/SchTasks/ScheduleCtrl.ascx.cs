@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Utils;
 using Belronor.WiFiOwl.ScheduledTasks;
+using Belronor.WiFiOwl.UI.CommonCtrls;
 
 namespace Belronor.WiFiOwl.UI.SchTasks
 {

@@ -131,7 +131,7 @@ namespace Belronor.WiFiOwl.UI.Setup
             // A Level0 user gets an empty 204 reply to any postback, so they can view the wizard
             // but never run it. On the first load the submit button and the database choice are
             // hidden or disabled instead.
-            if (AccessLevel == AccessTypes.Level0)
+            if (AccessLevel == AccessLevelRead)
             {
                 if (IsPostBack)
                 {

@@ -333,7 +333,7 @@ namespace Belronor.WiFiOwl.UI.Status
 					return;
 				}
 
-				if (AccessLevel != AccessLevelParam.AccessLevelReadWrite || (cb.Checked && isLicenseFull()))
+				if (AccessLevel != AccessLevelWrite || (cb.Checked && isLicenseFull()))
 				{
 					cb.Checked = monitoingStatus;
 					return;
@@ -383,7 +383,7 @@ namespace Belronor.WiFiOwl.UI.Status
 				Attributes attrs = ap.getAttributes(this);
 				if (attrs["Ownership"].Value == lst.SelectedValue)
 					return;
-				if (AccessLevel != AccessLevelParam.AccessLevelReadWrite)
+				if (AccessLevel != AccessLevelWrite)
 				{
 					lst.SelectedValue = attrs["Ownership"].Value;
 					return;

@@ -1,0 +1,64 @@
+#!/bin/bash
+# Lays out the web application in site/ (pages, Global.asax, web.config, Urls.xml, bin/ with every
+# assembly and data file) and starts it: the SQL Server stand-in, fastcgi-mono-server4 with the
+# application at /wifiowl, and nginx on 127.0.0.1:$WEB_PORT in front, serving static files itself.
+# Usage: ./start-web.sh [start|stop]   Settings: WEB_PORT (8080), FASTCGI_PORT (9001).
+cd "$(dirname "$0")"
+root=$PWD
+site=$root/site
+port=${WEB_PORT:-8080}
+fport=${FASTCGI_PORT:-9001}
+
+stop() {
+    [ -f "$site/nginx.pid" ] && nginx -c "$site/nginx.conf" -s stop 2>/dev/null
+    [ -f "$site/fastcgi.pid" ] && kill "$(cat "$site/fastcgi.pid")" 2>/dev/null
+    rm -f "$site/fastcgi.pid"
+    stubs/SqlServer/sqlserver.sh stop
+}
+
+if [ "$1" = stop ]; then stop; exit 0; fi
+set -e
+[ -f out/Belronor.WiFiOwl.Web.dll ] || dotnet build WiFiOwl.sln -nologo -v q -clp:ErrorsOnly
+mkdir -p "$site/bin" "$site/logs" "$site/reports"
+# web.config and Urls.xml are rewritten by the application: copied only once
+for f in 015_BelronorWiFiOwl/web/*; do
+    case "$(basename "$f")" in web.config|Urls.xml) cp -n "$f" "$site/";; *) cp -r "$f" "$site/";; esac
+done
+cp -r out/. "$site/bin/"
+sed -e "s|@SITE@|$site|g" -e "s|@PORT@|$port|g" -e "s|@FPORT@|$fport|g" > "$site/nginx.conf" <<'CONF'
+worker_processes 1;
+pid @SITE@/nginx.pid;
+error_log @SITE@/logs/nginx-error.log;
+events { worker_connections 256; }
+http {
+    include /etc/nginx/mime.types;
+    access_log @SITE@/logs/nginx-access.log;
+    client_body_temp_path @SITE@/logs/nginx-body;
+    fastcgi_temp_path @SITE@/logs/nginx-fastcgi;
+    server {
+        listen 127.0.0.1:@PORT@;
+        location = / { return 302 /wifiowl/; }
+        location ~ ^/wifiowl/(.*\.(aspx|ascx|asmx|ashx|axd))$ {
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param SCRIPT_FILENAME @SITE@/$1;
+            fastcgi_param PATH_INFO "";
+            fastcgi_pass 127.0.0.1:@FPORT@;
+        }
+        location /wifiowl/ {
+            alias @SITE@/;
+            index wiFiDefault.aspx;
+        }
+    }
+}
+CONF
+stop >/dev/null 2>&1 || true
+stubs/SqlServer/sqlserver.sh start >/dev/null
+MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/wifiowl:"$site/" /socket=tcp:127.0.0.1:$fport \
+    > "$site/logs/fastcgi.log" 2>&1 &
+echo $! > "$site/fastcgi.pid"
+nginx -c "$site/nginx.conf"
+for i in $(seq 1 100); do
+    (exec 3<>"/dev/tcp/127.0.0.1/$fport") 2>/dev/null && break
+    sleep 0.2
+done
+echo "Wifi-Owl web UI: http://127.0.0.1:$port/wifiowl/"
