@@ -19,7 +19,7 @@ stop() {
 if [ "$1" = stop ]; then stop; exit 0; fi
 set -e
 [ -f out/Belronor.WiFiOwl.Web.dll ] || dotnet build WiFiOwl.sln -nologo -v q -clp:ErrorsOnly
-mkdir -p "$site/bin" "$site/logs" "$site/reports"
+mkdir -p "$site/bin" "$site/logs" "$site/reports" "$site/agent"
 # web.config and Urls.xml are rewritten by the application: copied only once
 for f in 015_BelronorWiFiOwl/web/*; do
     case "$(basename "$f")" in web.config|Urls.xml) cp -n "$f" "$site/";; *) cp -r "$f" "$site/";; esac
