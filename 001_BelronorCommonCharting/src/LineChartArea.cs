@@ -138,7 +138,7 @@ namespace Belronor.Common.Charting
 		/// the area between them and baseLineIn, and the series mark on every point of
 		/// markPointsIn, as lineChartTypeIn asks.
 		/// </summary>
-		internal static void DrawSeriesHelper(Graphics grfxIn, ChartSeries seriesIn, PointF[] linePointsIn, 
+		private static void DrawSeriesHelper(Graphics grfxIn, ChartSeries seriesIn, PointF[] linePointsIn, 
 			PointF[] markPointsIn, float baseLineIn, LineChartType lineChartTypeIn)
 		{
 			Pen linePen = new Pen(seriesIn.Color, 2);

@@ -1,7 +1,6 @@
 namespace Belronor.Common.Charting
 {
     using System;
-    using System.Collections;
     using System.Drawing;
 
     /// Area for drawing chart as XY shape. Represents logic for drawing.
@@ -35,29 +34,6 @@ namespace Belronor.Common.Charting
             YAxis.DrawAxisLine(grfxIn);
             YAxis.DrawGrid(grfxIn);
 
-        }
-
-        protected override void DoDrawData(Graphics grfxIn, RectangleF boundsIn)
-        {
-            // Both axes are values axes: every point sits at its own X and Y value.
-            ValuesAxis xValuesAxis = (ValuesAxis)XAxis;
-            ValuesAxis yValuesAxis = (ValuesAxis)YAxis;
-            XYChartSettings xyChartSettings = this.ChartSettings as XYChartSettings;
-            LineChartType lineChartType = xyChartSettings == null ? LineChartType.StraightLinesWithMarkers : xyChartSettings.XYChartType;
-
-            foreach (ChartSeries series in this.ChartSettings.ChartSeriesCollection)
-            {
-                ArrayList points = new ArrayList();
-                foreach (ChartDataPoint dataPoint in series.DataPoints)
-                {
-                    if (dataPoint.HasData)
-                    {
-                        points.Add(new PointF(xValuesAxis.GetDrawPointPosition(dataPoint.X), yValuesAxis.GetDrawPointPosition(dataPoint.Y)));
-                    }
-                }
-                PointF[] pointsArray = (PointF[])points.ToArray(typeof(PointF));
-                LineChartArea.DrawSeriesHelper(grfxIn, series, pointsArray, pointsArray, yValuesAxis.GetDrawPointPosition(0), lineChartType);
-            }
         }
     }
 }

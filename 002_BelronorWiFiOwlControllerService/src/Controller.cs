@@ -3,10 +3,7 @@ using System.Collections;
 using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.Serialization;
-using System.Text;
 using Microsoft.Win32;
 using Belronor.WiFiOwl.ScheduledTasks;
 
@@ -158,8 +155,8 @@ namespace Controller
         }
 
         /// <summary>
-        /// The configured server and those that answer a SQL Server Browser broadcast (UDP 1434)
-        /// within a second. SQL-DMO does not exist here, so sqlDmoIsRun stays false.
+        /// The SQL Server of the configured connection string. SQL-DMO does not exist here, so
+        /// sqlDmoIsRun stays false.
         /// </summary>
         public ArrayList discoverSQLServers(bool useSqlDmo, ref bool sqlDmoIsRun)
         {
@@ -167,33 +164,6 @@ namespace Controller
             string configured = ConfigurationManager.AppSettings["connectionString"];
             if (configured != null)
                 servers.Add(new SqlConnectionStringBuilder(configured).DataSource);
-            using (UdpClient udp = new UdpClient())
-            {
-                try
-                {
-                    udp.EnableBroadcast = true;
-                    udp.Client.ReceiveTimeout = 1000;
-                    udp.Send(new byte[] { 2 }, 1, new IPEndPoint(IPAddress.Broadcast, 1434));
-                    IPEndPoint from = null;
-                    while (true)
-                    {
-                        // After a 3-byte header, one "ServerName;h;InstanceName;i;...;;" per instance.
-                        byte[] answer = udp.Receive(ref from);
-                        foreach (string instance in Encoding.ASCII.GetString(answer, 3, answer.Length - 3).Split(new string[] { ";;" }, StringSplitOptions.RemoveEmptyEntries))
-                        {
-                            string[] f = instance.Split(';');
-                            if (f.Length < 4)
-                                continue;
-                            string name = f[3] == "MSSQLSERVER" ? f[1] : f[1] + "\\" + f[3];
-                            if (!servers.Contains(name))
-                                servers.Add(name);
-                        }
-                    }
-                }
-                catch (SocketException)
-                {
-                }
-            }
             return servers;
         }
     }

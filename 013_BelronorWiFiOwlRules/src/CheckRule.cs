@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Xml;
 using Belronor.WiFiOwl.Model;
-using Belronor.WiFiOwl.RuleChecker;
+using Belronor.WiFiOwl.Alerts;
 using System.EnterpriseServices;
 using System.Globalization;
 using Type = Belronor.WiFiOwl.Model.Type;

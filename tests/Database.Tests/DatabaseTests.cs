@@ -45,41 +45,15 @@ namespace DbSchema.Tests
     }
 
     /// <summary>
-    /// A new database on the started stand-in, made and installed as 015's InstallationPage does it; 008's Database finds
-    /// it through wiFiDbApi.config in the working directory.
+    /// A new database on the started stand-in (made as in SqlServer.Tests), installed as 015's InstallationPage does it.
     /// </summary>
-    public class Installed : IDisposable
+    public class Installed : SqlServer.Tests.StandIn
     {
-        static readonly string Server = "127.0.0.1," + (Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_PORT") ?? "1433");
-        public readonly string Name = "dbschema_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         public readonly Ctx Ctx = new Ctx();
-        readonly string old = Environment.CurrentDirectory;
-
-        static string Conn(string db) { return "server=" + Server + ";database=" + db + ";user id=sa;password=standin"; }
 
         public Installed()
         {
-            using (SqlConnection c = new SqlConnection(Conn("master")))
-            {
-                c.Open();
-                DatabaseInstaller.createNewDatabase(c, Name);
-            }
-            string dir = Path.Combine(Path.GetTempPath(), Name);
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "wiFiDbApi.config"), "<config><connectionString>" + Conn(Name) + "</connectionString></config>");
-            Environment.CurrentDirectory = dir;
             DatabaseInstaller.installIntoDatabase(Ctx, new Progress(), @"WIFIOWL\setup");
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = old;
-            SqlConnection.ClearAllPools();
-            using (SqlConnection c = new SqlConnection(Conn("master")))
-            {
-                c.Open();
-                new SqlCommand("DROP DATABASE [" + Name + "]", c).ExecuteNonQuery();
-            }
         }
     }
 

@@ -77,7 +77,7 @@ namespace Belronor.WiFiOwl.UI
 					}
 				}
 				// Non read-write users see the prompt but cannot confirm it.
-				if (GenPage.AccessLevel != (int)DataReceiver.AccessLevel.Admin)
+				if (GenPage.AccessLevel != GenericPage.AccessLevelWrite)
 				{
 					btn.Disabled = true;
 				}
@@ -105,7 +105,7 @@ namespace Belronor.WiFiOwl.UI
 		/// </summary>
 		private void btn_ServerClick(object sender, System.EventArgs e)
 		{
-			if (GenPage.AccessLevel != (int)DataReceiver.AccessLevel.Admin)
+			if (GenPage.AccessLevel != GenericPage.AccessLevelWrite)
 			{
 				return;
 			}

@@ -25,8 +25,8 @@ namespace Belronor.WiFiOwl.UI
         private const string MODEL_CACHE_KEY = "Belronor.WiFiOwl.UI.GenericPage.Model";
         private static Object s_dbModelLoadingLock = 0; // for lock() operator
         private const string DBMODEL_CACHE_KEY = "Belronor.WiFiOwl.UI.GenericPage.DbModel";
-        protected const int AccessLevelWrite = 1;
-        protected const int AccessLevelRead = 0;
+        public const int AccessLevelWrite = 1;
+        public const int AccessLevelRead = 0;
         public virtual bool isOnlyMonitoredDevices() { return m_isOnlyMonitoredDevices; }
         public virtual void setOnlyMonitoredDevices(bool val) { m_isOnlyMonitoredDevices = val; }
 

@@ -34,7 +34,7 @@ namespace Belronor.WiFiOwl.UI.Setup
 			Log.writeStart(out id , LogLevel.DATA, "Start Page loading...");
 			
 			
-			if(Context.Items["AccessLevel"] == null || (int)Context.Items["AccessLevel"] != (int)DataReceiver.AccessLevel.Admin )
+			if(Context.Items["AccessLevel"] == null || (int)Context.Items["AccessLevel"] != GenericPage.AccessLevelWrite )
 			{
 				Button1.Enabled = false;
 			}
@@ -144,7 +144,7 @@ DROP DATABASE [{1}]
 		{
 			Log.write(LogLevel.DATA, "Button 'Button1' was pressed.");
 
-			if(Context.Items["AccessLevel"] == null || (int)Context.Items["AccessLevel"] != (int)DataReceiver.AccessLevel.Admin )
+			if(Context.Items["AccessLevel"] == null || (int)Context.Items["AccessLevel"] != GenericPage.AccessLevelWrite )
 				return;
 
 			try
