@@ -11,7 +11,7 @@ trap 'stubs/SqlServer/sqlserver.sh stop' EXIT
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 mapfile -t dlls < <(dotnet sln WiFiOwl.sln list | grep '^tests/' | sed -E 's|^(tests/[^/]+)/([^/]+)\.csproj$|\1/bin/\2.dll|')
 log=$(mktemp)
-mono "$runner" "${dlls[@]}" -parallel none -noshadow "$@" 2>&1 | tee "$log"
+timeout 1500 mono "$runner" "${dlls[@]}" -parallel none -noshadow "$@" 2>&1 | tee "$log"
 rc=$?
 grep -oE 'Total: +[0-9]+, Errors: +[0-9]+, Failed: +[0-9]+, Skipped: +[0-9]+' "$log" | tr -d ',' |
   awk '{t+=$2; e+=$4; f+=$6; s+=$8} END{printf "%d passed, %d failed\n", t-f-s, f+e}'

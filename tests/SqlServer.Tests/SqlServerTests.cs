@@ -21,7 +21,7 @@ namespace SqlServer.Tests
         public readonly string Name = "standin_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         readonly string old = Environment.CurrentDirectory;
 
-        public static string Conn(string db) { return "server=" + Server + ";database=" + db + ";user id=sa;password=standin"; }
+        public static string Conn(string db) { return "server=" + Server + ";database=" + db + ";user id=sa;password=standin;pooling=false"; }
 
         public StandIn()
         {
