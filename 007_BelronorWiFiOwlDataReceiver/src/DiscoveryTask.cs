@@ -396,7 +396,7 @@ namespace Belronor.WiFiOwl.DataReceiver
             // The executing status is left out, matching the interim report built in
             // constructBody.
             if (status != ActionStatus.executing)
-                wr.WriteAttributeString("status", status.ToString());
+                wr.WriteAttributeString("status", Types.enum2string(status));
             wr.WriteEndElement();
         }
 
@@ -831,7 +831,7 @@ namespace Belronor.WiFiOwl.DataReceiver
             if (dtFinish != DateTime.MinValue)
                 wr.WriteAttributeString("finish-time", dtFinish.ToString());
             wr.WriteAttributeString("task-name", action.Name);
-            string value = isStatusChanged ? status.ToString() : action.Status.ToString();
+            string value = Types.enum2string(isStatusChanged ? status : action.Status);
             wr.WriteAttributeString("status", value);
             wr.WriteEndElement();
         }

@@ -19,6 +19,16 @@ namespace Belronor.WiFiOwl.Utils
 			return null;
 		}
 
+		// The name that an enum declares first for a value: ToString() gives any one of the names
+		// that share it.
+		public static string enum2string(Enum value)
+		{
+			foreach (System.Reflection.FieldInfo f in value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+				if (f.GetValue(null).Equals(value))
+					return f.Name;
+			return value.ToString();
+		}
+
 		public static string type2string(Type type)
 		{
 			// Not the inverse of string2type: double is not handled and byte also maps to

@@ -175,7 +175,7 @@ namespace Belronor.WiFiOwl.UI.BTasks
             return false;
         }
         lblName.Value		= action.Name;
-        lblStatus.Value		= action.Status.ToString();
+        lblStatus.Value		= Types.enum2string(action.Status);
         lblStarted.Value	= action.StartTime.ToString(CultureInfo.InvariantCulture);
 
         lblFinished.Value	= (action.Status == ActionStatus.RUNNING) ?
@@ -202,7 +202,7 @@ namespace Belronor.WiFiOwl.UI.BTasks
         foreach( LogEvent evt in vec )
             dt.Rows.Add(new object[]{    evt.Id,
                                         "<nobr>"+evt.Name+"</nobr>",
-                                        "<nobr>&nbsp; " + evt.Type.ToString() + " &nbsp;</nobr>",
+                                        "<nobr>&nbsp; " + Types.enum2string(evt.Type) + " &nbsp;</nobr>",
                                         "<nobr>&nbsp; " + DateTime2Str(evt.Time) + " &nbsp;</nobr>",
                                         _shrinkDetails(evt.Details),
                                         evt.Time

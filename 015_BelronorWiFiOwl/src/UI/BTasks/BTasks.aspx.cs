@@ -533,7 +533,7 @@ namespace Belronor.WiFiOwl.UI.BTasks
 					a.Id, "<nobr>" + HttpUtility.HtmlEncode(a.Name) + "</nobr>", details,
 					"<nobr>&nbsp;" + DateTime2Str(a.StartTime) + "&nbsp; </nobr>",
 					"<nobr>&nbsp;" + (a.Status == ActionStatus.Executing ? "&lt;not yet&gt;" : DateTime2Str(a.FinishTime)) + "&nbsp; </nobr>",
-					a.Status == ActionStatus.Completed ? "successful" : a.Status.ToString(),
+					a.Status == ActionStatus.Completed ? "successful" : Types.enum2string(a.Status),
 					a.StartTime, a.FinishTime
 				});
 			}
@@ -694,13 +694,13 @@ namespace Belronor.WiFiOwl.UI.BTasks
 			{
 				// Status is compared as text. The first cell's first control is expected to be a
 				// HyperLink.
-				if ((e.Item.DataItem as System.Data.DataRowView).Row["Status"].ToString() == ActionStatus.Executing.ToString())
+				if ((e.Item.DataItem as System.Data.DataRowView).Row["Status"].ToString() == Types.enum2string(ActionStatus.Executing))
 				{
 					(((TableRow)e.Item).Cells[0].Controls[0] as HyperLink).Attributes.Add("class", "bTaskYellow");
 					e.Item.Style.Add("color", "#C09000");
 				}
-				if ((e.Item.DataItem as System.Data.DataRowView).Row["Status"].ToString() == ActionStatus.Failed.ToString()
-					|| (e.Item.DataItem as System.Data.DataRowView).Row["Status"].ToString() == ActionStatus.Canceled.ToString())
+				if ((e.Item.DataItem as System.Data.DataRowView).Row["Status"].ToString() == Types.enum2string(ActionStatus.Failed)
+					|| (e.Item.DataItem as System.Data.DataRowView).Row["Status"].ToString() == Types.enum2string(ActionStatus.Canceled))
 				{
 					(((TableRow)e.Item).Cells[0].Controls[0] as HyperLink).Attributes.Add("class", "bTaskRed");
 					e.Item.Style.Add("color", "#FF0000");
