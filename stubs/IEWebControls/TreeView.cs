@@ -22,7 +22,7 @@ namespace Microsoft.Web.UI.WebControls
 
 		public TreeNode() { Nodes = new TreeNodeCollection(this); }
 
-		private string Get(string name) { string v; return Attrs.TryGetValue(name, out v) ? v : string.Empty; }
+		private string Get(string name) { string v; return Attrs.TryGetValue(name, out v) && v != null ? v : string.Empty; }
 		public string Text { get { return Get("Text"); } set { Attrs["Text"] = value; } }
 		public string ToolTip { get { return Get("ToolTip"); } set { Attrs["ToolTip"] = value; } }
 		public string NavigateUrl { get { return Get("NavigateUrl"); } set { Attrs["NavigateUrl"] = value; } }

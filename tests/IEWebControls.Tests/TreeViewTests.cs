@@ -43,6 +43,15 @@ namespace IEWebControls.Tests
 		}
 
 		[Fact]
+		public void NodeWithNoIconAndNoExplanationRendersAsPlainLink()
+		{
+			// CfgExplorer sets ImageUrl to null for a class with no icon, ToolTip to null for one with no explanation
+			TreeView tv = new TreeView { ID = "tvwCfg" };
+			tv.Nodes.Add(new TreeNode { Text = "Unit", ImageUrl = null, ToolTip = null, NavigateUrl = "CfgExplorer.aspx?id=2" });
+			Assert.Contains("<a href=\"CfgExplorer.aspx?id=2\">Unit</a>", Render(tv));
+		}
+
+		[Fact]
 		public void NodesSurvivePostBackAndAutoPostBackPostsTheNodeIndex()
 		{
 			PostBackTree tv = new PostBackTree { ID = "tvwRept", TreeNodeSrc = Xml };
