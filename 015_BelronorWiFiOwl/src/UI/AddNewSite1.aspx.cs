@@ -36,9 +36,9 @@ namespace Belronor.WiFiOwl.UI
 
 					int idSite = 0;
 					//Get the owner ID that should be passed as a HTTP parameter
-					if (Request.Params["idOwmer"] != null)
+					if (Request.Params["idOwner"] != null)
 					{
-						hOwnerId.Value = Request.Params["idOwmer"];
+						hOwnerId.Value = Request.Params["idOwner"];
 					}
 					else	//With debug purposes, we modify the site, instead of the ownner
 						if (Request.Params["idSite"] != null)
@@ -101,7 +101,7 @@ namespace Belronor.WiFiOwl.UI
 				
 				int ownerId = Convert.ToInt32 (hOwnerId.Value);
 	
-				int idSite = CreateSite(ownerId, siteName, "","",
+				int idSite = CreateSite(ownerId, siteName, TextBoxDescription.Text, TextBoxLocation.Text,
 					vleb.ElementsColl, vlebCommunity.ElementsColl,
 					String.Empty, false, String.Empty, 
 					String.Empty);

@@ -41,7 +41,7 @@ namespace Belronor.WiFiOwl.UI
 
 		public static string AgentLogs = "AgentLogs.aspx";
 		//TEMPORARY (DEMO PURPOSES)
-		public static string AddSite = "AddSite.aspx";				//action
+		public static string AddSite = "AddNewSite1.aspx";				//action
 		public static string Ap2WcAssoc = "Ap2WcAssoc.aspx";
 		/// <summary>
 		/// Same page as Sorry; both names point to one page.
