@@ -9,6 +9,7 @@ using Belronor.WiFiOwl.Config.ModelMigration;
 using Belronor.WiFiOwl.DataReceiver;
 using Belronor.WiFiOwl.DbApi;
 using Belronor.WiFiOwl.Model;
+using Belronor.WiFiOwl.UI.Cfg;
 using Belronor.WiFiOwl.Utils;
 using Xunit;
 
@@ -33,6 +34,12 @@ namespace DbSchema.Tests
         public bool isOnlyMonitoredDevices() { return false; }
         public void setOnlyMonitoredDevices(bool val) { }
         public int Quote() { return 1; }
+    }
+
+    /// <summary>The page's context as the configuration pages are one.</summary>
+    class CfgCtx : Ctx, ICfgContext
+    {
+        public Configuration Cfg { get; set; }
     }
 
     class Progress : IModelMigrationCallback
@@ -172,6 +179,19 @@ namespace DbSchema.Tests
                 Assert.Null(cfg.getInstance(ctx, ap.Id));
                 Assert.Equal(0, db.executeInt("SELECT COUNT(*) FROM [WiFiObject] WHERE [instanceId]=@0", ap.Id));
                 Assert.Equal(0, db.executeInt("SELECT COUNT(*) FROM [drwifi_agent] WHERE [instanceId]=@0", site.Id));
+            }
+        }
+
+        [Fact]
+        public void DeleteUnitRemovesTheUnitWithWhatItHoldsAndGivesItsOwner()
+        {
+            using (Configuration cfg = new Configuration())
+            {
+                Instance site = Site(cfg, "Closed");
+                Instance ou = cfg.getInstance(ctx, site.OwnerId);
+                Assert.Equal(ou.OwnerId, DeleteUnit.deleteUnit(new CfgCtx { Cfg = cfg }, ou.Id));
+                Assert.Null(cfg.getInstance(ctx, ou.Id));
+                Assert.Null(cfg.getInstance(ctx, site.Id));
             }
         }
 
