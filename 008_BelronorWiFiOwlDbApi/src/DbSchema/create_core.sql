@@ -87,7 +87,8 @@ CREATE TABLE [drwifi_task_action] (
 	[startTime] datetime NOT NULL,
 	[finishTime] datetime NULL,
 	[reportType] nvarchar(50) NULL,
-	[reportData] ntext NULL
+	-- an empty report (with the parameters that a cancelled task's report copies) until the task writes its own
+	[reportData] ntext NULL DEFAULT '<report-data><parameters/></report-data>'
 )
 GO
 CREATE TABLE [drwifi_task_event] (
