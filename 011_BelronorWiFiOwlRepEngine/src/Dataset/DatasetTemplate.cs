@@ -504,6 +504,8 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 				// recursing; opening the other side of a relation can in turn open and prune
 				// further tables.
 				m_tables[name] = tt.openTable(m_rctx, this);
+				// a relation joins only tables of one DataSet
+				m_dataSet.Tables.Add((DataTable)m_tables[name]);
 				foreach (DatasetTemplate.RelationInfo ri in m_relationTempaltes) {
 					if (ri.masterTableName == name || ri.detailTableName == name) {
 						ReportDataRelation rdr = _addRelation(ri);
@@ -589,6 +591,7 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 		public Hashtable ActiveTables { get { return m_tables; } }
 
 		private Hashtable m_tables = new Hashtable();
+		private DataSet m_dataSet = new DataSet();
 
 		private Hashtable m_tableTempaltes = new Hashtable();
 		private Hashtable m_rels = new Hashtable();
