@@ -12,6 +12,9 @@ namespace Belronor.WiFiOwl.Utils
 				case "string" : return typeof(string);
 				case "double" : return typeof(double);
 				case "int" : return typeof(int);
+				case "tinyint" : return typeof(byte);
+				case "smallint" : return typeof(short);
+				case "bigint" : return typeof(long);
 				case "boolean" : return typeof(bool);
 				case "datetime" : return typeof(DateTime);
 			}
