@@ -770,7 +770,8 @@ namespace Belronor.WiFiOwl.UI.Reports
 							Request.Params["mode"].ToString(),
 							mailTo );
 
-						BTasks.setActionStatus(m_action, ActionStatus.Ok, DateTime.Now);
+						if(m_action != null)
+							BTasks.setActionStatus(m_action, ActionStatus.Ok, DateTime.Now);
 					}
 					if (action == "DELETE") 
 					{
