@@ -72,5 +72,14 @@ function ExpandEx() { var id = '<%= pnlSelected.ClientID %>'; ShowPanel(document
 function SetCheckBox(m) {
  var c = document.getElementById('<%= pnlItems.ClientID %>').getElementsByTagName('input');
  for (var i = 0; i < c.length; i++) if (c[i].type == 'checkbox' && !c[i].disabled) c[i].checked = m == 'all' ? true : m == 'none' ? false : !c[i].checked;
+ CheckButtonOnOff();
+}
+// As ButtonOnOff("Run"): a ticked item of the pick-up list, or else a chosen object in the last list.
+function CheckButtonOnOff() {
+ var p = document.getElementById('<%= pnlItems.ClientID %>'), c = p ? p.getElementsByTagName('input') : [], on = false;
+ for (var i = 0; i < c.length; i++) if (c[i].checked) on = true;
+ if (!c.length) { var t = document.getElementById('<%= tblRepObj.ClientID %>'), r = t && t.rows[t.rows.length - 1], s = r && r.getElementsByTagName('select')[0]; on = !!s && s.options.length > 0 && s.value != '-1'; }
+ var b = ['btnRun', 'btnChoose', '_applyParam'];
+ for (var i = 0; i < b.length; i++) { var e = document.getElementById(b[i]); if (e) e.disabled = !on; }
 }
 </script>

@@ -32,10 +32,10 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Parameters
 			// later entry is parsed as a Guid only.
 			bool isGuid = false;
 			// Scope code format: owners before '@', items after, each list comma-separated.
-			// Example: "12,15@40,41" gives owners [12,15] and items [40,41].
+			// Example: "12,15@40,41" gives owners [12,15] and items [40,41]; "@40" has no owners.
 			string[] parts = code.Split('@');
 
-			foreach (string owner in parts[0].Split(','))
+			foreach (string owner in Str.isEmpty(parts[0]) ? new string[0] : parts[0].Split(','))
 			{
 				m_owners.Add(_item2id(owner, ref isGuid, ctx, true));
 			}
