@@ -90,7 +90,7 @@ namespace Belronor.WiFiOwl.UI.SchTasks {
         private void _fillSchTaskAction(ScheduledTask stask, bool isAddAction) {
             try {
                 stask.BaseUrl = 
-                    Server.MachineName + ":" + 
+                    Request.Url.Host + ":" + 
                     Convert.ToString(Request.Url.Port) + 
                     Request.ApplicationPath;
                 switch (stask.Category) {

@@ -1272,9 +1272,9 @@ namespace Belronor.WiFiOwl.UI.Setup
 			tCntl.saveTrigger(newTrig);
 			newTrig.update();
 
-			// The address looks like "host:80/app": the machine name, the request port and the
+			// The address looks like "host:80/app": the request's host and port and the
 			// application path.
-			taskToSave.BaseUrl = String.Concat( Server.MachineName, ":", 
+			taskToSave.BaseUrl = String.Concat( Request.Url.Host, ":", 
 				Convert.ToString( Request.Url.Port ), Request.ApplicationPath );
 			Instance si = Cfg.getInstance(this, ddlUscSiteGIUD);
 			taskToSave.Site = si;
