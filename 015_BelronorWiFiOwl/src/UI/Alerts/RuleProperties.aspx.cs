@@ -234,7 +234,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
                         hActivateErrMsg.Value = "Unable to switch ON the rule, because this rule hasn’t been stored yet.";
                         
                         // Control picks the starting tab, with "0" when it is missing or empty.
-                        // The value is passed through as it is, without any check.
+                        // It is kept for the refresh and opens that tab.
                         string sControlIndexInMultiPage = null;
                         if (Request.Params["Control"] == null || Request.Params["Control"] == string.Empty)
                         {
@@ -245,6 +245,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
                             sControlIndexInMultiPage = Request.Params["Control"];
                         }
                         hTabSelect.Value = sControlIndexInMultiPage;
+                        TabStrip1.SelectedIndex = Convert.ToInt32(sControlIndexInMultiPage);
                     }
                 }
                 else
@@ -353,6 +354,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
                         }
 
                         hTabSelect.Value = sControlIndexInMultiPage;
+                        TabStrip1.SelectedIndex = Convert.ToInt32(sControlIndexInMultiPage);
                         // Predefined rules cannot be renamed, moved to another category,
                         // described, given another severity or deleted. Activity and evaluation
                         // period stay editable.
