@@ -59,18 +59,18 @@ namespace RepEngine.Tests
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory + "/report_templates/");
         }
 
-        static PageReportContext Open(PageCtx ctx, string rtId, string query)
+        internal static PageReportContext Open(IContext ctx, string rtId, string query, ICfgContext cfgCtx = null)
         {
             IReportTemplate rt = RTIndex.openReportTemplate(ctx.Model, rtId);
             PageReportContext rep = new PageReportContext(ctx, RTIndex.openRTCategory(ctx.Model, "Standard"), rt);
             rep.SummaryShowMode = ReportContext.SummaryMode.Never;
             rep.ParametersValues.InitialTime = DateTime.UtcNow;
-            // As the page does, with no context: scope ids are then taken without a database check.
-            rep.ParametersValues.fillIn(System.Web.HttpUtility.ParseQueryString(query), null);
+            // As the page does; with no context, scope ids are taken without a database check.
+            rep.ParametersValues.fillIn(System.Web.HttpUtility.ParseQueryString(query), cfgCtx);
             return rep;
         }
 
-        static string Html(ReportContext rep)
+        internal static string Html(ReportContext rep)
         {
             StringWriter sw = new StringWriter();
             rep.render(new HtmlTextWriter(sw));
@@ -151,6 +151,51 @@ namespace RepEngine.Tests
             }
             Assert.NotEmpty(RTIndex.createRTCategory("Standard").ReportTemplates);
             Assert.Equal("Site availability", RTIndex.openReportTemplate(PageCtx.model, "Standard/SitesAPActivity").Title);
+        }
+    }
+
+    /// <summary>The page's context on a database that the product's installer made on the stand-in.</summary>
+    class DbPageCtx : IContext
+    {
+        readonly DbSchema.Tests.Ctx ctx;
+        public DbPageCtx(DbSchema.Tests.Ctx ctx) { this.ctx = ctx; }
+        public ModelProduct Model { get { return ctx.Model; } }
+        public DbModel DbModel { get { return ctx.DbModel; } }
+        public IModelMethods ModelMethods { get { return ctx.ModelMethods; } }
+        public Configuration Cfg { get; } = new Configuration();
+        public BackgroundTasks BTasks { get { return null; } }
+        public Database Db { get; } = new Database();
+        public LogAction Action { get { return null; } }
+        public bool isOnlyMonitoredDevices() { return false; }
+        public void setOnlyMonitoredDevices(bool val) { }
+        public int Quote() { return 1; }
+    }
+
+    public class RepEngineDbTests : IClassFixture<DbSchema.Tests.Installed>, IDisposable
+    {
+        readonly DbPageCtx ctx;
+        public RepEngineDbTests(DbSchema.Tests.Installed s) { ctx = new DbPageCtx(s.Ctx); }
+        public void Dispose() { ctx.Db.Dispose(); ctx.Cfg.Dispose(); }
+
+        Instance Add(Instance owner, string member, string cls, params string[] values)
+        {
+            Attributes attrs = new Attributes(ctx.Model.ModelClasses[cls]);
+            for (int i = 0; i < values.Length; i += 2)
+                attrs.setValue(values[i], values[i + 1]);
+            if (owner == null)
+                return ctx.Cfg.addRootInstance(ctx, attrs);
+            return ctx.Cfg.addMemberInstance(ctx, owner, owner.Class.AllMembers[member], ctx.Model.ModelClasses[cls], attrs);
+        }
+
+        // The agent's Status is a tinyint member: its column takes the member's type.
+        [Fact]
+        public void AgentsReportShowsTheTinyintStatusOfEachSitesAgent()
+        {
+            Instance ou = Add(Add(null, null, "Organization", "Name", "Org"), "OrganizationalUnits", "OrganizationalUnit", "Name", "East");
+            Add(Add(ou, "Sites", "Site", "Name", "Depot"), "WifiAgent", "Agent", "Status", "3", "HostName", "agent-host");
+
+            string html = RepEngineTests.Html(RepEngineTests.Open(ctx, "OUAgents", "_s=" + ou.Id, ctx));
+            Assert.Matches(">Depot</td>.*>agent-host</td>.*>Offline</td>", html.Replace("\n", "").Replace("\r", ""));
         }
     }
 }
