@@ -99,6 +99,10 @@ namespace Belronor.WiFiOwl.UI
 
 		protected void Application_PreRequestHandlerExecute(Object sender, EventArgs e)
 		{
+			// WebResource.axd (the WebForms scripts) has no session
+			if (Context.Handler is System.Web.Handlers.AssemblyResourceLoader)
+				return;
+
 			// Disable caching for all pages
 			Response.Cache.SetCacheability(System.Web.HttpCacheability.NoCache);
 
