@@ -3,5 +3,6 @@
 <html><body>
 <form id="Form1" method="post" runat="server">
 <span id="spanResult" runat="server"></span>
+<asp:LinkButton id="aLogoffPage" runat="server" Visible="false" /><% ClientScript.GetPostBackEventReference(aLogoffPage, ""); %>
 </form>
 </body></html>

@@ -3,7 +3,7 @@
 <table><tr>
 <td><a id="lnkHome" runat="server" target="_blank">Wifi-Owl</a> <span id="ProductVersion" runat="server"></span> <span id="TimeLeft" runat="server"></span></td>
 <td><asp:Label id="lblLogin" runat="server" /> <asp:Label id="lblRole" runat="server" /></td>
-<td id="LinkLogOff" runat="server"><input type="button" id="hClickMe" runat="server" value="Log off" /></td>
+<td id="LinkLogOff" runat="server"><input type="button" id="hClickMe" runat="server" value="Log off" CausesValidation="false" /></td>
 <td><asp:LinkButton id="lnkTechsupport" runat="server" CausesValidation="false">Send this page to tech support</asp:LinkButton> <a id="lnkHelp" runat="server" href="ContextHelp.aspx" target="_blank">Help</a></td>
 </tr><tr>
 <td id="tdAdm" runat="server" colspan="4">

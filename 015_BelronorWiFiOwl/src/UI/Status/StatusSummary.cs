@@ -20,6 +20,7 @@ namespace Belronor.WiFiOwl.UI.Status
 	public class StatusSummary : RegularPage
 	{
 		protected System.Web.UI.HtmlControls.HtmlGenericControl spanResult;
+		protected System.Web.UI.WebControls.LinkButton aLogoffPage;
 	
 		/// <summary>
 		/// Any failure, including a missing or unknown "item", is logged as critical and rethrown,
@@ -437,6 +438,7 @@ namespace Belronor.WiFiOwl.UI.Status
 		private void InitializeComponent()
 		{    
 			this.Load += new System.EventHandler(this.Page_Load);
+			this.aLogoffPage.Click += new System.EventHandler(this.aLogoffPage_Click);
 
 		}
 		#endregion
