@@ -586,11 +586,14 @@ namespace SqlServerStandIn
 			}
 		}
 
-		/// <summary>A string compared with a datetime/uniqueidentifier value is first brought to the stored form.</summary>
+		/// <summary>A string compared with a datetime/uniqueidentifier value is first brought to the stored form; a char(n)
+		/// value is compared without its padding, as SQL Server ignores trailing spaces.</summary>
 		static string Cmp(X x, string other, SType ot)
 		{
 			if (ot != null && x.Type.Kind == T.Str && (ot.Kind == T.DateTime || ot.Kind == T.Guid) && x.Sql.StartsWith("'"))
 				return "tsql_conv(" + x.Sql + ", " + Lit(ot.Name) + ")";
+			if (x.Type.Kind == T.Str && x.Type.Fixed)
+				return "(rtrim(" + x.Sql + ") COLLATE NOCASE)";
 			return x.Sql;
 		}
 

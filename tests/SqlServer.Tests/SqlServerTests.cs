@@ -278,5 +278,13 @@ namespace SqlServer.Tests
             }
             SqlConnection.ClearAllPools();
         }
+
+        [Fact]
+        public void EqualsIgnoresThePaddingOfACharVariable()
+        {
+            // Uninstall.aspx.cs (015) finds the database to drop by a char(80) variable
+            using (Database db = new Database())
+                Assert.Equal(s.Name, db.executeString("DECLARE @DatabaseName char(80) SET @DatabaseName = @0 SELECT name FROM master.dbo.sysdatabases WHERE name = @DatabaseName", s.Name));
+        }
     }
 }
