@@ -43,6 +43,8 @@ http {
             fastcgi_param SCRIPT_FILENAME @SITE@/$1;
             fastcgi_param PATH_INFO "";
             fastcgi_pass 127.0.0.1:@FPORT@;
+            fastcgi_buffering off;
+            fastcgi_read_timeout 600s;
         }
         location /wifiowl/ {
             alias @SITE@/;
