@@ -27,7 +27,14 @@ namespace Belronor.WiFiOwl.InstallTools
         /// </summary>
         public static void grantAccessRightsOnFile(string path, string user)
         {
-            path = path.Replace('\\', '/');
+            path = path.Replace('\\', '/').TrimEnd('/');
+            // as on Windows, the name matches whatever its case, and what isn't there has nothing to grant
+            string dir = Path.GetDirectoryName(path);
+            string[] found = Directory.Exists(dir) ? Array.FindAll(Directory.GetFileSystemEntries(dir),
+                e => String.Equals(Path.GetFileName(e), Path.GetFileName(path), StringComparison.OrdinalIgnoreCase)) : new string[0];
+            if (found.Length == 0)
+                return;
+            path = Array.IndexOf(found, path) >= 0 ? path : found[0];
             string args = String.Format("-R -m u:{0}:rwX{1} \"{2}\"", user,
                 Directory.Exists(path) ? ",d:u:" + user + ":rwX" : "", path);
             Process p = Process.Start(new ProcessStartInfo("setfacl", args) { UseShellExecute = false, RedirectStandardError = true });
