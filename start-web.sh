@@ -1,15 +1,20 @@
 #!/bin/bash
 # Lays out the web application in site/ (pages, Global.asax, web.config, Urls.xml, bin/ with every
 # assembly and data file) and starts it: the SQL Server stand-in, fastcgi-mono-server4 with the
-# application at /wifiowl, and nginx on 127.0.0.1:$WEB_PORT in front, serving static files itself.
-# Usage: ./start-web.sh [start|stop]   Settings: WEB_PORT (8080), FASTCGI_PORT (9001).
+# application at /wifiowl, nginx on 127.0.0.1:$WEB_PORT in front, serving static files itself, and
+# ControllerService from the site's bin with mono-service.
+# Usage: ./start-web.sh [start|stop]   Settings: WEB_PORT (8080), FASTCGI_PORT (9001), WEB_SITE (site/; absolute).
 cd "$(dirname "$0")"
 root=$PWD
-site=$root/site
+site=${WEB_SITE:-$root/site}
 port=${WEB_PORT:-8080}
 fport=${FASTCGI_PORT:-9001}
 
 stop() {
+    if [ -f "$site/logs/ControllerService.lock" ]; then
+        pid=$(cat "$site/logs/ControllerService.lock"); kill "$pid" 2>/dev/null
+        for i in $(seq 1 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.2; done
+    fi
     [ -f "$site/nginx.pid" ] && nginx -c "$site/nginx.conf" -s stop 2>/dev/null
     [ -f "$site/fastcgi.pid" ] && kill "$(cat "$site/fastcgi.pid")" 2>/dev/null
     rm -f "$site/fastcgi.pid"
@@ -24,7 +29,10 @@ mkdir -p "$site/bin" "$site/logs" "$site/reports" "$site/agent"
 for f in 015_BelronorWiFiOwl/web/*; do
     case "$(basename "$f")" in web.config|Urls.xml) cp -n "$f" "$site/";; *) cp -r "$f" "$site/";; esac
 done
-cp -r out/. "$site/bin/"
+# so is the service's configuration
+for f in out/*; do
+    case "$(basename "$f")" in ControllerService.exe.config) cp -n "$f" "$site/bin/";; *) cp -r "$f" "$site/bin/";; esac
+done
 sed -e "s|@SITE@|$site|g" -e "s|@PORT@|$port|g" -e "s|@FPORT@|$fport|g" > "$site/nginx.conf" <<'CONF'
 worker_processes 1;
 pid @SITE@/nginx.pid;
@@ -59,6 +67,7 @@ MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/wifiowl:"$site/" /socke
     > "$site/logs/fastcgi.log" 2>&1 &
 echo $! > "$site/fastcgi.pid"
 nginx -c "$site/nginx.conf"
+(cd "$site/bin" && MONO_IOMAP=all mono-service -l:"$site/logs/ControllerService.lock" ControllerService.exe)
 for i in $(seq 1 100); do
     (exec 3<>"/dev/tcp/127.0.0.1/$fport") 2>/dev/null && break
     sleep 0.2
