@@ -5,6 +5,8 @@ set -o pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build WiFiOwl.sln -nologo -v q -clp:ErrorsOnly || { echo "0 passed, 1 failed"; exit 1; }
+# Windows sign-in to SQL Server (integrated security=sspi) goes through gss-ntlmssp: the account in NTLM_USER_FILE, else this one
+[ -n "$NTLM_USER_FILE" ] || { export NTLM_USER_FILE=$PWD/ntlm_user; echo "$(hostname -s):$(whoami):standin" > "$NTLM_USER_FILE"; }
 # the SQL Server stand-in that the database tests run against
 stubs/SqlServer/sqlserver.sh start >/dev/null || { echo "0 passed, 1 failed"; exit 1; }
 trap 'stubs/SqlServer/sqlserver.sh stop' EXIT

@@ -52,6 +52,8 @@ http {
 }
 CONF
 stop >/dev/null 2>&1 || true
+# Windows sign-in to SQL Server (integrated security=sspi) goes through gss-ntlmssp: the account in NTLM_USER_FILE, else this one
+[ -n "$NTLM_USER_FILE" ] || { export NTLM_USER_FILE=$PWD/ntlm_user; echo "$(hostname -s):$(whoami):standin" > "$NTLM_USER_FILE"; }
 stubs/SqlServer/sqlserver.sh start >/dev/null
 MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/wifiowl:"$site/" /socket=tcp:127.0.0.1:$fport \
     > "$site/logs/fastcgi.log" 2>&1 &

@@ -2,7 +2,7 @@
 // had here. It listens on 127.0.0.1 for TDS 7.4 (Tds.cs), runs the T-SQL the product sends (Parse.cs, Engine.cs)
 // and keeps each database in a SQLite file (Translate.cs, Functions.cs, Types.cs) under the data folder.
 // Settings: --port N (or SQLSERVER_STANDIN_PORT, default 1433), --data DIR (or SQLSERVER_STANDIN_DATA,
-// default /var/tmp/sqlserver-standin). Any SQL login is accepted; Windows (SSPI) logins are refused.
+// default /var/tmp/sqlserver-standin). Any SQL login is accepted, and so is any Windows (SSPI, NTLM) login.
 using System;
 using System.IO;
 using System.Net;

@@ -1,5 +1,5 @@
 // Stands in for Microsoft SQL Server (see Program.cs): the TDS 7.4 protocol as System.Data.SqlClient speaks it:
-// PRELOGIN (no encryption), LOGIN7 with a SQL login, SQL batches, RPC requests (sp_executesql, sp_prepexec,
+// PRELOGIN (no encryption), LOGIN7 with a SQL login or a Windows login (SSPI: SPNEGO around NTLM), SQL batches, RPC requests (sp_executesql, sp_prepexec,
 // sp_execute, stored procedures), attention; answers with COLMETADATA/ROW, DONE counts, RETURNSTATUS,
 // RETURNVALUE, ERROR and INFO tokens.
 using System;
@@ -15,7 +15,7 @@ namespace SqlServerStandIn
 	class Tds : IOut
 	{
 		readonly TcpClient client; readonly Stream ns; readonly Session S = new Session();
-		int pktSize = 4096; byte pid;
+		int pktSize = 4096; byte pid; string sspiDb;
 		readonly MemoryStream buf = new MemoryStream(); readonly BinaryWriter w;
 		static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 		static readonly DateTime Base = new DateTime(1900, 1, 1);
@@ -43,6 +43,7 @@ namespace SqlServerStandIn
 						{
 							case 0x12: PreLogin(); break;
 							case 0x10: if (!Login(data)) { Flush(); return; } break;
+							case 0x11: if (!Sspi(data)) { Flush(); return; } break;
 							case 0x01: Batch(data); break;
 							case 0x03: Rpc(data); break;
 							case 0x06: DoneTok(0xFD, 0x20, 0, 0); break;
@@ -127,7 +128,59 @@ namespace SqlServerStandIn
 			S.App = LoginStr(d, 48);
 			string db = LoginStr(d, 68);
 			if (db == "") db = "master";
-			if ((d[25] & 0x80) != 0) { Error(new SqlError(18452, "Login failed. The login is from an untrusted domain and cannot be used with Windows authentication. (The SQL Server stand-in takes SQL logins only.)") { Class = 14 }); DoneTok(0xFD, 0x02, 0, 0); return false; }
+			if ((d[25] & 0x80) != 0) { sspiDb = db; Challenge(d); return true; }
+			return Ack(db);
+		}
+
+		static readonly byte[] NtlmOid = { 0x2B, 0x06, 0x01, 0x04, 0x01, 0x82, 0x37, 0x02, 0x02, 0x0A };
+
+		/// <summary>Offset of the NTLM message of the given type (1 NEGOTIATE, 3 AUTHENTICATE) inside an SSPI token, or -1.</summary>
+		static int Ntlm(byte[] d, int type)
+		{
+			var sig = Encoding.ASCII.GetBytes("NTLMSSP\0");
+			for (int i = 0; i + 12 <= d.Length; i++)
+				if (d.AsSpan(i, 8).SequenceEqual(sig) && BitConverter.ToUInt32(d, i + 8) == type) return i;
+			return -1;
+		}
+
+		static byte[] Der(byte tag, params byte[][] parts)
+		{
+			var c = parts.SelectMany(p => p).ToArray();
+			var len = c.Length < 0x80 ? new[] { (byte)c.Length } : c.Length < 0x100 ? new byte[] { 0x81, (byte)c.Length } : new byte[] { 0x82, (byte)(c.Length >> 8), (byte)c.Length };
+			return new[] { tag }.Concat(len).Concat(c).ToArray();
+		}
+
+		/// <summary>Answers the Windows login's NTLM NEGOTIATE with an SSPI token: SPNEGO accept-incomplete, mech NTLM, around an NTLM CHALLENGE.</summary>
+		void Challenge(byte[] d)
+		{
+			int at = Ntlm(d, 1);
+			uint flags = (at < 0 ? 0x1u : BitConverter.ToUInt32(d, at + 12) & ~0x2u) | 0x00810000;   // + TARGET_TYPE_DOMAIN, TARGET_INFO
+			var name = Encoding.Unicode.GetBytes(Environment.MachineName.ToUpperInvariant());
+			var info = new MemoryStream();
+			foreach (ushort av in new ushort[] { 2, 1, 0 }) { info.Write(BitConverter.GetBytes(av)); info.Write(BitConverter.GetBytes((ushort)(av == 0 ? 0 : name.Length))); if (av != 0) info.Write(name); }
+			var ch = new MemoryStream();
+			ch.Write(Encoding.ASCII.GetBytes("NTLMSSP\0")); ch.Write(BitConverter.GetBytes(2));
+			ch.Write(BitConverter.GetBytes((ushort)name.Length)); ch.Write(BitConverter.GetBytes((ushort)name.Length)); ch.Write(BitConverter.GetBytes(56));
+			ch.Write(BitConverter.GetBytes(flags)); ch.Write(Guid.NewGuid().ToByteArray(), 0, 8); ch.Write(new byte[8]);   // server challenge, reserved
+			ch.Write(BitConverter.GetBytes((ushort)info.Length)); ch.Write(BitConverter.GetBytes((ushort)info.Length)); ch.Write(BitConverter.GetBytes(56 + name.Length));
+			ch.Write(new byte[] { 6, 1, 0xB1, 0x1D, 0, 0, 0, 0x0F }); ch.Write(name); ch.Write(info.ToArray());
+			var token = Der(0xA1, Der(0x30, Der(0xA0, Der(0x0A, new byte[] { 1 })), Der(0xA1, Der(0x06, NtlmOid)), Der(0xA2, Der(0x04, ch.ToArray()))));
+			w.Write((byte)0xED); w.Write((ushort)token.Length); w.Write(token);
+		}
+
+		/// <summary>The Windows login's SSPI message: signs the client in as DOMAIN\user from its NTLM AUTHENTICATE, as any SQL login is accepted.</summary>
+		bool Sspi(byte[] d)
+		{
+			int at = Ntlm(d, 3);
+			if (at < 0 || sspiDb == null) { Error(new SqlError(18452, "Login failed. The SSPI message holds no NTLM AUTHENTICATE.") { Class = 14 }); DoneTok(0xFD, 0x02, 0, 0); return false; }
+			var enc = (BitConverter.ToUInt32(d, at + 60) & 1) != 0 ? Encoding.Unicode : Encoding.Latin1;
+			Func<int, string> field = f => enc.GetString(d, at + BitConverter.ToInt32(d, at + f + 4), BitConverter.ToUInt16(d, at + f));
+			S.Login = field(28) + "\\" + field(36);
+			return Ack(sspiDb);
+		}
+
+		bool Ack(string db)
+		{
 			try { S.Use(db); }
 			catch (SqlError)
 			{

@@ -278,5 +278,19 @@ namespace SqlServer.Tests
             }
             SqlConnection.ClearAllPools();
         }
+
+        [Fact]
+        public void DatabaseSignsInWithTheWindowsAccount()
+        {
+            // integrated security, as the setup writes it: the stand-in signs in the account of NTLM_USER_FILE (run-tests.sh)
+            string config = File.ReadAllText("wiFiDbApi.config");
+            File.WriteAllText("wiFiDbApi.config", config.Replace("user id=sa;password=standin", "integrated security=sspi"));
+            try
+            {
+                using (Database db = new Database())
+                    Assert.Equal(Environment.UserDomainName + "\\" + Environment.UserName, db.executeString("SELECT SUSER_SNAME()"));
+            }
+            finally { File.WriteAllText("wiFiDbApi.config", config); }
+        }
     }
 }
