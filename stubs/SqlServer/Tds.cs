@@ -1,7 +1,7 @@
 // Stands in for Microsoft SQL Server (see Program.cs): the TDS 7.4 protocol as System.Data.SqlClient speaks it:
-// PRELOGIN (no encryption), LOGIN7 with a SQL login or a Windows login (SSPI: SPNEGO around NTLM), SQL batches, RPC requests (sp_executesql, sp_prepexec,
-// sp_execute, stored procedures), attention; answers with COLMETADATA/ROW, DONE counts, RETURNSTATUS,
-// RETURNVALUE, ERROR and INFO tokens.
+// PRELOGIN (no encryption), LOGIN7 with a SQL login or a Windows login (SSPI: NTLM in SPNEGO), SQL batches,
+// RPC requests (sp_executesql, sp_prepexec, sp_execute, stored procedures), attention; answers with COLMETADATA/ROW,
+// DONE counts, RETURNSTATUS, RETURNVALUE, ERROR and INFO tokens.
 using System;
 using System.Collections.Generic;
 using System.IO;
