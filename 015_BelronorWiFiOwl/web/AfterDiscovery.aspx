@@ -1,6 +1,6 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="Belronor.WiFiOwl.UI.AfterDiscovery" %>
 <!-- view of Belronor.WiFiOwl.UI.AfterDiscovery -->
-<html><body>
+<html><head><script type="text/javascript" src="help.js"></script></head><body>
 <form id="Form1" method="post" runat="server">
 <asp:Panel id="pnlException" runat="server" Visible="false"><asp:TextBox id="txtException" runat="server" TextMode="MultiLine" ReadOnly="true" /></asp:Panel>
 <input type="hidden" id="iNextUrl" runat="server" />

@@ -4,7 +4,7 @@
 <td><a id="lnkHome" runat="server" target="_blank">Wifi-Owl</a> <span id="ProductVersion" runat="server"></span> <span id="TimeLeft" runat="server"></span></td>
 <td><asp:Label id="lblLogin" runat="server" /> <asp:Label id="lblRole" runat="server" /></td>
 <td id="LinkLogOff" runat="server"><input type="button" id="hClickMe" runat="server" value="Log off" CausesValidation="false" /></td>
-<td><asp:LinkButton id="lnkTechsupport" runat="server" CausesValidation="false">Send this page to tech support</asp:LinkButton> <a id="lnkHelp" runat="server" href="ContextHelp.aspx" target="_blank">Help</a></td>
+<td><asp:LinkButton id="lnkTechsupport" runat="server" CausesValidation="false">Send this page to tech support</asp:LinkButton> <a id="lnkHelp" runat="server" href="javascript:showHelpWindow()">Help</a></td>
 </tr><tr>
 <td id="tdAdm" runat="server" colspan="4">
 <a href="wiFiDefault.aspx">Status</a> | <a href="CfgExplorer.aspx">Configuration</a> | <a href="MonitoringRuleCat.aspx">Monitoring rules</a> |
@@ -14,4 +14,5 @@
 <iframe id="iframeMainMenu" runat="server" src="about:blank" frameborder="0" style="display:none"></iframe>
 <select id="hVictorSelectControls" runat="server" style="display:none"></select>
 </td></tr></table>
-<script type="text/javascript">function mopenEx(id) { }</script>
+<script type="text/javascript" src="help.js"></script>
+<script type="text/javascript">function mopenEx(id) { }<% if (!string.IsNullOrEmpty(PageID)) { %> var pageID = '<%= HttpUtility.JavaScriptStringEncode(PageID) %>';<% } %></script>
