@@ -1,18 +1,26 @@
 using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
 using Xunit;
 
 namespace Web.Tests
 {
     public class WebHostTests
     {
-        static void StartWeb(string command)
+        static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
+
+        static void StartWeb(string command, string site = null)
         {
-            string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
             ProcessStartInfo psi = new ProcessStartInfo("bash", Path.Combine(root, "start-web.sh") + " " + command);
             psi.UseShellExecute = false;
+            if (site != null)
+                psi.EnvironmentVariables["WEB_SITE"] = site;
             psi.EnvironmentVariables["WEB_PORT"] = "18080";
             psi.EnvironmentVariables["FASTCGI_PORT"] = "19001";
             psi.EnvironmentVariables["SQLSERVER_STANDIN_PORT"] = "14332";
@@ -43,6 +51,86 @@ namespace Web.Tests
             finally
             {
                 StartWeb("stop");
+            }
+        }
+
+        static readonly Regex nextStage = new Regex("Wizard\\.(stage|stageData)\\.value = ['\"]([^'\"]*)['\"]");
+
+        // Reads the page as the browser shows it: up to the script that asks for the next stage.
+        static string Send(string url, Dictionary<string, string> form)
+        {
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.Timeout = req.ReadWriteTimeout = 300000;
+            if (form != null)
+            {
+                StringBuilder body = new StringBuilder();
+                foreach (KeyValuePair<string, string> f in form)
+                    body.Append(body.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(f.Key)).Append('=').Append(HttpUtility.UrlEncode(f.Value));
+                req.Method = "POST";
+                req.ContentType = "application/x-www-form-urlencoded";
+                using (StreamWriter w = new StreamWriter(req.GetRequestStream()))
+                    w.Write(body);
+            }
+            StringBuilder page = new StringBuilder();
+            using (WebResponse resp = req.GetResponse())
+            using (StreamReader r = new StreamReader(resp.GetResponseStream()))
+            {
+                char[] buf = new char[4096];
+                for (int n; !Regex.IsMatch(page.ToString(), "Wizard\\.stage\\.value =") && (n = r.Read(buf, 0, buf.Length)) > 0; )
+                    page.Append(buf, 0, n);
+                req.Abort();
+            }
+            return page.ToString();
+        }
+
+        // The setup wizard, as the browser drives it: each post runs one stage and its page asks
+        // for the next (connectToDb, then initDb after web.config is written and the application
+        // restarts, then the agent stages); a new database and the organization are made.
+        [Fact]
+        public void WizardInstallsTheDatabaseAndTheOrganization()
+        {
+            string site = Path.Combine(Path.GetTempPath(), "wizard_" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string db = Path.GetFileName(site);
+            StartWeb("start", site);
+            try
+            {
+                File.Copy(Path.Combine(root, "tests", "Web.Tests", "LicensedSite", "Global.asax"), Path.Combine(site, "Global.asax"), true);
+                string url = "http://127.0.0.1:18080/wifiowl/SetupWizard.aspx";
+                Dictionary<string, string> form = new Dictionary<string, string>();
+                string page = Send(url, null);
+                form["txtServer"] = "127.0.0.1,14332";
+                form["txtBase"] = db;
+                form["txtOrganization"] = "Wizard Test Org";
+                form["db"] = "dbNew";
+                form["ddlSecurityLevel"] = "high";
+                form["stage"] = "connectToDb";
+                for (int i = 0; i < 8; i++)
+                {
+                    foreach (Match m in Regex.Matches(page, "<input [^>]*type=\"hidden\"[^>]*>"))
+                    {
+                        string name = Regex.Match(m.Value, "name=\"([^\"]*)\"").Groups[1].Value;
+                        if (name != "stage" && name != "" && !name.StartsWith("txt"))
+                            form[name] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+                    }
+                    page = Send(url, form);
+                    MatchCollection next = nextStage.Matches(page);
+                    if (next.Count == 0)
+                        break;
+                    foreach (Match m in next)
+                        form[m.Groups[1].Value] = m.Groups[2].Value;
+                    // the wizard's page resubmits after 10 seconds; the application restarts meanwhile
+                    System.Threading.Thread.Sleep(10000);
+                }
+                using (SqlConnection c = new SqlConnection("server=127.0.0.1,14332;database=" + db + ";user id=sa;password=standin;pooling=false"))
+                {
+                    c.Open();
+                    Assert.Equal("Wizard Test Org", new SqlCommand("SELECT Name FROM Organization", c).ExecuteScalar());
+                }
+            }
+            finally
+            {
+                StartWeb("stop", site);
+                Directory.Delete(site, true);
             }
         }
     }
