@@ -99,6 +99,9 @@ namespace Belronor.WiFiOwl.UI
 
 		protected void Application_PreRequestHandlerExecute(Object sender, EventArgs e)
 		{
+			// handlers without session state (WebResource.axd, the pages' scripts) are no pages
+			if (Context.Session == null)
+				return;
 			// Disable caching for all pages
 			Response.Cache.SetCacheability(System.Web.HttpCacheability.NoCache);
 
