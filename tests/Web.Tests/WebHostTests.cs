@@ -60,7 +60,7 @@ namespace Web.Tests
         static string Send(string url, Dictionary<string, string> form)
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-            req.Timeout = req.ReadWriteTimeout = 300000;
+            req.Timeout = req.ReadWriteTimeout = 120000;
             if (form != null)
             {
                 StringBuilder body = new StringBuilder();
@@ -112,7 +112,16 @@ namespace Web.Tests
                         if (name != "stage" && name != "" && !name.StartsWith("txt"))
                             form[name] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
                     }
-                    page = Send(url, form);
+                    // A reply cut off by the restart after web.config is written (empty, or never
+                    // ended: the setup issue's open item 5) is posted again, as a user reloads.
+                    for (int tries = 1; ; tries++)
+                    {
+                        try { page = Send(url, form); }
+                        catch (WebException) when (tries < 3) { page = ""; }
+                        if (page != "" || tries == 3)
+                            break;
+                        System.Threading.Thread.Sleep(10000);
+                    }
                     MatchCollection next = nextStage.Matches(page);
                     if (next.Count == 0)
                         break;
