@@ -15,4 +15,4 @@
 <select id="hVictorSelectControls" runat="server" style="display:none"></select>
 </td></tr></table>
 <script type="text/javascript" src="help.js"></script>
-<script type="text/javascript">function mopenEx(id) { }<% if (!string.IsNullOrEmpty(PageID)) { %> var pageID = '<%= HttpUtility.JavaScriptStringEncode(PageID) %>';<% } %></script>
+<script type="text/javascript">function mopenEx(id) { }</script>

@@ -1,5 +1,5 @@
-// Opens the context help (ContextHelp.aspx) for the help id in the global pageID: set by a link or
-// rendered by pageIdentify, in this window or else in the top window or one of its frames. No id: P_1.
+// Opens the context help (ContextHelp.aspx) for the help id in the global pageID, rendered by
+// pageIdentify, in this window or else in the top window or one of its frames. No id: P_1.
 function findPageID(w) {
 	try { if (w.pageID) return w.pageID; } catch (e) { return ""; }
 	for (var i = 0; i < w.frames.length; i++) {
