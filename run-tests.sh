@@ -19,14 +19,14 @@ for dll in "${dlls[@]}"; do
     mono "$runner" "$dll" -parallel none -noshadow -verbose "$@" >"$out" 2>&1 &
     pid=$!
     # Mono may hang unloading the test domain after the last test (a timer thread aborted mid-sort, then
-    # xunit's Environment.Exit); the runner is stopped 60 s after "Finished:", or after 1500 s in all
+    # xunit's Environment.Exit); the runner is stopped 60 s after "Finished:", or after 1500 s
     for ((t = 0, left = 60; t < 1500 && left > 0; t++)); do
         kill -0 $pid 2>/dev/null || break
         grep -q '^  Finished: ' "$out" && ((left--))
         sleep 1
     done
     kill -9 $pid 2>/dev/null; wait $pid; r=$?
-    cat "$out" | tee -a "$log"
+    tee -a "$log" < "$out"
     if grep -qE '  Total: ' "$out"; then
         [ $r -eq 0 ] || rc=$r
     else
