@@ -187,12 +187,14 @@ namespace RepEngine.Tests
             return ctx.Cfg.addMemberInstance(ctx, owner, owner.Class.AllMembers[member], ctx.Model.ModelClasses[cls], attrs);
         }
 
-        // The agent's Status is a tinyint member: its column takes the member's type.
+        // The agent's Status is a tinyint member: its column takes the member's type. A unit's
+        // report lists the sites of the units inside it too.
         [Fact]
         public void AgentsReportShowsTheTinyintStatusOfEachSitesAgent()
         {
             Instance ou = Add(Add(null, null, "Organization", "Name", "Org"), "OrganizationalUnits", "OrganizationalUnit", "Name", "East");
-            Add(Add(ou, "Sites", "Site", "Name", "Depot"), "WifiAgent", "Agent", "Status", "3", "HostName", "agent-host");
+            Instance inner = Add(ou, "OrganizationalUnits", "OrganizationalUnit", "Name", "Depots");
+            Add(Add(inner, "Sites", "Site", "Name", "Depot"), "WifiAgent", "Agent", "Status", "3", "HostName", "agent-host");
 
             string html = RepEngineTests.Html(RepEngineTests.Open(ctx, "OUAgents", "_s=" + ou.Id, ctx));
             Assert.Matches(">Depot</td>.*>agent-host</td>.*>Offline</td>", html.Replace("\n", "").Replace("\r", ""));
