@@ -3,10 +3,14 @@
 // Only the members 003, 004 and 015 call. Installed services: the ControllerService, run by mono-service from the
 // application's bin (running while the pid in its lock file ../logs/ControllerService.lock is alive), and the SQL
 // Server stand-in as the default instance's service MSSQLSERVER (running while the pid in its pid file is alive).
+// The ControllerService is Running once it serves: its pid is alive and its remoting channel (the "tcp server"
+// channel of ControllerService.exe.config) takes connections; before that it is StartPending.
 // Any other name fails as Windows does for a service that isn't installed.
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using System.Threading;
+using System.Xml;
 
 namespace System.ServiceProcess
 {
@@ -73,7 +77,30 @@ namespace System.ServiceProcess
 			get
 			{
 				checkInstalled();
-				return pid != 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+				if (pid == 0)
+					return ServiceControllerStatus.Stopped;
+				return !isController || serves ? ServiceControllerStatus.Running : ServiceControllerStatus.StartPending;
+			}
+		}
+
+		// the service's remoting channel takes connections
+		bool serves
+		{
+			get
+			{
+				XmlDocument config = new XmlDocument();
+				config.Load(Path.Combine(binDir, "ControllerService.exe.config"));
+				XmlElement channel = (XmlElement)config.SelectSingleNode("//channel[@ref='tcp server']");
+				try
+				{
+					using (TcpClient client = new TcpClient())
+						client.Connect(channel.GetAttribute("bindTo"), Int32.Parse(channel.GetAttribute("port")));
+					return true;
+				}
+				catch (SocketException)
+				{
+					return false;
+				}
 			}
 		}
 
