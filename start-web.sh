@@ -52,6 +52,8 @@ http {
             fastcgi_param PATH_INFO "";
             fastcgi_pass 127.0.0.1:@FPORT@;
             fastcgi_buffering off;
+            # Mono names no charset: the application's pages are written in UTF-8 (its default encoding)
+            charset utf-8;
             fastcgi_read_timeout 600s;
         }
         location /wifiowl/ {

@@ -67,6 +67,22 @@
 <input type="hidden" id="hActualDataNonPie" runat="server" />
 <input type="hidden" id="hPersentageNonPie" runat="server" />
 <script type="text/javascript">
+// Keeps a choice's client id in the cookie ServerControlsState, "key|id" entries joined by '@', as SetCookie writes it.
+function SetControlState(key, id) {
+ var m = document.cookie.match(/(?:^|; )ServerControlsState=([^;]*)/), e = m && m[1] ? m[1].split('@') : [], found = false;
+ for (var i = 0; i < e.length; i++) if (e[i].split('|')[0] == key) { e[i] = key + '|' + id; found = true; }
+ if (!found) e.push(key + '|' + id);
+ document.cookie = 'ServerControlsState=' + e.join('@') + '; path=/';
+}
+function CheckedOf(a, b) { return document.getElementById(a).checked ? a : b; }
+function OnClickDetails() { SetControlState('DetailsLevel', CheckedOf('<%= RadioButtonAll.ClientID %>', '<%= RadioButtonOnlyTotals.ClientID %>')); }
+function OnClickPieType() { SetControlState('PieType', CheckedOf('<%= Radiobutton2D.ClientID %>', '<%= Radiobutton3D.ClientID %>')); }
+// The two ticks are kept apart for the pie chart and for the other charts.
+function DoWithActData() {
+ var pie = document.getElementById('<%= ClientID + ClientIDSeparator %>RadiobuttonPie'), isPie = pie && pie.checked;
+ document.getElementById(isPie ? '<%= hActualDataPie.ClientID %>' : '<%= hActualDataNonPie.ClientID %>').value = document.getElementById('<%= CheckBoxActualData.ClientID %>').checked;
+ document.getElementById(isPie ? '<%= hPersentagePie.ClientID %>' : '<%= hPersentageNonPie.ClientID %>').value = document.getElementById('<%= CheckBoxPersentage.ClientID %>').checked;
+}
 function ShowPanel(show, id) { var p = document.getElementById(id); if (p) p.style.display = show ? '' : 'none'; }
 function ExpandEx() { var id = '<%= pnlSelected.ClientID %>'; ShowPanel(document.getElementById(id).style.display == 'none', id); }
 function SetCheckBox(m) {

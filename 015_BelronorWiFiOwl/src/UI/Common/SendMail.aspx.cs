@@ -1148,6 +1148,7 @@ namespace Belronor.WiFiOwl.UI.Common
                     message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/sendpassword",
                         cfgAtts.getValue("SmtpServerPassword"));
                 }
+                message.Fields.Add("http://schemas.microsoft.com/cdo/configuration/smtpserverport", cfgAtts.getValue("SmtpServerPort"));
                 message.To = to;
                 message.From = from;
                 message.BodyFormat = System.Web.Mail.MailFormat.Text;

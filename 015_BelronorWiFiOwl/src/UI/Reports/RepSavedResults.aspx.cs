@@ -483,7 +483,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 				fpath = fpath.Trim();
 				if(fpath[fpath.Length - 1] == '\\' || fpath[fpath.Length - 1] == '/')
 					fpath = fpath.Remove(fpath.Length - 1, 1);
-				string url = "http://" + Server.MachineName + "/" + HttpRuntime.AppDomainAppVirtualPath + "/";
+				string url = Request.Url.Scheme + "://" + Request.Url.Host + ":" + Request.Url.Port + "/" + HttpRuntime.AppDomainAppVirtualPath + "/";
 				url += ConfigurationSettings.AppSettings[ "report_virtual_dir" ];
 				url += catPath + "/";
 				url += reportIdToPath( id ) + "/";
