@@ -543,6 +543,19 @@ namespace Belronor.WiFiOwl.UI.Cfg
 					if (specialMember)// this members are added to 'tblMembers' simple gridbox in apropriate 'Add' functions
 						continue;
 
+					// A reference is no attribute: it shows the instance it refers to, by that instance's display name.
+					if (IsEdit && m.MemberType == Type.reference && !m.IsArray)
+					{
+						Instance referent = Cfg.getMemberInstance(Ctx, Instance, m);
+						TableRow refRow = new TableRow();
+						tblMembers.Rows.Add(refRow);
+						AddLabel(refRow, createCCIForMember(m, ""));
+						TableCell refCell = new TableCell();
+						refCell.Controls.Add(new Label { Text = HttpUtility.HtmlEncode(referent == null ? "" : Utils.Cfg.getDisplayAs(Ctx, referent)) });
+						refRow.Cells.Add(refCell);
+						continue;
+					}
+
 					// Only editable primitive members get an editor row; members of any other kind
 					// are skipped.
 					if (m.DefinitionType != MemberDefinitionType.MEMBER_DEF_PRIMITIVE || m.notEditable || !m.IsPrimitive)
