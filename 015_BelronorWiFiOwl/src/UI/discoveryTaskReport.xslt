@@ -47,10 +47,7 @@
                 <xsl:value-of select="@encrypted-count"/> encrypted value(s)
               </xsl:when>
               <xsl:otherwise>
-                <xsl:for-each select="item">
-                  <xsl:if test="position() &gt; 1">, </xsl:if>
-                  <xsl:value-of select="."/>
-                </xsl:for-each>
+                <xsl:apply-templates select="item" mode="list"/>
               </xsl:otherwise>
             </xsl:choose>
           </td>
@@ -119,14 +116,8 @@
                   <td><xsl:value-of select="@old-encrypted-count"/> encrypted value(s)</td>
                 </xsl:when>
                 <xsl:otherwise>
-                  <td><xsl:for-each select="element">
-                    <xsl:if test="position() &gt; 1">, </xsl:if>
-                    <xsl:value-of select="."/>
-                  </xsl:for-each></td>
-                  <td><xsl:for-each select="old-element">
-                    <xsl:if test="position() &gt; 1">, </xsl:if>
-                    <xsl:value-of select="."/>
-                  </xsl:for-each></td>
+                  <td><xsl:apply-templates select="element" mode="list"/></td>
+                  <td><xsl:apply-templates select="old-element" mode="list"/></td>
                 </xsl:otherwise>
               </xsl:choose>
             </tr>
@@ -134,6 +125,12 @@
         </table>
       </xsl:for-each>
     </xsl:for-each>
+  </xsl:template>
+
+  <!-- A list of values, joined by commas. -->
+  <xsl:template match="*" mode="list">
+    <xsl:if test="position() &gt; 1">, </xsl:if>
+    <xsl:value-of select="."/>
   </xsl:template>
 
   <!-- The merge failed: the agent's response is shown as the XML it was received in. -->
