@@ -35,7 +35,7 @@ from <asp:TextBox id="txtFromEmail" runat="server" /> via SMTP server <asp:TextB
 <input type="checkbox" id="chkSnmpComunity" runat="server" /> with these SNMP communities: <uc:VectorEditListBox id="vSnmpCommunity" runat="server" /><br />
 Web accounts: <uc:AccountsListControl id="acountCtrl" runat="server" /></p>
 <p><input type="checkbox" id="Checkbox1" runat="server" /> Rescan the network on a schedule: <uc:ScheduleCtrl id="scheduleCtrl" runat="server" /></p>
-<input type="button" id="btnSubmit" runat="server" value="Install" onclick="this.form.stage.value = 'connectToDb'; this.form.submit();" />
+<input type="button" id="btnSubmit" runat="server" value="Install" onclick="if (this.form.chkSmtpAuth.checked && this.form.txtConfirm.value != this.form.txtPassword.value) { alert('The password does not match its confirmation.'); return; } this.form.stage.value = 'connectToDb'; this.form.submit();" />
 </form>
 <script type="text/javascript">document.getElementById('Wizard').name = 'Wizard';</script>
 <%

@@ -2,12 +2,14 @@
 // which does not exist here. This keeps each task (creator, command line, data, triggers) in one
 // XML file "<name>.xml" in a store folder shared by the web application and wiFiTaskLauncher:
 // appSetting "scheduled_tasks_dir" (a relative path counts from the folder above bin), by default
-// "ScheduledTasks" beside bin. Nothing here fires the triggers.
+// "ScheduledTasks" beside bin. Nothing here fires the triggers: running the task's program (its
+// ApplicationName) takes the scheduler's place, and the task's run time is stamped when it opens the task.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 
 namespace Belronor.WiFiOwl.ScheduledTasks
@@ -41,6 +43,14 @@ namespace Belronor.WiFiOwl.ScheduledTasks
 					task = (Task)Task.s_xml.Deserialize(reader);
 				task.Name = name;
 				task.m_dir = m_dir;
+				// The scheduler stamps the most recent run time when it starts the task's program.
+				Assembly entry = Assembly.GetEntryAssembly();
+				if (entry != null && !string.IsNullOrEmpty(task.ApplicationName)
+					&& Path.GetFullPath(task.ApplicationName) == Path.GetFullPath(entry.Location))
+				{
+					task.LastRunTime = DateTime.Now;
+					task.save();
+				}
 				return task;
 			}
 		}
