@@ -59,6 +59,8 @@ http {
         location /wifiowl/ {
             alias @SITE@/;
             index wiFiDefault.aspx;
+            # saved report results are written in UTF-8 too (the rest is plain ASCII)
+            charset utf-8;
         }
     }
 }

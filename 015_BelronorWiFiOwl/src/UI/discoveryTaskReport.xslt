@@ -33,7 +33,7 @@
     </table>
   </xsl:template>
 
-  <!-- Encrypted parameters keep only the count of their values. -->
+  <!-- Encrypted parameters keep only the count of their values; a running task's interim report keeps the values. -->
   <xsl:template match="parameters">
     <h4>Parameters</h4>
     <table border="1" cellspacing="0" cellpadding="3">
@@ -44,7 +44,8 @@
           <td>
             <xsl:choose>
               <xsl:when test="@encrypted = 'true'">
-                <xsl:value-of select="@encrypted-count"/> encrypted value(s)
+                <xsl:value-of select="@encrypted-count"/>
+                <xsl:if test="not(@encrypted-count)"><xsl:value-of select="count(item)"/></xsl:if> encrypted value(s)
               </xsl:when>
               <xsl:otherwise>
                 <xsl:apply-templates select="item" mode="list"/>
