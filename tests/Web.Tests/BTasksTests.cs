@@ -54,12 +54,12 @@ namespace Web.Tests
             }
         }
 
-        // The full report of a discovery task: the stored report through the page's embedded stylesheet.
+        // The full report of a discovery task: the stored report through the page's embedded stylesheet (a running task's report keeps encrypted items).
         [Fact]
         public void DiscoveryTaskReportShowsTheStoredReport()
         {
             string report = "<report-data report-type='discovery'><log hostsProcessed='102'><event type='4' time='12/14/2026 03:01:18' name='Host 10.0.0.50 did not answer'><description>timeout</description></event></log>"
-                + "<parameters><param encrypted='true' name='CommunityString' encrypted-count='2'/><param name='Connection'><item>slow</item></param></parameters>"
+                + "<parameters><param encrypted='true' name='CommunityString' encrypted-count='2'/><param encrypted='true' name='WebPasswords'><item>x</item><item>y</item><item>z</item></param><param name='Connection'><item>slow</item></param></parameters>"
                 + "<discovered><member name='AccessPoints'><instance id='10' class='AccessPoint' old-class='AccessPoint' result-class='AccessPoint'>"
                 + "<attribute name='IP'><element>10.0.0.22</element><old-element>10.0.0.12</old-element></attribute></instance></member></discovered>"
                 + "<summary site='Main site' start-time='12/14/2026 03:01:00' finish-time='12/14/2026 03:01:18' task-name='Rescan Network' status='successful'/></report-data>";
@@ -68,7 +68,7 @@ namespace Web.Tests
             typeof(GenericPage).GetField("m_btasks", f).SetValue(page, new StoredReport(report).GetTransparentProxy());
             typeof(System.Web.UI.Page).GetField("_request", f).SetValue(page, new System.Web.HttpRequest("BTaskCustomReport.aspx", "http://localhost/BTaskCustomReport.aspx", "id=7"));
             string html = System.Text.RegularExpressions.Regex.Replace((string)page.GetType().GetMethod("_getHtml", f).Invoke(page, null), "\\s*([<>])\\s*", "$1");
-            foreach (string shown in new[] { "<td>Main site</td>", "<td>successful</td>", "<td>12/14/2026 03:01:18</td>", "2 encrypted value(s)", "<td>slow</td>",
+            foreach (string shown in new[] { "<td>Main site</td>", "<td>successful</td>", "<td>12/14/2026 03:01:18</td>", "2 encrypted value(s)", "3 encrypted value(s)", "<td>slow</td>",
                 "Hosts processed: 102", "<td>warning</td>", "<td>Host 10.0.0.50 did not answer</td>", "AccessPoint (changed)", "<td>10.0.0.22</td><td>10.0.0.12</td>" })
                 Assert.Contains(shown, html);
         }
