@@ -45,6 +45,8 @@ http {
     fastcgi_temp_path @SITE@/logs/nginx-fastcgi;
     server {
         listen 127.0.0.1:@PORT@;
+        # Mono names no charset: the application's pages and the saved report results are written in UTF-8
+        charset utf-8;
         location = / { return 302 /wifiowl/; }
         location ~ ^/wifiowl/(.*\.(aspx|ascx|asmx|ashx|axd))$ {
             include /etc/nginx/fastcgi_params;
@@ -52,15 +54,11 @@ http {
             fastcgi_param PATH_INFO "";
             fastcgi_pass 127.0.0.1:@FPORT@;
             fastcgi_buffering off;
-            # Mono names no charset: the application's pages are written in UTF-8 (its default encoding)
-            charset utf-8;
             fastcgi_read_timeout 600s;
         }
         location /wifiowl/ {
             alias @SITE@/;
             index wiFiDefault.aspx;
-            # saved report results are written in UTF-8 too (the rest is plain ASCII)
-            charset utf-8;
         }
     }
 }
