@@ -128,9 +128,9 @@ namespace Belronor.Common.Charting
 								p1.Y -= categoryStep / 2;
 								p2.Y -= categoryStep / 2;
 							}
-							// The vertical entry stores p1.X, the cross coordinate, as Y, unlike
-							// the horizontal case, which keeps the position along the axis.
-							majorTicksCrossingPositions.Add(new PointF(OriginPosition, p1.X));
+							// As in the horizontal case, the entry keeps the position along the
+							// axis, half a step past p1.Y.
+							majorTicksCrossingPositions.Add(new PointF(OriginPosition, p1.Y + categoryStep / 2));
 							break;
 						}
 				}
