@@ -175,11 +175,11 @@ namespace Belronor.Common.Charting {
 				break;
 			}
 			if(borderWidth != 0f) {
+				grfxIn.FillRectangle(new SolidBrush(Color.White), bb.X, bb.Y, bb.Width, bb.Height);
+
 				using(Pen borderColorPen = new Pen(new SolidBrush(borderColor), borderWidth)) {
 					grfxIn.DrawRectangle(borderColorPen, bb.X, bb.Y, bb.Width, bb.Height);
 				}
-
-				grfxIn.FillRectangle(new SolidBrush(Color.White), bb.X, bb.Y, bb.Width, bb.Height);
 			}
 			Font f = new Font(FontFamily, FontSize, FontStyle, GraphicsUnit.Point);
 			grfxIn.DrawString(text, f, brush, bb, sf);
