@@ -282,7 +282,7 @@ namespace Belronor.Common.Charting {
 		/// provide.
 		/// </summary>
 		public String GetHtmlMap(string mapName) {
-			String areas = chartArea.getAreasString();
+			String areas = chartArea == null ? "" : chartArea.getAreasString();
 			StringBuilder mallareas = new StringBuilder("<MAP NAME='");
 			mallareas.Append(mapName);
 			mallareas.Append("'>\n");
