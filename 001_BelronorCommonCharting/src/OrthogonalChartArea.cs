@@ -180,7 +180,7 @@ namespace Belronor.Common.Charting
 			float xLabelHeight = chartSettings.XAxisSettings.Label.Height(grfxIn);
 			float yLabelHeight = chartSettings.YAxisSettings.Label.Height(grfxIn);
 
-			xLabelBounds.X = xLabelHeight;
+			xLabelBounds.X = yLabelHeight;
 			// The X title occupies a strip along the bottom, xLabelHeight tall.
 			xLabelBounds.Y = boundsIn.Height - xLabelHeight;
 			xLabelBounds.Width = boundsIn.Width - yLabelHeight;
