@@ -255,9 +255,10 @@ namespace Belronor.WiFiOwl.ControllerService
                 }
                 catch (Exception)
                 {
+                    m_isCleanUpWork = false;
+                    timeDiff = secondsPerDay;
                 }
-                // If the first cleanup throws, timeDiff still holds the initial delay, and that
-                // delay may be zero.
+                // If a cleanup throws, the next attempt comes one day later.
                 Thread.Sleep(TimeSpan.FromSeconds(timeDiff));
             }
         }
