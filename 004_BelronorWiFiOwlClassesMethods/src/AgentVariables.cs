@@ -173,7 +173,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
 
         /// <summary>
         /// Counts the sites of this instance whose first WifiAgent has Status 1, 4, 5 or 6.
-        /// lstAgents[0] throws when a site has no agent.
+        /// Sites with no agent are skipped.
         /// </summary>
         internal int agentsDeployed()
         {
@@ -182,6 +182,8 @@ namespace Belronor.WiFiOwl.ClassesMethods
             foreach(Instance i in sitesIdsVariable.m_sitesList)
             {
                 Instance[] lstAgents = m_ctx.Cfg.getMemberInstances(m_ctx, i, i.Class.AllMembersEx["WifiAgent"]);
+                if (lstAgents.Length == 0)
+                    continue;
                 Attributes att = m_ctx.Cfg.getAttributes(m_ctx, lstAgents[0]);
                 // Alarm, warning, initial, configuring, discovering, monitoring, Unknown
                 switch (att.getValue("Status"))
