@@ -66,7 +66,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                 tbAll = new DataTable();
             // A container or access point scope is grouped per VLAN. A VLAN scope is grouped per
             // access point.
-            if (m_instance.Class.IsInstanceOfClass("Organization") ||
+            if (m_instance == null || m_instance.Class.IsInstanceOfClass("Organization") ||
                 m_instance.Class.IsInstanceOfClass("Site")
                 || m_instance.Class.IsInstanceOfClass("CiscoAccessPoint"))
             {
@@ -200,7 +200,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                 foreach (int id in m_scopeItems.Keys)
                 {
                     Instance curObj = m_conf.getInstance(m_ctx, id);
-                    if (!m_instance.Class.IsInstanceOfClass("CiscoAccessPoint"))
+                    if (!curObj.Class.IsInstanceOfClass("CiscoAccessPoint"))
                     {
                         return true;
                     }
