@@ -635,6 +635,8 @@ namespace Belronor.WiFiOwl.ClassesMethods
             int id = (int)inTable["id"];
             string type = (string)inTable["type"];
             Hashtable scopeItems = (Hashtable)inTable["scopeItems"];
+            object periodsValue = inTable["periods"];
+            object acuracyValue = inTable["_acuracy"];
 
             ApplicationException ex = null;
             Instance instance = ctx.Cfg.getInstance(ctx, id);
@@ -687,11 +689,9 @@ namespace Belronor.WiFiOwl.ClassesMethods
                 case "siteUtilizationHistorical":
                 case "siteThroughputVlanHistorical":
                     instances = ctx.Cfg.getMemberInstances(ctx, instance, ctx.Model.ModelClasses["Site"].AllMembersEx["AccessPoints"]);
-                    // Kept if already present and columns added only when missing, because nested
-                    // calls from an enterprise request reach this branch with the table already
-                    // built.
-                    if (m_results == null)
-                        m_results = new DataTable("Results");
+                    // Each call starts its own table, so a table handed out by an earlier call is
+                    // not returned again or changed.
+                    m_results = new DataTable("Results");
                     addColumn("instanceId", typeof(int));
                     addColumn("start", typeof(DateTime));
                     addColumn("end", typeof(DateTime));
@@ -885,8 +885,8 @@ namespace Belronor.WiFiOwl.ClassesMethods
                         {
                             int periods = inTable["periods"] != null ? (int)inTable["periods"] : -1;
                             // Rewrites inTable into a site request for this site. The nested call
-                            // clears inTable on return, so period must be put back before the next
-                            // site. id is restored after the loop.
+                            // clears inTable on return, so period, periods, scopeItems and _acuracy must
+                            // be put back before the next site. id is restored after the loop.
                             inTable["type"] = "siteAvailabilityHistorical";
                             inTable["id"] = iddd;
                             int itCount = 0;
@@ -896,6 +896,9 @@ namespace Belronor.WiFiOwl.ClassesMethods
                             {
                             }
                             inTable["period"] = period;
+                            inTable["periods"] = periodsValue;
+                            inTable["scopeItems"] = scopeItems;
+                            inTable["_acuracy"] = acuracyValue;
                             break;
                         }
                         #endregion enterpriseAvailabilityHistorical
@@ -953,6 +956,9 @@ namespace Belronor.WiFiOwl.ClassesMethods
                             {
                             }
                             inTable["period"] = period;
+                            inTable["periods"] = periodsValue;
+                            inTable["scopeItems"] = scopeItems;
+                            inTable["_acuracy"] = acuracyValue;
                             break;
                         }
                         #endregion enterpriseThroughputHistorical
