@@ -14,7 +14,7 @@ namespace Belronor.WiFiOwl.CommonTools
 
 		/// <summary>
 		/// Greedy first-fit: each pack takes, in order, every item that still fits in the remaining
-		/// space. Items larger than sizeLimit can never be placed and keep the loop from ending.
+		/// space. Items larger than sizeLimit each get a pack of their own.
 		/// </summary>
 		public static ArrayList constructPacks(ArrayList items, long sizeLimit)
 		{
@@ -27,6 +27,11 @@ namespace Belronor.WiFiOwl.CommonTools
 			{
 				ArrayList oneGroupItems = new ArrayList();
 				_constructOnePack(oneGroupItems, freeItems, 0, sizeLimit);
+				if (oneGroupItems.Count == 0)
+				{
+					oneGroupItems.Add(freeItems[0]);
+					freeItems.RemoveAt(0);
+				}
 				packsGroup.Add(oneGroupItems);
 			}
 
