@@ -42,17 +42,19 @@ namespace Belronor.WiFiOwl.CommonTools
             m_activeFileLock.AcquireReaderLock(-1);
 
             try {
-                m_fs.Seek(0, SeekOrigin.End);
-            } catch (IOException) {
-                _open(FileMode.Append);
+                try {
+                    m_fs.Seek(0, SeekOrigin.End);
+                } catch (IOException) {
+                    _open(FileMode.Append);
+                }
+                if (m_fs.Position >= m_maxSize) {
+                    _rotate();
+                }
+                writeText(m_writer, text);
+                m_writer.Flush();
+            } finally {
+                m_activeFileLock.ReleaseReaderLock();
             }
-            if (m_fs.Position >= m_maxSize) {
-                _rotate();
-            }
-            writeText(m_writer, text);
-            m_writer.Flush();
-
-            m_activeFileLock.ReleaseReaderLock();
 		}
 
         void ILogWriter.close() {
