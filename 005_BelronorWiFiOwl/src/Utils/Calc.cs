@@ -76,6 +76,7 @@ namespace Belronor.WiFiOwl.Utils
 			public void reset()
 			{
 				m_wasCompared = false;
+				m_result = DBNull.Value;
 			}
 
 			public object getValue()
@@ -384,7 +385,7 @@ namespace Belronor.WiFiOwl.Utils
 			}
 			else if (o is TimeSpan)
 			{
-				TimeSpan res = TimeSpan.MinValue;
+				TimeSpan res = TimeSpan.Zero;
 				return res.Subtract((TimeSpan)o);
 			}
 
