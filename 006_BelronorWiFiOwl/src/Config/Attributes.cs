@@ -470,14 +470,14 @@ namespace Belronor.WiFiOwl.Config
                 // A member that is null on either side leaves the result from earlier members
                 // unchanged.
                 if (foundInXml && !isNull(memb))
-                    result = (this[memb].Value == anode.InnerText 
+                    result = (this[memb].Value == (memb.IsStorageProtected ? SimpleCipher.Instance.decrypt(anode.InnerText) : anode.InnerText)
                                 ? UniquesComparisonResult.equal
                                 : UniquesComparisonResult.nonequal);
 
                 // The first differing unique member decides nonequal at once.
                 if (result == UniquesComparisonResult.nonequal)
                     return UniquesComparisonResult.nonequal;
-                else if (result == UniquesComparisonResult.equal)
+                else if (result == UniquesComparisonResult.equal && foundInXml && !isNull(memb))
                     equals++;
 
                 // A UniqueMode above zero means that many matching members are enough for equal.
@@ -508,7 +508,7 @@ namespace Belronor.WiFiOwl.Config
 
                 if (result == UniquesComparisonResult.nonequal)
                     return UniquesComparisonResult.nonequal;
-                else if (result == UniquesComparisonResult.equal)
+                else if (result == UniquesComparisonResult.equal && !isNull(memb) && !attrs.isNull(memb))
                     equals++;
 
                 if (Class.UniqueMode > 0 && equals == Class.UniqueMode)
