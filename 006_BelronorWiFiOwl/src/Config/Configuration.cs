@@ -715,6 +715,7 @@ public class Configuration : DbApi.ServicedComponentEx
         Log.writeStart(LogLevel.Information, "Check references");
 
         bool hadAlertRef = false;
+        ArrayList alertMemberIds = new ArrayList();
         // Owners that point to this instance are handled first, while the reference rows still
         // exist.
         using (DataTable refs = Db.executeIntoDataTable(@"
@@ -729,6 +730,8 @@ public class Configuration : DbApi.ServicedComponentEx
                 if (refMember.OwnerClass.Name == "Alert") // alerts reference to many instances
                 {
                     hadAlertRef = true;
+                    if (!alertMemberIds.Contains(r["memberId"]))
+                        alertMemberIds.Add(r["memberId"]);
                     continue;
                 }
                 Instance owner = getInstance(ctx, (int)r["ownerId"]);
@@ -749,10 +752,12 @@ public class Configuration : DbApi.ServicedComponentEx
         if (hadAlertRef)
         {
             int alertRemoved = Log.writeStartEx(LogLevel.Information, "Remove Simple instances quickly");
-            int cnt =
-                Db.executeInt(
-                    @"delete from drwifi_instance where [id] in (select [ownerId] from drwifi_reference where instanceId=@0); select @@rowcount;",
-                    inst.Id);
+            int cnt = 0;
+            foreach (object alertMemberId in alertMemberIds)
+                cnt +=
+                    Db.executeInt(
+                        @"delete from drwifi_instance where [id] in (select [ownerId] from drwifi_reference where instanceId=@0 and [memberId]=@1); select @@rowcount;",
+                        inst.Id, alertMemberId);
             Log.writeStart(LogLevel.Trace, "{0} alerts have been deleted", cnt);
             Log.writeOk(alertRemoved, LogLevel.Information, "Remove Simple instances quickly");
         }
@@ -1475,8 +1480,10 @@ public class Configuration : DbApi.ServicedComponentEx
                 Guid loId = new Guid(referent.InnerText);
                 // getInstance returns null for an unknown Guid or for a hidden instance.
                 referred[index] = getInstance(ctx, loId);
-                ++index;
+                if (referred[index] != null)
+                    ++index;
             }
+            Array.Resize(ref referred, index);
             addReferences(ctx, newInst, reference, referred);
         }
     }
@@ -1506,6 +1513,11 @@ public class Configuration : DbApi.ServicedComponentEx
         finally
         {
             _disconnectDb();
+            if (m_useExternDb)
+            {
+                m_db = null;
+                m_useExternDb = false;
+            }
         }
     }
     #endregion
@@ -1548,6 +1560,12 @@ public class Configuration : DbApi.ServicedComponentEx
             // The next step reads the owner through getInstance, so the monitored-devices filter
             // applies to it too.
             curr = getInstance(ctx, curr.OwnerId);
+            if (curr == null)
+            {
+                // hidden owners are not traced
+                Log.writeOk(LogLevel.Information, methodName);
+                break;
+            }
         }
     }
 
