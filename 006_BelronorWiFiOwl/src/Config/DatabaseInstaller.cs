@@ -136,8 +136,8 @@ namespace Belronor.WiFiOwl.Config
 						db.executeNonQuery("checkpoint");
 						callback.progress(35);
 
-                        // When no older model exists, the new model is added but never set active
-                        // on this path.
+                        // When no older model exists, the new model is added and set active
+                        // directly on this path.
                         if (modelToMigrateFrom != null)
                         {
                             // execute procedures to migrate data
@@ -149,6 +149,11 @@ namespace Belronor.WiFiOwl.Config
                             }
 							// checkpoint
 							db.executeNonQuery("checkpoint");
+                        }
+                        else
+                        {
+                            // activate model - create all views to model tables
+                            db.setModelActive(ctx.Model, true);
                         }
                     }
                 }
