@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 using Belronor.WiFiOwl.CommonTools;
 using Belronor.WiFiOwl.Model;
@@ -77,7 +78,7 @@ namespace Belronor.WiFiOwl.DataReceiver
 
             foreach (XmlNode instNode in root.SelectNodes(
                         string.Format("//member[@name='{0}']/instance",
-                          MS.CiscoAccessPoint_VirtualInterfaces_Member)))
+                          MS.CiscoAccessPoint_VirtualInterfaces_Member)).Cast<XmlNode>().ToList())
             {
                 // Only the first VlanId element counts; a missing element or an empty value drops
                 // the interface, since it cannot be tied to any VLAN.
