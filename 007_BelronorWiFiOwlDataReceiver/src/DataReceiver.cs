@@ -167,7 +167,14 @@ namespace Belronor.WiFiOwl.DataReceiver
 		public static XmlDocument dumpTask(IModelContext ctx, int agentialId, int taskId)
 		{
 			DataReceiver m_recv = new DataReceiver(ctx, agentialId);
-			return m_recv.dumpTask_(taskId);
+			try
+			{
+				return m_recv.dumpTask_(taskId);
+			}
+			finally
+			{
+				m_recv.dispose();
+			}
 		}
 
 		private void updateAgentLastActivityDate()
