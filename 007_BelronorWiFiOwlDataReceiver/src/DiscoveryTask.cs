@@ -621,20 +621,19 @@ namespace Belronor.WiFiOwl.DataReceiver
             }
             ArrayList newAttr = new ArrayList();
             // Reached only when nodes exist; the caller passes a null attr only with no old value,
-            // but attr.Member is read here, so attr must be non-null whenever nodes is non-empty.
+            // and then every discovered element is taken.
             if (nodes.Count > 0)
             {
-                if (attr.Member.IsArray)
+                if (attr == null || attr.Member.IsArray)
                     foreach (XmlNode node in nodes)
                     {
-                        // Only non-empty Value entries count; an element node's Value is null, so
-                        // empty values are skipped.
-                        if (!Str.isEmpty(node.Value))
-                            newAttr.Add(node.Value);
+                        // Only non-empty element texts count; empty values are skipped.
+                        if (!Str.isEmpty(node.InnerText))
+                            newAttr.Add(node.InnerText);
                     }
                 else
-                    if (!Str.isEmpty(nodes[0].Value))
-                        newAttr.Add(nodes[0].Value);
+                    if (!Str.isEmpty(nodes[0].InnerText))
+                        newAttr.Add(nodes[0].InnerText);
             }
             return Algorithm.compareSets(oldAttr, newAttr);
         }
