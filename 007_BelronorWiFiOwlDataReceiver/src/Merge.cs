@@ -135,7 +135,7 @@ namespace Belronor.WiFiOwl.DataReceiver
                     }
                     // Existing values are cleared before writing, so the attribute ends up holding
                     // exactly the merged values.
-                    foreach (XmlNode node in attrNode.SelectNodes("element"))
+                    foreach (XmlNode node in _toXmlNodeArray(attrNode.SelectNodes("element")))
                         node.ParentNode.RemoveChild(node);
 
                     if (attr.Member.IsArray)
@@ -470,8 +470,8 @@ namespace Belronor.WiFiOwl.DataReceiver
             foreach (ModelMember member in inst0.Class.AllMembers)
             {
                 // Collection attribute rows are re-pointed from inst1 to inst0 in the database
-                // before inst1 is deleted by the caller. Any failure there is swallowed, so the
-                // merge continues.
+                // before inst1 is deleted by the caller. Any failure there is propagated, so the
+                // caller does not delete inst1.
                 if (ModelUtils.isCollAttribute(member))
                     _migrateCollAttributes(member, inst1, inst0);
             }
@@ -574,14 +574,8 @@ namespace Belronor.WiFiOwl.DataReceiver
         }
         private void _migrateCollAttributes(ModelMember member, Instance fromInst, Instance toInst)
         {
-            try
-            {
-                Ctx.Db.executeNonQuery(string.Format("UPDATE [{0}] SET instanceId=@0 WHERE instanceId=@1 AND attributeId=@2",
-                    Ctx.DbModel.getMemberTable(member)), toInst.Id, fromInst.Id, Ctx.DbModel.getMemberId(member));
-            }
-            catch 
-            {
-            }
+            Ctx.Db.executeNonQuery(string.Format("UPDATE [{0}] SET instanceId=@0 WHERE instanceId=@1 AND attributeId=@2",
+                Ctx.DbModel.getMemberTable(member)), toInst.Id, fromInst.Id, Ctx.DbModel.getMemberId(member));
         }
         /// <summary>
         /// Only the first interface's class is checked, so the list is assumed to hold one class.
