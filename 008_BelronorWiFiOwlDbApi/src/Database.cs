@@ -569,8 +569,8 @@ namespace Belronor.WiFiOwl.DbApi
 		{
 			try
 			{
-				// Sets the active flag on every row of drwifi_model.
-				executeNonQuery(string.Format("update {0} set [active]=@0", "drwifi_model"), active?1:0);
+				// Sets the active flag on the row of drwifi_model that matches the given model.
+				executeNonQuery(string.Format("update {0} set [active]=@0 where [id]=@1", "drwifi_model"), active?1:0, getModelId(model, false));
 			}
 			finally
 			{
@@ -693,14 +693,18 @@ namespace Belronor.WiFiOwl.DbApi
 				// -1 is passed through without querying the database.
 				if(instanceId == -1) return -1;
 
-				// Follows ownerId links upward until one is NULL and returns the last id reached.
+				// Follows ownerId links upward until one is NULL, or more steps than there are instances
+				// show a cycle, and returns the last id reached.
 				// If the start id has no row, the loop ends with @id equal to it.
-				string            sql = @"DECLARE @id int, @ownerId int
+				string            sql = @"DECLARE @id int, @ownerId int, @steps int
 					SET @id = 0
 				    SET @ownerId = @0
-						WHILE (not(@ownerId IS NULL))
+					SELECT @steps = COUNT(*) FROM [drwifi_instance]
+						WHILE (not(@ownerId IS NULL) AND @steps >= 0)
 							BEGIN
 								SET @id = @ownerId
+								SET @ownerId = NULL
+								SET @steps = @steps - 1
 								SELECT @id = id, @ownerId = ownerId
 									FROM [drwifi_instance] WHERE id = @id
 							END
@@ -773,8 +777,8 @@ namespace Belronor.WiFiOwl.DbApi
 					while (dr.Read())
 					{
 						Agent a = new Agent();
-						a.m_agentialId = dr.GetInt32(dr.GetOrdinal("agentialId"));
-						a.m_id = dr.GetInt32(dr.GetOrdinal("agentId"));
+						a.m_agentialId = dr.GetInt32(dr.GetOrdinal("instanceId"));
+						a.m_id = dr.GetInt32(dr.GetOrdinal("id"));
 						retVal.Add(a);
 					}
 				}
@@ -881,21 +885,23 @@ namespace Belronor.WiFiOwl.DbApi
 				sql = @"SELECT * FROM [drwifi_agent]";
 				cmd = createCommandEx(sql);
 				dr = cmd.ExecuteReader();
-				// Keeps the instanceId of the last row of drwifi_agent; stays 0 when the table is
-				// empty.
+				// A task whose agent row is missing falls back to the instanceId of the last row of
+				// drwifi_agent, 0 when the table is empty.
 				while (dr.Read())
 				{
 					agentialId = dr.GetInt32(dr.GetOrdinal("instanceId"));
 				}
 				dr.Close();
 
-				sql = @"SELECT * FROM [drwifi_agent_task] at WHERE at.actionId=@0";
+				sql = @"SELECT at.*, a.instanceId AS agentInstanceId FROM [drwifi_agent_task] at
+					LEFT JOIN [drwifi_agent] a ON a.id = at.agentId WHERE at.actionId=@0";
 				cmd = createCommandEx(sql, actionId);
 				dr = cmd.ExecuteReader();
 				int               iModeIdx = dr.GetOrdinal("mode");
 				int               iIdIdx = dr.GetOrdinal("id");
 				int               iActionIdIdx = dr.GetOrdinal("actionId");
 				int               iCustomBodyIdx = dr.GetOrdinal("body");
+				int               iInstanceIdx = dr.GetOrdinal("agentInstanceId");
 				AgentTask         t = null;
 				while (dr.Read())
 				{
@@ -903,7 +909,7 @@ namespace Belronor.WiFiOwl.DbApi
 					t.m_id = dr.GetInt32(iIdIdx);
 					t.m_actionId = dr.GetInt32(iActionIdIdx);
 					t.m_customBody = dr.GetString(iCustomBodyIdx);
-					t.m_agentialId = agentialId;
+					t.m_agentialId = dr.IsDBNull(iInstanceIdx) ? agentialId : dr.GetInt32(iInstanceIdx);
 				}
 				dr.Close();
 				return t;
@@ -1046,7 +1052,7 @@ namespace Belronor.WiFiOwl.DbApi
 
 		public bool isLocked()
 		{
-			return _setLock(DB_USAGE_LOCK, EXCLUSIVE);
+			return !_setLock(DB_USAGE_LOCK, EXCLUSIVE);
 		}
 
 		private bool _setLock(string name, string mode)

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Collections;
 using System.Data.SqlClient;
 using System.IO;
@@ -232,6 +233,14 @@ namespace DbSchema.Tests
                 db.commitTaskResult(task, package, 0, true);
                 Assert.Empty(db.enumAgentTasks(AgentTaskFactory.Instance, site.Id));
                 Assert.Equal(task.Id, ((AgentTask)db.getTaskResults(package, AgentTaskFactory.Instance, site.Id)[0]).Id);
+
+                // With another site's agent registered later, a task found by its action still names its own site.
+                Instance other;
+                using (Configuration cfg = new Configuration())
+                    other = Site(cfg, "Queue other");
+                DataReceiver.addAgentTask(ctx, "Agent task", "core request", DateTime.Now, other, new CoreTask("<core/>"));
+                AgentTask found = db.getAgentTaskByAction(AgentTaskFactory.Instance, action.Id);
+                Assert.Equal(site.Id, typeof(AgentTask).GetField("m_agentialId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(found));
             }
         }
 
