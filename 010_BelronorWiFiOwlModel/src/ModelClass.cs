@@ -371,7 +371,7 @@ namespace Belronor.WiFiOwl.Model
 						r++;
 					mc = mc.BaseClass;
 				}
-				for (int n = r; n >= 0; n--)
+				for (int n = r; n >= 1; n--)
 				{
 					int m = 0;
 					mc = this;
@@ -385,10 +385,10 @@ namespace Belronor.WiFiOwl.Model
 								break;
 						}
 						mc = mc.BaseClass;
-						// Adds each class reached after a step, so intermediate classes can appear
-						// more than once; this class is appended last.
-						list.Add(mc);
 					}
+					// Adds the class n steps up, so each base class appears once from the root
+					// down; this class is appended last.
+					list.Add(mc);
 				}
 				list.Add(this);
 				baseClassQueue = new ModelClass[list.Count];
