@@ -444,7 +444,7 @@ namespace Belronor.WiFiOwl.Model
 			{
 				// Class resolves ClassName, which may be inherited; an unresolved null is retried
 				// on later calls.
-				if (m_cls == null)
+				if (m_cls == null && ClassName != null)
 					m_cls = m_model.ModelClasses[ClassName];
 				return m_cls;
 			}
