@@ -168,7 +168,8 @@ namespace Belronor.WiFiOwl.RepEngine.Charting
                     cdp.Description = string.Format("{0:0.##}", yyyy );
                 }
                 cdp.IsDisplayDescriptionOnly = true;
-                (ocs.XAxisSettings as CategoriesAxisSettings).CategoryLabels.Add( Convert.ToString( xval ) );
+                if ((ocs.XAxisSettings as CategoriesAxisSettings).CategoryLabels.Count <= cs.DataPoints.Count)
+                    (ocs.XAxisSettings as CategoriesAxisSettings).CategoryLabels.Add( Convert.ToString( xval ) );
                 cdp.OverrideDefaultFontFamily = true;
                 cdp.OverrideDefaultFontSize = true;
                 cs.AddDataPoint( cdp );
