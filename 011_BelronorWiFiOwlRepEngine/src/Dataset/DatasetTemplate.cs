@@ -97,10 +97,10 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 
 		public virtual object getReliabilityValue(string name) {
 			// A column without a "$reliability" companion is treated as fully reliable; DataRow
-			// throws IndexOutOfRangeException for unknown column names.
+			// throws ArgumentException for unknown column names.
 			try {
 				return m_attrsRow[name+"$reliability"];
-			} catch (IndexOutOfRangeException) {
+			} catch (ArgumentException) {
 				return 1;
 			}
 		}
