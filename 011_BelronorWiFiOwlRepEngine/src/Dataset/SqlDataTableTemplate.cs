@@ -95,7 +95,7 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 				DataRow row=rt.NewRow();
 				cctx.newAttributesRow(row);
 
-				ISummaryCounter c=Calc.createCounter("sum");
+				ISummaryCounter c=Calc.createCounter("avg");
 
 				// Loops over all columns, including "$reliability" ones; those have no attribute,
 				// so the lookup yields null and they are skipped.
@@ -114,8 +114,8 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 
 							// save value reliability
 							row[name+"$reliability"]=r;
-							// Row reliability is the sum of the per-attribute reliabilities, e.g.
-							// 0.5 and 0.25 give 0.75.
+							// Row reliability is the average of the per-attribute reliabilities, e.g.
+							// 0.5 and 0.25 give 0.375.
 							c.addItem(r);
 						}
 						else {
