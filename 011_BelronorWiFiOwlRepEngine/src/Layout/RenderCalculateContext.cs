@@ -116,6 +116,10 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
       {
         return 1;
       }
+      catch ( ArgumentException )
+      {
+        return 1;
+      }
     }
 
     public override object getThisValue( string[] tables, string name )
