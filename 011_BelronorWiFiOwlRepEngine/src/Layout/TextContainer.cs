@@ -83,7 +83,7 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         int i = 0;
         foreach (IValue val in m_values)
         {
-          object obj = transformValue(val, ctx.CalculateContext);
+          object obj = transformValueForCsv(val, ctx.CalculateContext);
           pars[ i ] = obj;
           i++;
         }
@@ -119,7 +119,7 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         // Without a format, each value becomes its own CSV field.
         foreach (IValue val in m_values)
         {
-          object obj = transformValue(val, ctx.CalculateContext);
+          object obj = transformValueForCsv(val, ctx.CalculateContext);
           if (obj != null)
             ctx.CsvWriter.Write(removeTags( obj.ToString() ));
           ctx.CsvWriter.Write(";");
@@ -233,6 +233,18 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         return HttpUtility.HtmlEncode( ret as string );
       }
 
+      return ret;
+    }
+
+    /// <summary>
+    /// Same as transformValue, but strings keep their original characters for CSV output.
+    /// </summary>
+    private object transformValueForCsv( IValue val, CalculateContext ctx )
+    {
+      object ret = transformValue( val, ctx );
+      ModelMember attr = val.getMember( ctx );
+      if ( ret is string && val.isNeedHtmlEncode() && ( attr == null || attr.ListValues == null ) )
+        return HttpUtility.HtmlDecode( ret as string );
       return ret;
     }
   }
