@@ -210,7 +210,7 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Impl2
 
         /// <summary>
         /// Adds the report itself, then recurses into the children of the first top-level element
-        /// whose id contains this id as a substring.
+        /// whose id ends with this id as its last "!"-separated part.
         /// </summary>
         private void getDescendants(XmlDocument doc, string id, ref ArrayList titles, ref ArrayList ids)
         {
@@ -223,7 +223,8 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Impl2
             foreach (XmlElement e in doc.DocumentElement.ChildNodes)
             {
                 string fullId = e.GetAttribute("id");
-                if (-1 != fullId.IndexOf(id))
+                string[] parts = fullId.Split("!"[0]);
+                if (parts[parts.Length - 1] == id)
                 {
                     foreach (XmlElement e1 in e.ChildNodes)
                     {
