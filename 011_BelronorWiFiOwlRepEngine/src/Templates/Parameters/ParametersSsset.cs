@@ -45,12 +45,16 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Parameters
 				string[] itemsParts = parts[1].Split(',');
 				foreach (string item in itemsParts)
 				{
-					m_items.Add(_item2id(item, ref isGuid, ctx, false));
+					int itemId = _item2id(item, ref isGuid, ctx, false);
+					if (itemId != -1)
+					{
+						m_items.Add(itemId);
+					}
 				}
 
 
-				// An entry that resolves to -1 is still added, so this count comparison never
-				// triggers. Without pick-up, every listed item must resolve or the saved
+				// An entry that resolves to -1 is not added, so the count falls below the number
+				// of listed entries. Without pick-up, every listed item must resolve or the saved
 				// parameters are rejected.
 				if (!m_scopeDef.HasPickUp && itemsParts.Length > m_items.Count)
 				{
@@ -256,6 +260,10 @@ namespace Belronor.WiFiOwl.RepEngine.Templates.Parameters
 					res = ctx.Cfg.Db.getInstanceIdByGuid(ctx.Model, guid);
 				}
 				catch (DbApi.GuidNotFoundException)
+				{
+					return -1;
+				}
+				catch (FormatException)
 				{
 					return -1;
 				}
