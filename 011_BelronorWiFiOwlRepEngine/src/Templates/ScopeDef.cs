@@ -117,9 +117,9 @@ namespace Belronor.WiFiOwl.RepEngine.Templates
 			if(cls == null)
 			{//first init
 				// Fewer matches than items means the path has no trailing condition, so the last
-				// step is unrestricted; the first step then also gets "." rather than its own
-				// match.
-				if(restrs.Count < items.Length)
+				// step is unrestricted; the first step gets "." only when there is no match at
+				// all.
+				if(restrs.Count == 0)
 					m_mcs[0] = new ScopeItem(null, model.ModelClasses[items[0]], ".");
 				else
 					m_mcs[0] = new ScopeItem(null, model.ModelClasses[items[0]], restrs[0].Value);
@@ -130,7 +130,7 @@ namespace Belronor.WiFiOwl.RepEngine.Templates
 				ModelMember member = null;
 				_matchScopeItem(items[0], model, cls, out cls_, out member);
 
-				if(restrs.Count < items.Length)
+				if(restrs.Count == 0)
 					m_mcs[0] = new ScopeItem(member, cls_, ".");
 				else
 					m_mcs[0] = new ScopeItem(member, cls_, restrs[0].Value);
