@@ -103,9 +103,9 @@ namespace Belronor.WiFiOwl.RepEngine.Values
 			Value o1 = (Value)m_ops[0];
 			Value o2 = (Value)m_ops[1];
 
-			// The operands are concatenated without parentheses, so a nested operation is emitted
-			// flat and the database applies its own precedence to it.
-			string res = operationToSql( o1.toSql(ctx), o2.toSql(ctx) );
+			// Each operand is wrapped in parentheses, so a nested operation keeps its grouping
+			// in the emitted SQL.
+			string res = operationToSql( "(" + o1.toSql(ctx) + ")", "(" + o2.toSql(ctx) + ")" );
 
 			restoreContext(ctx);
 
@@ -118,7 +118,7 @@ namespace Belronor.WiFiOwl.RepEngine.Values
 			Value o1 = (Value)m_ops[0];
 			Value o2 = (Value)m_ops[1];
 
-			string res = operationToSql( o1.toSql(ctx, period), o2.toSql(ctx, period) );
+			string res = operationToSql( "(" + o1.toSql(ctx, period) + ")", "(" + o2.toSql(ctx, period) + ")" );
 
 			restoreContext(ctx);
 
