@@ -149,7 +149,7 @@ namespace Belronor.WiFiOwl.Rules
 				throw ex;
 			}
 
-			if (null == ctx.Cfg.getMemberInstance(ctx, inst, mc.AllMembersEx["Receiver"]))
+			if (null != inst && null == ctx.Cfg.getMemberInstance(ctx, inst, mc.AllMembersEx["Receiver"]))
 			{
 				// if the instance has been added by ConfigDB.addMemberInstance 
 				// method, then it already has the reference to the AlertReceiver instance in the RuleAction 
