@@ -323,7 +323,7 @@ namespace Belronor.WiFiOwl.Rules
                          && "Active" != name
                          && "EvaluationPeriod" != name
                          && "Since" != name
-                         && rule.m_attrs[name] != el.FirstChild.InnerText)
+                         && rule.m_attrs[name] != (null == el.FirstChild ? string.Empty : el.FirstChild.InnerText))
                         {
                             bDifferent = true;
                             break;  
@@ -400,8 +400,8 @@ namespace Belronor.WiFiOwl.Rules
         string attrValue = null;
         /// <summary>
         /// Returns the element's first attribute value only if that attribute is "name". If the
-        /// first attribute has another name, this stays null and the reader is left on that
-        /// attribute. With no attributes the value becomes an empty string.
+        /// first attribute has another name, this stays null. The reader is moved back to the
+        /// element. With no attributes the value becomes an empty string.
         /// </summary>
         private string AttrValue
         {
@@ -420,6 +420,7 @@ namespace Belronor.WiFiOwl.Rules
                     {
                         attrValue = string.Empty;
                     }
+                    m_reader.MoveToElement();
                 }        
                 return attrValue;
             }
