@@ -117,6 +117,8 @@ namespace Belronor.WiFiOwl.Rules
 				}
 
 				//учесть её в подсчёте
+                if (-1 == iCategoryInstance)
+                    continue;
                 if (allCountsList.Count < (iCategoryInstance + 1))
                 {
                     // A new category always gets the index equal to the current count, so one slot
