@@ -358,8 +358,8 @@ namespace Belronor.WiFiOwl.Rules
 				XmlNode docNodeAttrElement = doc.DocumentElement.AppendChild(docElement);
 
 				docElement = doc.CreateElement("element");
-				// InnerXml is stored, so markup inside an element is kept as text.
-				docElement.InnerText = docOriginNode.InnerXml;
+				// InnerText is stored, so escaped markup inside an element is kept as text.
+				docElement.InnerText = docOriginNode.InnerText;
 				docNodeAttrElement.AppendChild(docElement);
 
 				//
