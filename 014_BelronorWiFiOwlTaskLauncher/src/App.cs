@@ -62,7 +62,15 @@ namespace Belronor.WiFiOwl.TaskLauncher
                 {
                     // Waits up to five minutes for another launcher to release the mutex; on
                     // timeout the run continues with Trace output only.
-                    m_logMutexWasCreated = m_logMutex.WaitOne(TimeSpan.FromMinutes(5), false);
+                    try
+                    {
+                        m_logMutexWasCreated = m_logMutex.WaitOne(TimeSpan.FromMinutes(5), false);
+                    }
+                    catch (AbandonedMutexException)
+                    {
+                        // The previous owner exited without releasing; ownership passes to this process.
+                        m_logMutexWasCreated = true;
+                    }
                 }
                 
                 if (m_logMutexWasCreated)
