@@ -24,9 +24,9 @@ namespace Belronor.WiFiOwl.Agent
         {
             //Parse the server name from the connection string.
             string serverkeyWord = "server=";
-            // The search is case-sensitive, and a missing key gives IndexOf -1, so the start
-            // becomes -1 + 7 = 6 and the text from index 6 is taken; no error is raised.
-            int serverNameStart = connstring.IndexOf(serverkeyWord) + serverkeyWord.Length;
+            // The search ignores case, and a missing key gives an empty name; no error is raised.
+            int serverKeyIndex = connstring.IndexOf(serverkeyWord, StringComparison.OrdinalIgnoreCase);
+            int serverNameStart = serverKeyIndex < 0 ? connstring.Length : serverKeyIndex + serverkeyWord.Length;
             int serverNameEnd = connstring.IndexOf(";", serverNameStart);
             // With no ';' after the key, the value runs to the end of the string.
             if (serverNameEnd < 0)
@@ -35,14 +35,16 @@ namespace Belronor.WiFiOwl.Agent
 
             //Parse the database name from the connection string.
             string databasekeyWord = "database=";
-            int DatabaseNameStart = connstring.IndexOf(databasekeyWord) + databasekeyWord.Length;
+            int DatabaseKeyIndex = connstring.IndexOf(databasekeyWord, StringComparison.OrdinalIgnoreCase);
+            int DatabaseNameStart = DatabaseKeyIndex < 0 ? connstring.Length : DatabaseKeyIndex + databasekeyWord.Length;
             int DatabaseNameEnd = connstring.IndexOf(";", DatabaseNameStart);
             if (DatabaseNameEnd < 0)
                 DatabaseNameEnd = connstring.Length;
             this.databaseName = connstring.Substring(DatabaseNameStart, DatabaseNameEnd - DatabaseNameStart);
 
-            // Set without reading the string.
-            this.trustedConnection = true;
+            // Read from the integrated security keywords in the string.
+            this.trustedConnection = connstring.IndexOf("Integrated Security=SSPI", StringComparison.OrdinalIgnoreCase) >= 0
+                || connstring.IndexOf("Trusted_Connection=yes", StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         public override bool Equals(object obj)
