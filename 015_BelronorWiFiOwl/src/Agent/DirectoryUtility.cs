@@ -48,9 +48,11 @@ namespace Belronor.WiFiOwl.Agent
                 string strDestDirName = strDestDir + "\\";
                 strDestDirName += objSourceDir.Name;
 
-                // The result of the recursive copy is dropped, so failures below the top level
-                // still give 0.
-                copyDir(strDir, strDestDirName);
+                // The result of the recursive copy is returned when non-zero, so failures below
+                // the top level reach the caller.
+                int nDirReturnValue = copyDir(strDir, strDestDirName);
+                if (nDirReturnValue != 0)
+                    return (nDirReturnValue);
             }
             return (0);
         }
