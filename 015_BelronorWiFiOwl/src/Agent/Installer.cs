@@ -95,12 +95,11 @@ namespace Belronor.WiFiOwl.Agent
             Controller.Controller controller = Manager.getController();
             if (removeDataBase)
             {
-                // Removing the database passes the connection string as DBREMOVE along with a log
-                // switch.
+                // Removing the database passes the connection string as DBREMOVE.
                 controller.UninstallRelatedProducts(
                     ConfigurationSettings.AppSettings["WiFiUpgradeCode"],
                     false,
-                    string.Format(" DBREMOVE=\"{0}\" /L C:\\mmm.log", ConfigurationSettings.AppSettings["connectionString"]));
+                    string.Format(" DBREMOVE=\"{0}\"", ConfigurationSettings.AppSettings["connectionString"]));
             }
             else
             {
