@@ -283,8 +283,9 @@ namespace Belronor.WiFiOwl.UI.Alerts
                         arlist.Add(ruleAction.guid);
                         // Split parts 1 to 3 are the availability flags of the receiver; if the
                         // saved name no longer matches a receiver in the drop-down, lit is null
-                        // and this throws.
-                        string[] words = lit.Value.Split('_');
+                        // and the transports are shown as unavailable.
+                        string none = CRule.BoolToDigStr(false);
+                        string[] words = (lit != null ? lit.Value : "_" + none + "_" + none + "_" + none).Split('_');
                         arlist.Add(words[1]);
                         arlist.Add(words[2]);
                         arlist.Add(words[3]);
