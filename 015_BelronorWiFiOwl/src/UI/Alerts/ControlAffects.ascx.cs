@@ -85,7 +85,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
                     // trackers so children show again.
                     if (m_strAffections.Member != tMem)
                     {
-                        tc.Text = m_strAffections.Member;
+                        tc.Text = HttpUtility.HtmlEncode(m_strAffections.Member);
                         tMem = m_strAffections.Member;
                         tSite = string.Empty;
                         tEnt = string.Empty;
