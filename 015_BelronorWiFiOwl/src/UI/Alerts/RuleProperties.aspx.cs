@@ -260,7 +260,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
                     if (!IsPostBack)
                     {
                         // The loaded rule is kept in session. Save and Delete take it from there,
-                        // and load it again by name only if the session entry is missing.
+                        // and load it again by name if the session entry is missing or holds another rule.
                         Session["Rule"] = wRule;
 
                         RuleAttributes wAttr = wRule.m_attrs;
@@ -559,7 +559,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
                 RulesList wRules;
                 try
                 {
-                    if (Session["Rule"] != null)
+                    if (Session["Rule"] != null && ((RuleDefinition)Session["Rule"]).m_attrs["Name"] == PatternRuleName.Value)
                     {
                         wRule = (RuleDefinition)Session["Rule"];
                     }
@@ -669,7 +669,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
             if (PatternRuleName.Value != "")
             {
                 needToCreateNewRule = false;
-                if (Session["Rule"] != null)
+                if (Session["Rule"] != null && ((RuleDefinition)Session["Rule"]).m_attrs["Name"] == PatternRuleName.Value)
                 {
                     wRule = (RuleDefinition)Session["Rule"];
                 }
