@@ -639,6 +639,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			bool isEnd = false;
 			while (secondOrder.Count != 0 && !isEnd)
 			{
+				ArrayList retry = new ArrayList();
 				for (int i = 0; i < secondOrder.Count; i++)
 				{
 					ArrayCommand acSecond = (ArrayCommand) secondOrder[i];
@@ -667,7 +668,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 						// A relative command whose anchor is not placed yet is held back and
 						// retried on the next pass, after more anchors may have been placed.
 						if (b == false)
-							lastOrder.Add(acSecond);
+							retry.Add(acSecond);
 					}
 					else
 					{
@@ -680,14 +681,15 @@ namespace Belronor.WiFiOwl.UI.Cfg
 				// No progress on this pass means the remaining relative commands can never be
 				// placed, so the loop stops and they are appended at the end along with the
 				// unordered ones.
-				if (lastOrder.Count == secondOrder.Count)
+				if (retry.Count == secondOrder.Count)
+				{
 					isEnd = true;
+					lastOrder.AddRange(retry);
+				}
 				else
 				{
-					// secondOrder and lastOrder now refer to the same list, so the Clear below
-					// empties both.
-					secondOrder = lastOrder;
-					lastOrder.Clear();
+					// The held-back commands become the list for the next pass.
+					secondOrder = retry;
 				}
 			}
 
