@@ -193,13 +193,14 @@ namespace Belronor.WiFiOwl.UI.Cfg
                 if ((member.DefinitionType == MemberDefinitionType.EmbeddedClass) && !member.IsPrimitive && !member.IsArray)
                 {
                     Instance inst = null;
+                    ModelClass embeddedClass = member.Class;
                     if (IsEdit && (instance != null))
                     {
                         Instance[] instances = Cfg.getMemberInstances(this, instance, member);
                         if (instances.Length > 0)
                         {
                             inst = instances[0];
-                            clsToAdd = inst.Class;
+                            embeddedClass = inst.Class;
                         }
                     }
 
@@ -228,7 +229,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 
                     panel.Controls.Add(htmlTable);
 
-                    addEmbeddedMember(p, member.Class, member, inst);
+                    addEmbeddedMember(p, embeddedClass, member, inst);
                 }
             }
         }
