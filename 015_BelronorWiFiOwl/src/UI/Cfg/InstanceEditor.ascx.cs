@@ -110,6 +110,9 @@ namespace Belronor.WiFiOwl.UI.Cfg
                 // The cleartext password is kept in view state, so encryption is requested for
                 // every password box, on postbacks as well as on first render.
                 Page.RegisterRequiresViewStateEncryption();
+                string storedValue = ViewState[cci.id + VALUE_SUFFIX] as string;
+                if (IsPostBack && storedValue != null)
+                    txtBox.Attributes["value"] = new String('*', storedValue.Length);
             }
 
 			if (!IsPostBack)
@@ -517,7 +520,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 						{
 							TableRow newRow = new TableRow();
 							tblMembers.Rows.Add(newRow);
-							AddAccountsList(attributes[m], newRow, m.Title);
+							AddAccountsList(attributes != null ? attributes[m] : null, newRow, m.Title);
 						}
 						break;
 						case "WebPasswords":
@@ -525,14 +528,14 @@ namespace Belronor.WiFiOwl.UI.Cfg
 							// This adds no row. It only loads the passwords into the shared
 							// accounts control, so that control must be found by the same ID as in
 							// the WebAccounts case.
-							AddAccountsList(attributes[m]);
+							AddAccountsList(attributes != null ? attributes[m] : null);
 						}
 						break;
                         case "SnmpAddresses":
                         {
                             TableRow newRow = new TableRow();
                             tblMembers.Rows.Add(newRow);
-                            AddSnmpAddressesList(attributes[m], newRow, m.Title, "vel" + m.Name);
+                            AddSnmpAddressesList(attributes != null ? attributes[m] : null, newRow, m.Title, "vel" + m.Name);
                         }
                         break;
 				        default:
@@ -742,6 +745,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
                         // The resolved value is written back so that a later postback compares
                         // against the current password and not the first one.
                         ViewState[txt.ID + VALUE_SUFFIX] = mValue;
+                        txt.Attributes["value"] = new string('*', mValue.Length);
                     }
                     else
 						mValue = txt.Text;
@@ -975,10 +979,11 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			}
 			addClassAndHeirs(cls, heirsList);
 
-			foreach (ListItem li in heirsList)
-			{
-				ddlClass.Items.Add(li);
-			}
+			if (!IsPostBack)
+				foreach (ListItem li in heirsList)
+				{
+					ddlClass.Items.Add(li);
+				}
 
 			ddlClass.Enabled = (IsEnabled && heirsList.Count > 1 && IsClassChangable);
 
@@ -986,7 +991,8 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			// "Edit..." button that opens the full editor. Organizational units are left out.
 			if (IsEdit && Attrs == null)
 			{
-				ddlClass.SelectedValue = this.Instance.Class.Name;
+				if (!IsPostBack)
+					ddlClass.SelectedValue = this.Instance.Class.Name;
                 
                 this.lblClassName.Font.Bold = true;
                 this.lblClassName.Text = Instance.Class.Title;
@@ -1014,7 +1020,8 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			}
 			else
 			{
-				ddlClass.SelectedValue = MbrCls.Name;
+				if (!IsPostBack)
+					ddlClass.SelectedValue = MbrCls.Name;
 
 				if (Attrs != null)
 				{
