@@ -45,7 +45,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 					string sClass = oInstance.Class.Name;
                     Attributes oAttributes = Cfg.getAttributes(this, oInstance);
 					//	build a hyper link
-					HyperLink1.Text = oAttributes.DisplayAs;
+					HyperLink1.Text = HttpUtility.HtmlEncode(oAttributes.DisplayAs);
 					HyperLink1.NavigateUrl = SiteLayout.CfgExplorer + "?class=" + sClass + "&id=" + idOU;
 					//	fill the TreeView
 					StringBuilder sbXml = new StringBuilder();
