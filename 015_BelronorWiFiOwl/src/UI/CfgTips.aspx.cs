@@ -222,7 +222,7 @@ namespace Belronor.WiFiOwl.UI
                         {
                             case "include":
                                 StringWriter sw = new StringWriter();
-                                String tip = match.Groups[2].Value;
+                                String tip = match.Groups[2].Value.Trim();
                                 // A file that includes itself, directly or through others,
                                 // recurses with no limit.
                                 writeContent(getFileNameFromTipId(tip), sw);
