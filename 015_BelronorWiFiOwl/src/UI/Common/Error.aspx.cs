@@ -146,12 +146,17 @@ namespace Belronor.WiFiOwl.UI.Common
                         // Without a query id, the page is showing an unhandled error. The
                         // exception that reached it wraps the real one, so InnerException is what
                         // gets recorded.
-                        key = addErrorToCache(new ExceptionInfo(this.Server.GetLastError().InnerException));
+                        Exception last = this.Server.GetLastError();
+                        if (last != null)
+                        {
+                            key = addErrorToCache(new ExceptionInfo(last.InnerException != null ? last.InnerException : last));
+                        }
                     }
                     // Only the key is kept in ViewState, so postbacks find the same cached error.
                     ViewState[VS_error] = key;
                 }
-                return Cache[ViewState[VS_error] as string] as ExceptionInfo;
+                string cacheKey = ViewState[VS_error] as string;
+                return cacheKey == null ? null : Cache[cacheKey] as ExceptionInfo;
             }
         }
 
