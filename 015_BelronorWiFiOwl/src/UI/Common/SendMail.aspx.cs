@@ -896,7 +896,8 @@ namespace Belronor.WiFiOwl.UI.Common
 
                 if (isSchRep || isSchRN)
                 {
-                    if (Request[P_archfrm] != null && Request[P_archfrm] != string.Empty)
+                    if (Request[P_archfrm] != null && Request[P_archfrm] != string.Empty
+                        && Request[P_archfrm].IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                     {
                         arch_ext = Request[P_archfrm];
                     }
@@ -1022,7 +1023,8 @@ namespace Belronor.WiFiOwl.UI.Common
                         break;
                     case 2:
                         // other
-                        if ((txtExt.Value != null) && (txtExt.Value != string.Empty))
+                        if ((txtExt.Value != null) && (txtExt.Value != string.Empty)
+                            && (txtExt.Value.IndexOfAny(Path.GetInvalidFileNameChars()) < 0))
                             attach_ext = txtExt.Value;
                         break;
                     default:
