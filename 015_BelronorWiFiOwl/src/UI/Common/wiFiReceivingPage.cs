@@ -93,10 +93,9 @@ namespace Belronor.WiFiOwl.UI.Common
     [System.Runtime.Remoting.Messaging.OneWay]
     public void sendMail(SendMailInfo smi, int id)
     {
-      // Only mailTo and message are URL-encoded; subject and zippy go into the query string as
-      // given.
+      // mailTo, subject, zippy and message are URL-encoded before they go into the query string.
       string requestStr = SiteLayout.SendMail + "?_mailto={0}&_from=scheduled_rescan&_actid={1}&_subj={2}&_archfrm={3}&_mess={4}";  // requestStr taken from SL
-      string requestParam = string.Format(requestStr, HttpUtility.UrlEncode(smi.mailTo), id.ToString(), smi.subject, smi.zippy, HttpUtility.UrlEncode(smi.message));
+      string requestParam = string.Format(requestStr, HttpUtility.UrlEncode(smi.mailTo), id.ToString(), HttpUtility.UrlEncode(smi.subject), HttpUtility.UrlEncode(smi.zippy), HttpUtility.UrlEncode(smi.message));
 
       StringWriter sw = new StringWriter();
 
