@@ -93,7 +93,7 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
                         strCurrentDir += @"/";
                     }
                     strCurrentDir += strCategoryList[i];
-                    cLink.Url = SiteLayout.Reports + @"?_cat=" + HttpUtility.HtmlEncode(strCurrentDir);
+                    cLink.Url = SiteLayout.Reports + @"?_cat=" + HttpUtility.UrlEncode(strCurrentDir);
                     // The caption comes from the category's Title, not from the raw path segment.
                     IRTCategory category = RTIndex.openRTCategory(Model, strCurrentDir);
                     string strReportTitle = category.Title;
