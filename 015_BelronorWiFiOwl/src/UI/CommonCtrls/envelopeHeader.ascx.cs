@@ -433,6 +433,7 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
 								Bitmap image = ChartGenerator.drawChart((ChartInfo)oci);
 								image.Save(file, System.Drawing.Imaging.ImageFormat.Png);
 								file.Close();
+								index += 1;
 							}
 						}
 					}
