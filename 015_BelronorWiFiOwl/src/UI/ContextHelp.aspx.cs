@@ -763,6 +763,10 @@ namespace Belronor.WiFiOwl.UI
 				{
 					Element_Render("IDX_R");
 				}
+				else
+				{
+					Report_Category_Render(rtcat);
+				}
 				return;
 			}
 			if (rt == null)
