@@ -344,6 +344,10 @@ namespace Belronor.WiFiOwl.UI
                 string sLen = this.hSelectedRowLen.Value;
                 int nCursor=0;
                 int nLen=0;
+                if (sLen==String.Empty)
+                {
+                    return al_SelectedRow;
+                }
                 foreach (string sSplit in sLen.Split(';'))
                 {
                     nLen=Convert.ToInt32(sSplit);
