@@ -227,7 +227,7 @@ namespace Belronor.WiFiOwl.UI
                     return (int)this.Context.Items["AccessLevel"];
 
                 // --- get path
-                string p = Request.FilePath.Remove(0, System.Web.HttpRuntime.AppDomainAppVirtualPath.Length + 1);
+                string p = Request.FilePath.Remove(0, System.Web.HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/').Length + 1);
 
                 // --- get access level
                 short wr, rd;
