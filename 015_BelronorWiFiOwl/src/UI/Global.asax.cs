@@ -301,7 +301,7 @@ namespace Belronor.WiFiOwl.UI
 
         private bool _checkScheduledTaskLauncher(string pageName)
         {
-            if (Request.UserAgent == "wiFiTaskLauncher")
+            if (Request.UserAgent == "wiFiTaskLauncher" && Request.IsLocal)
             {
                 if (pageName == SiteLayout.RepSavedResults.ToLower() || 
                     pageName == SiteLayout.UpdateSite.ToLower())
