@@ -150,8 +150,7 @@ namespace Belronor.WiFiOwl.UI.HttpModules
 		private void OnSessionEnd(object sender, EventArgs args)
 		{	
 			// Session end may fire with no live request, for example on timeout;
-			// HttpContext.Current can then be null, and reading it throws NullReferenceException,
-			// which these catches do not handle.
+			// HttpContext.Current can then be null, so the request is only read when a context exists.
 			try
 			{
                 // prepare logger
@@ -159,6 +158,7 @@ namespace Belronor.WiFiOwl.UI.HttpModules
 
 				// perform request handling
 				if(System.Configuration.ConfigurationSettings.AppSettings.Get("log_separate_recpage") == "true"
+					&& HttpContext.Current != null
 					&& 
 					HttpContext.Current.Request.Url.PathAndQuery.ToLower().IndexOf(SiteLayout.ReceivingPage.ToLower()) != -1)
 				{
@@ -209,10 +209,10 @@ namespace Belronor.WiFiOwl.UI.HttpModules
 			base(System.IO.Path.Combine(AppCfg.Logs_Path, "core"), AppCfg.Logs_MaxFileSizeBytes, AppCfg.Logs_MaxFilesCount, s_rwlock, s_openlock)
         {
 			// four char hash for clients
-			m_rid = System.Math.Abs(httpctx.Timestamp.ToFileTime().GetHashCode() % 10000).ToString("0000");
+			m_rid = System.Math.Abs((httpctx != null ? httpctx.Timestamp : DateTime.Now).ToFileTime().GetHashCode() % 10000).ToString("0000");
 
 			// Session is null when session state is off for the handler, so m_sid keeps "----".
-			if(httpctx.Session != null)
+			if(httpctx != null && httpctx.Session != null)
 			{
 				// four char hash for session id
 				m_sid = System.Math.Abs(httpctx.Session.SessionID.GetHashCode() % 10000).ToString("0000");
