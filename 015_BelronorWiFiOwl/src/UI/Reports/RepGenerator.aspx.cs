@@ -93,7 +93,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 					string val=nvc[i];
 					if(urlparams!="?")
 						urlparams+="&";
-					urlparams += name + "=" + val;
+					urlparams += HttpUtility.UrlEncode(name) + "=" + HttpUtility.UrlEncode(val);
 				}
 				hUrlRepPar.Value="RepParam.aspx"+urlparams;
 			}
