@@ -67,7 +67,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 				LinkButtonResentlyRun.HRef = SiteLayout.RepRecentlyRun;
 
 
-				if (Request.QueryString ["act"] != null && 
+				if (AccessLevel != 0 && Request.QueryString ["act"] != null && 
 					Request.QueryString ["act"].CompareTo ("add")==0)
 				{	
 					//adding the userdefined report as requested in query string
@@ -76,13 +76,13 @@ namespace Belronor.WiFiOwl.UI.Reports
 						new ParametersValuesCollection(this, Request.QueryString));
 				}
 
-				if (Request.QueryString["_mode"] != null &&
+				if (AccessLevel != 0 && Request.QueryString["_mode"] != null &&
 					Request.QueryString["_mode"].CompareTo("changeUserRepName") == 0)
 				{
 					renameUserDefinedReport();
 				}
 
-				if (Request.QueryString["_mode"] != null &&
+				if (AccessLevel != 0 && Request.QueryString["_mode"] != null &&
 					Request.QueryString["_mode"].CompareTo("delete") == 0)
 				{
 
@@ -275,7 +275,8 @@ namespace Belronor.WiFiOwl.UI.Reports
 			TreeNode node = null;
 
 			node = Belronor.WiFiOwl.Utils.TreeView.getNodeByData (tvwRept, m_tcat.Path);
-			node.Expanded = true;
+			if (node != null)
+				node.Expanded = true;
 
 			if (m_rt != null && node != null)
 			{
@@ -464,7 +465,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 
 					HyperLink linkCat = new HyperLink();
 					linkCat.NavigateUrl = url.build ();
-					linkCat.Text = c.Title;
+					linkCat.Text = HttpUtility.HtmlEncode (c.Title);
 
 					HtmlTableRow rowCat = new HtmlTableRow();
 
@@ -511,7 +512,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 				foreach (IReportTemplate r in rt)
 				{
 					if (!m_tcat.isReportVisible (r))
-						break;
+						continue;
 
 					Url url = new Url (SiteLayout.Reports);
 
@@ -524,7 +525,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 
 					HyperLink linkRep = new HyperLink();
 					linkRep.NavigateUrl = url.build ();
-					linkRep.Text = r.Title;
+					linkRep.Text = HttpUtility.HtmlEncode (r.Title);
 
 					if (r.ParametersDefinition.TimePeriodsDef == TimePeriods.Multiple)
 					{
