@@ -1520,9 +1520,9 @@ namespace Belronor.WiFiOwl.UI.Reports {
 
                 bool bAddQuestion = !Parameters.ScopeDef.ScopeItems[i].IsFilledByDefault;
                 ArrayList aInstColl = GetInstanceCollection(inst, mbr, cls, Parameters.ScopeDef.ScopeItems[i], bAddQuestion);
-                // Passing -1 as the value here puts a "was deleted!" entry at the top and disables
-                // the list, because FillChooseBox treats -1 as a deleted owner.
-                int newSelIndex = FillChooseBox(aInstColl, drpdn1, true, -1);
+                // Passing 0 as the value here matches no instance, so the first entry stays
+                // selected after the refill.
+                int newSelIndex = FillChooseBox(aInstColl, drpdn1, true, 0);
 
                 if(inst == null) {
                     drpdn1.Enabled = false;
