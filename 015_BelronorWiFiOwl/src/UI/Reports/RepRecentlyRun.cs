@@ -69,6 +69,19 @@ namespace Belronor.WiFiOwl.UI.Reports
 				Belronor.WiFiOwl.Utils.TreeView.setSelectedNode(tvwRept, node);
 		}
 
+		private IRTCategory _findCategory(IRTCategory tcat, string path)
+		{
+			if(path == tcat.Path)
+				return tcat;
+			foreach(IRTCategory child in tcat.Categories)
+			{
+				IRTCategory found = _findCategory(child, path);
+				if(found != null)
+					return found;
+			}
+			return null;
+		}
+
 		private void _fillReptTreeView()
 		{
 			foreach(IRTCategory tcat in _RTCatColl)
@@ -182,7 +195,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 			try
 			{
 				string sEntries = Request.Params["setEntries"];
-				if (sEntries != null)
+				if (sEntries != null && AccessLevel == 1)
 				{
 					uint entries = Convert.ToUInt32(sEntries);
 					saveEntriesButtonClick(entries);
@@ -222,6 +235,19 @@ namespace Belronor.WiFiOwl.UI.Reports
 					m_rt = RTIndex.openRecentlyRunTemplate(Model, templateReport, ref templateRRCategory);		
 
 				m_tcat = _RTCatColl[0];
+				string sCat = Request.Params["_cat"];
+				if(sCat != null)
+				{
+					foreach(IRTCategory tcat in _RTCatColl)
+					{
+						IRTCategory found = _findCategory(tcat, sCat);
+						if(found != null)
+						{
+							m_tcat = found;
+							break;
+						}
+					}
+				}
 
 				if(m_rt == null) 
 				{
@@ -259,8 +285,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 			try
 			{
 				RepParametersCtrl ctrlParameters = (RepParametersCtrl)this.FindControl("ctrlParameters");
-				Button btnRun = (Button)this.FindControl("BtnRun");
-                btnRun.Enabled = ctrlParameters.ButtonOnOff("Run");
+                btnRun.Disabled = !ctrlParameters.ButtonOnOff("Run");
 
 				Button btnRename = (Button)this.FindControl("btnRename");
 				Button btnDelete = (Button)this.FindControl("btnDelete");
