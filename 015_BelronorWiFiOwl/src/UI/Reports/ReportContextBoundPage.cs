@@ -67,7 +67,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 
                 Log.writeFailed(LogLevel.Normal, processName);
                 
-                htmlStr = "<pre><span style='color:red'>" + ex.ToString() + "</span></pre>";
+                htmlStr = "<pre><span style='color:red'>" + System.Web.HttpUtility.HtmlEncode(ex.Message) + "</span></pre>";
             }
 
             Thread.CurrentThread.CurrentCulture = oldCC;
