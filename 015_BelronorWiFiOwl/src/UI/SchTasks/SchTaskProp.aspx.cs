@@ -328,6 +328,9 @@ namespace Belronor.WiFiOwl.UI.SchTasks {
                     ReportGenerationScheduledTask rgst = new ReportGenerationScheduledTask();
                     this._fillSchTaskAction(rgst, false);
                     string taskNameMask = this.loadActionDefinition(rgst, true);
+                    if (taskNameMask == null) {
+                        taskNameMask = "New " + ScheduledTask.getCategoryTitle(Category);
+                    }
 
                     foreach(char ch in System.IO.Path.InvalidPathChars) {
                         taskNameMask = taskNameMask.Replace(ch, '_');
@@ -629,6 +632,9 @@ namespace Belronor.WiFiOwl.UI.SchTasks {
 				//if empty take defaults from Site
 				if (attrs["SmtpServerAddress"].Value == null || string.Empty == attrs["SmtpServerAddress"].Value) {
 					Instance[] sites = Cfg.getClassInstances(this, Model.ModelClasses["Site"], true);
+					if (sites == null || sites.Length == 0) {
+						return m_emailMessage;
+					}
 					Instance smtpSite = Cfg.getMemberInstance(this, sites[0], Model.ModelClasses["Site"].AllMembersEx["SmtpServer"]);
 					Attributes attrsSite = Cfg.getAttributes(this, smtpSite);
 					if (attrsSite["SmtpServerAddress"].Value != null && string.Empty != attrsSite["SmtpServerAddress"].Value) {
