@@ -194,7 +194,7 @@ namespace Belronor.WiFiOwl.UI.SchTasks
 					return "Running now";
 
 				case Task.Status.Queued:
-					return "Has not run yet";
+					return "Queued";
 
 				case Task.Status.NoMoreRuns:
 					return "No more runs scheduled";
@@ -203,7 +203,7 @@ namespace Belronor.WiFiOwl.UI.SchTasks
 					return "Not scheduled";
 
 				case Task.Status.HasntRunYet:
-					return "No valid triggers";
+					return "Has not run yet";
 
 				case Task.Status.EventTrigger: 
 					return "Event trigger";
