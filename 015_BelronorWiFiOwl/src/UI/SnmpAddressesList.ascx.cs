@@ -30,11 +30,20 @@ namespace Belronor.WiFiOwl.UI
 			lbxProto.Attributes.Add("onClick", string.Format("snmpLbxProtoOnClick('{0}','{1}', '{2}')", this.lbxElements.ClientID, this.lbxProto.ClientID, this.lstProto.ClientID));
 			// The existing onClick handler is appended after the SNMP script, so both run and the
 			// SNMP one runs first.
-			this.lbxElements.Attributes["onClick"] = string.Format("snmpLbxElementsOnClick('{0}','{1}');{2}", this.lbxElements.ClientID, this.lbxProto.ClientID, this.lbxElements.Attributes["onClick"]);
+			PrependOnClick(this.lbxElements.Attributes, string.Format("snmpLbxElementsOnClick('{0}','{1}');", this.lbxElements.ClientID, this.lbxProto.ClientID));
 
-			this.btnU.Attributes["onClick"] = string.Format("snmpOnUpdate('{0}','{1}', '{2}');{3}", this.lstProto.ClientID, this.lbxProto.ClientID, this.ListBoxContent2.ClientID, this.btnU.Attributes["onClick"]);
-			this.btnD.Attributes["onClick"] = string.Format("snmpOnDelete('{0}', '{1}');{2}", this.lbxProto.ClientID, this.ListBoxContent2.ClientID, this.btnD.Attributes["onClick"]);
-			this.btnAdd.Attributes["onClick"] = string.Format("snmpOnAdd('{0}','{1}', '{2}');{3}", this.lstProto.ClientID, this.lbxProto.ClientID, this.ListBoxContent2.ClientID, this.btnAdd.Attributes["onClick"]);
+			PrependOnClick(this.btnU.Attributes, string.Format("snmpOnUpdate('{0}','{1}', '{2}');", this.lstProto.ClientID, this.lbxProto.ClientID, this.ListBoxContent2.ClientID));
+			PrependOnClick(this.btnD.Attributes, string.Format("snmpOnDelete('{0}', '{1}');", this.lbxProto.ClientID, this.ListBoxContent2.ClientID));
+			PrependOnClick(this.btnAdd.Attributes, string.Format("snmpOnAdd('{0}','{1}', '{2}');", this.lstProto.ClientID, this.lbxProto.ClientID, this.ListBoxContent2.ClientID));
+		}
+
+		private void PrependOnClick(System.Web.UI.AttributeCollection attrs, string script)
+		{
+			string currentScript = attrs["onClick"];
+			if (currentScript == null || currentScript.IndexOf(script) < 0)
+			{
+				attrs["onClick"] = script + currentScript;
+			}
 		}
 		#endregion
 

@@ -126,15 +126,15 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
 				, this.isReadOnly.ClientID, this.ClientID);
 
 			// Appends to any onClick that is already set instead of replacing it, so handlers
-			// added by the host page still run first.
-			if (this.btnAdd.Attributes["onClick"] != null)
+			// added by the host page still run first; a script restored on postback is not added again.
+			if (this.btnAdd.Attributes["onClick"] != null && this.btnAdd.Attributes["onClick"].IndexOf(url1) < 0)
 				this.btnAdd.Attributes["onClick"] = String.Format("{0};{1}", this.btnAdd.Attributes["onClick"], url1);
-			else
+			else if (this.btnAdd.Attributes["onClick"] == null)
 				this.btnAdd.Attributes.Add("onClick", url1);
 
-			if (this.btnU.Attributes["onClick"] != null)
+			if (this.btnU.Attributes["onClick"] != null && this.btnU.Attributes["onClick"].IndexOf(url2) < 0)
 				this.btnU.Attributes["onClick"] = String.Format("{0};{1}", this.btnU.Attributes["onClick"], url2);
-			else
+			else if (this.btnU.Attributes["onClick"] == null)
 				this.btnU.Attributes.Add("onClick", url2);
 
 			string u3 = "DeleteItem('{0}','{1}', '{2}','{3}', '{4}', '{5}', '{6}', '{7}')";
@@ -143,9 +143,9 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
 				, this.btnU.ClientID, this.btnD.ClientID
 				, this.isReadOnly.ClientID);
 
-			if (this.btnD.Attributes["onClick"] != null)
+			if (this.btnD.Attributes["onClick"] != null && this.btnD.Attributes["onClick"].IndexOf(url3) < 0)
 				this.btnD.Attributes["onClick"] = String.Format("{0};{1}", this.btnD.Attributes["onClick"], url3);
-			else
+			else if (this.btnD.Attributes["onClick"] == null)
 				this.btnD.Attributes.Add("onClick", url3);
 
 			string u4 = "selectItem('{0}','{1}', '{2}','{3}', '{4}', '{5}')";
@@ -153,9 +153,9 @@ namespace Belronor.WiFiOwl.UI.CommonCtrls
 				, this.btnU.ClientID, this.btnD.ClientID
 				, this.isReadOnly.ClientID);
 
-			if (this.lbxElements.Attributes["onClick"] != null)
+			if (this.lbxElements.Attributes["onClick"] != null && this.lbxElements.Attributes["onClick"].IndexOf(url4) < 0)
 				this.lbxElements.Attributes["onClick"] = String.Format("{0};{1}", this.lbxElements.Attributes["onClick"], url4);
-			else
+			else if (this.lbxElements.Attributes["onClick"] == null)
 				this.lbxElements.Attributes.Add("onClick", url4);
 
 			this.txtEdit.Attributes["onkeyup"] = String.Format("textChange('{0}','{1}', '{2}', '{3}','{4}', '{5}', '{6}')", this.txtEdit.ClientID, this.lbxElements.ClientID
