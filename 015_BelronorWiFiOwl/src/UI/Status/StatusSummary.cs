@@ -55,7 +55,7 @@ namespace Belronor.WiFiOwl.UI.Status
 						// The log-off link posts back as 'aLogoffPage', which is what reaches
 						// aLogoffPage_Click.
 						spanResult.InnerHtml = "<span id=\"LabelLogged\" class=\"title2nonBold\">" + 
-							"You are logged in as '" + pAcount.LongName + 
+							"You are logged in as '" + Server.HtmlEncode(pAcount.LongName) + 
 							"' (" + pAcount.UType.ToString() + ") with " + pAcount.status.ToString() + 
 							" role.</span><div class=\"title2Italic\">Click&nbsp;<a id=\"aLogoffPage\" class=\"title2Italic\" href=\"javascript:__doPostBack('aLogoffPage','')\">here</a>&nbsp;to log off&nbsp;" +
 							"or&nbsp;<a href=\"" + SiteLayout.Users + "\"" + 
@@ -137,8 +137,9 @@ namespace Belronor.WiFiOwl.UI.Status
 									iAgentsCount += 1;
 							}
 							// get one for link
-							iAgentId = iAgents[0].Id;
-							Session["AgentId"] = iAgents[0].Id;
+							if (iAgents.Length > 0)
+								iAgentId = iAgents[0].Id;
+							Session["AgentId"] = iAgentId;
 							Session["nAgent"] = iAgentsCount;
 						}
 
