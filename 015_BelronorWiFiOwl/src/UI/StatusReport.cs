@@ -122,7 +122,7 @@ namespace Belronor.WiFiOwl.UI
 					if (makeFromStorage && this.Session["AvailabilityGuid"] != null)
 					{
 						guid = (string)this.Session["AvailabilityGuid"];
-
+						this.ViewState["Belronor.WiFiOwl.UI.Reports.Generator.RepCtxGuid"] = guid;
 					}
 					else
 					{
