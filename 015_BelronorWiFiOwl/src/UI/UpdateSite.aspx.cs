@@ -80,7 +80,7 @@ namespace Belronor.WiFiOwl.UI
 				
 				LabelStoreId.Text = id0.ToString();
 				
-				LabelStoreClsName.Text = cls;
+				LabelStoreClsName.Text = HttpUtility.HtmlEncode(cls);
 			}
 
 			Log.writeOk(id, LogLevel.DATA, "End Page loading.");
@@ -105,7 +105,7 @@ namespace Belronor.WiFiOwl.UI
 					new DataReceiver.SendMailInfo());
 				BTasks.addEvent(task, DataReceiver.EventType.WAITSTART, "Waiting for agent response", "", DateTime.Now);
 				url = "SiteDiscovery.aspx?type=update&idConf=" + LabelStoreId.Text +
-					"&class=" + LabelStoreClsName.Text + "&idTask="+task.Id;	
+					"&class=" + HttpUtility.HtmlDecode(LabelStoreClsName.Text) + "&idTask="+task.Id;	
 			}
 			catch(Exception ex)
 			{
