@@ -57,7 +57,8 @@ namespace Belronor.WiFiOwl.Utils
 		public static TreeNode getSubstNode(Microsoft.Web.UI.WebControls.TreeView tv, TreeNode node)
 		{
 			TreeNode beforeNode = null;
-			foreach (TreeNode n in ((TreeNode)node.Parent).Nodes)
+			TreeNodeCollection siblings = (node.Parent is TreeNode) ? ((TreeNode)node.Parent).Nodes : tv.Nodes;
+			foreach (TreeNode n in siblings)
 			{
 				if (n == node)
 					break;
@@ -67,7 +68,7 @@ namespace Belronor.WiFiOwl.Utils
 
 			if (beforeNode == null)
 			{
-				foreach (TreeNode n in ((TreeNode)node.Parent).Nodes)
+				foreach (TreeNode n in siblings)
 				{
 					if (n != node)
 					{
@@ -78,7 +79,7 @@ namespace Belronor.WiFiOwl.Utils
 			}
 
 			if (beforeNode == null)
-				beforeNode = (TreeNode)node.Parent;
+				beforeNode = node.Parent as TreeNode;
 			return beforeNode;
 		}
 	}
