@@ -59,12 +59,12 @@ namespace Belronor.WiFiOwl.UI
 
 			tblEdit.Visible=true;
 			#region Access Level 
-			btnUpdate.Enabled = (AccessLevel == 1);
-			btnDefUpdate.Enabled = (AccessLevel == 1);
-			sltRL.Enabled = (AccessLevel == 1);
-			sltWL.Enabled = (AccessLevel == 1);
-			sltDefRL.Enabled = (AccessLevel == 1);
-			sltDefWL.Enabled = (AccessLevel == 1);
+			btnUpdate.Enabled = (AccessLevel == AccessLevelWrite);
+			btnDefUpdate.Enabled = (AccessLevel == AccessLevelWrite);
+			sltRL.Enabled = (AccessLevel == AccessLevelWrite);
+			sltWL.Enabled = (AccessLevel == AccessLevelWrite);
+			sltDefRL.Enabled = (AccessLevel == AccessLevelWrite);
+			sltDefWL.Enabled = (AccessLevel == AccessLevelWrite);
 			#endregion
 
 			if(!IsPostBack)
@@ -198,7 +198,7 @@ namespace Belronor.WiFiOwl.UI
 		private void btnUpdate_Click(object sender, System.EventArgs e)
 		{
 			Log.write(LogLevel.Info, "Button 'btnUpdate' was pressed.");
-			if(AccessLevel != 1)
+			if(AccessLevel != AccessLevelWrite)
 				return;
 
 			DataSet ds=PagesAccess.ReadUrlData();
@@ -223,7 +223,7 @@ namespace Belronor.WiFiOwl.UI
 		private void btnDefUpdate_Click(object sender, System.EventArgs e)
 		{
 			Log.write(LogLevel.Info, "Button 'btnDefUpdate' was pressed.");
-			if(AccessLevel != 1)
+			if(AccessLevel != AccessLevelWrite)
 				return;
 
 			DataSet ds=PagesAccess.ReadUrlData();

@@ -440,7 +440,7 @@ namespace Belronor.WiFiOwl.UI.Alerts
         /// </summary>
         private bool IsRightsOKforWrite()
         {
-            if (AccessLevel == 1)
+            if (AccessLevel == AccessLevelWrite)
             {
                 return true;
             }

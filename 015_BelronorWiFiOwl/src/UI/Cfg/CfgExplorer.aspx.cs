@@ -77,7 +77,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 			m_ie = (InstanceEditor) FindControl("instanceEditor");
 			
 			// Only access level 1 can edit. The same flag enables Save below.
-			m_ie.IsEnabled = AccessLevel == 1;
+			m_ie.IsEnabled = AccessLevel == AccessLevelWrite;
 			m_ie.Cfg		= Cfg;
 			m_ie.Model		= Model;
 			m_ie.Ctx		= this;
@@ -168,7 +168,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 
 				// Actions run only for access level 1 and when an instance was resolved. The
 				// "delete" and "deleteAR" actions carry no further checks here.
-				if (AccessLevel == 1 && Request.Params["action"] != null && m_instance != null )
+				if (AccessLevel == AccessLevelWrite && Request.Params["action"] != null && m_instance != null )
 				{
 					switch(Request.Params["action"])
 					{
@@ -285,7 +285,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 
 		private void deleteInstance()
 		{
-			if(AccessLevel != 1) return;
+			if(AccessLevel != AccessLevelWrite) return;
 			TreeNode delNode;
 			TreeNode nodeSubst;
 
@@ -341,7 +341,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
 		{
 			Log.write(LogLevel.Routine, "Button 'btnSave' was pressed.");
 
-			if(AccessLevel == 1)
+			if(AccessLevel == AccessLevelWrite)
 			{
 				try
 				{

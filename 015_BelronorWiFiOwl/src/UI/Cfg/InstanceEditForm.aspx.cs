@@ -167,7 +167,7 @@ namespace Belronor.WiFiOwl.UI.Cfg
             instanceEditor.ClassToAdd = clsToAdd;
             instanceEditor.BaseClass = member.Class;
             instanceEditor.Instance = instance;
-            instanceEditor.IsEnabled = (AccessLevel == 1);
+            instanceEditor.IsEnabled = (AccessLevel == AccessLevelWrite);
             instanceEditor.OnException += new InstanceEditorEx.ExceptionHandler(OnException);
 
             panel.Controls.Add(instanceEditor);

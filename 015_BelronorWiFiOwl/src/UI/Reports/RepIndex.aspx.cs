@@ -67,7 +67,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 				LinkButtonResentlyRun.HRef = SiteLayout.RepRecentlyRun;
 
 
-				if (AccessLevel != 0 && Request.QueryString ["act"] != null && 
+				if (AccessLevel != AccessLevelRead && Request.QueryString ["act"] != null && 
 					Request.QueryString ["act"].CompareTo ("add")==0)
 				{	
 					//adding the userdefined report as requested in query string
@@ -76,13 +76,13 @@ namespace Belronor.WiFiOwl.UI.Reports
 						new ParametersValuesCollection(this, Request.QueryString));
 				}
 
-				if (AccessLevel != 0 && Request.QueryString["_mode"] != null &&
+				if (AccessLevel != AccessLevelRead && Request.QueryString["_mode"] != null &&
 					Request.QueryString["_mode"].CompareTo("changeUserRepName") == 0)
 				{
 					renameUserDefinedReport();
 				}
 
-				if (AccessLevel != 0 && Request.QueryString["_mode"] != null &&
+				if (AccessLevel != AccessLevelRead && Request.QueryString["_mode"] != null &&
 					Request.QueryString["_mode"].CompareTo("delete") == 0)
 				{
 
@@ -690,7 +690,7 @@ namespace Belronor.WiFiOwl.UI.Reports
                 if (btnSaveAs != null)
                     btnSaveAs.Enabled = true;
 
-                if (AccessLevel == 0)
+                if (AccessLevel == AccessLevelRead)
                 {
                     if (btnSaveAs != null)
                     {

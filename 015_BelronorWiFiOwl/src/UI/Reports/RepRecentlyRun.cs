@@ -195,7 +195,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 			try
 			{
 				string sEntries = Request.Params["setEntries"];
-				if (sEntries != null && AccessLevel == 1)
+				if (sEntries != null && AccessLevel == AccessLevelWrite)
 				{
 					uint entries = Convert.ToUInt32(sEntries);
 					saveEntriesButtonClick(entries);
@@ -222,7 +222,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 				{
 					_fillReptTreeView();
 					textSaveEntries.Value = getEntries().ToString();
-					if (AccessLevel != 1)
+					if (AccessLevel != AccessLevelWrite)
 					{
 						textSaveEntries.Disabled = true;
 						HtmlButton button = (HtmlButton)this.FindControl("btnSetEntries");

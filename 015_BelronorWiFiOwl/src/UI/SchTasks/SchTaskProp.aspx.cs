@@ -198,7 +198,7 @@ namespace Belronor.WiFiOwl.UI.SchTasks {
                     }
 
                     //check access level
-                    if(this.AccessLevel != 1 ) {
+                    if(this.AccessLevel != AccessLevelWrite ) {
                         this.btnReset.Enabled = this.btnDelete.Enabled = this.btnSave.Enabled =
                             this.btnRgAddAction.Enabled = this.btnRgEditAction.Enabled = false;
                     }
