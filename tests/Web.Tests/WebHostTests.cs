@@ -113,7 +113,7 @@ namespace Web.Tests
                             form[name] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
                     }
                     // A reply cut off by the restart after web.config is written (empty, or never
-                    // ended: the setup issue's open item 5) is posted again, as a user reloads.
+                    // ended: a known restart race) is posted again, as a user reloads.
                     for (int tries = 1; ; tries++)
                     {
                         try { page = Send(url, form); }
