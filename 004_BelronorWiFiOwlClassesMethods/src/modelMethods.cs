@@ -723,10 +723,10 @@ namespace Belronor.WiFiOwl.ClassesMethods
 
             foreach (Instance inst in instances)
             {
-                int iddd = inst.Id;
+                int instId = inst.Id;
                 // When scopeItems is given, only ids present as keys are processed. Skipped
                 // instances do not increase count.
-                if (scopeItems != null && scopeItems[iddd] == null)
+                if (scopeItems != null && scopeItems[instId] == null)
                     continue;
 
                 switch (type)
@@ -739,7 +739,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                                 double minimalRel = (double)inTable["minimalReliability"];
                             }
                             AvailabilityDbVariableEx avdb =
-                                new AvailabilityDbVariableEx(ctx, iddd, start, end, confidence);
+                                new AvailabilityDbVariableEx(ctx, instId, start, end, confidence);
                             // dataPeriod becomes the intersection of all APs' data periods. The
                             // latest start and earliest end win. realPeriod, by contrast, is the
                             // union through tmp_dt1 and tmp_dt2.
@@ -830,7 +830,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                         {
                             // The site id and the shared m_results make ClientWorkTime append rows
                             // for this client into the site table.
-                            ClientWorkTime cwt = new ClientWorkTime(ctx, iddd, start, end, id, m_results);
+                            ClientWorkTime cwt = new ClientWorkTime(ctx, instId, start, end, id, m_results);
                             tmp_dt1 = cwt.m_dt1 < tmp_dt1 ? cwt.m_dt1 : tmp_dt1;
                             tmp_dt2 = cwt.m_dt2 > tmp_dt2 ? cwt.m_dt2 : tmp_dt2;
                             reliability += cwt.m_reliability;
@@ -847,7 +847,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                                 double minimalRel = (double)inTable["minimalReliability"];
                             }
                             using (AvailabilityHistoricalDbVariable ahdb =
-                                new AvailabilityHistoricalDbVariable(ctx, iddd, start, end, periods, ref m_values, confidence))
+                                new AvailabilityHistoricalDbVariable(ctx, instId, start, end, periods, ref m_values, confidence))
                             {
                                 // The first AP seeds m_results with value × reliability. Later APs
                                 // add their weighted values and reliabilities row by row. Rows
@@ -888,7 +888,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                             // clears inTable on return, so period, periods, scopeItems and _acuracy must
                             // be put back before the next site. id is restored after the loop.
                             inTable["type"] = "siteAvailabilityHistorical";
-                            inTable["id"] = iddd;
+                            inTable["id"] = instId;
                             int itCount = 0;
                             // Only the side effect on m_results matters. The returned table is
                             // disposed at once.
@@ -922,7 +922,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                             {
                                 int periods = inTable["periods"] != null ? (int)inTable["periods"] : -1;
                                 using (ThroughputHistoricalDbVariable tdb =
-                                        new ThroughputHistoricalDbVariable(ctx, iddd, start, end, periods, null, query, scopeItems, confidence))
+                                        new ThroughputHistoricalDbVariable(ctx, instId, start, end, periods, null, query, scopeItems, confidence))
                                 {
                                     // count is the number of APs already merged, so the first one
                                     // seeds m_results.
@@ -950,7 +950,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                                 inTable["type"] = "siteUtilizationHistorical";
                             if (type.CompareTo("enterpriseThroughputVlanHistorical") == 0)
                                 inTable["type"] = "siteThroughputVlanHistorical";
-                            inTable["id"] = iddd;
+                            inTable["id"] = instId;
                             int itCount = 0;
                             using (DataTable tmp1 = (DataTable)siteValue(ctx, inTable, out itCount))
                             {

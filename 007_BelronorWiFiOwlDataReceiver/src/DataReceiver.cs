@@ -166,14 +166,14 @@ namespace Belronor.WiFiOwl.DataReceiver
 
 		public static XmlDocument dumpTask(IModelContext ctx, int agentialId, int taskId)
 		{
-			DataReceiver m_recv = new DataReceiver(ctx, agentialId);
+			DataReceiver receiver = new DataReceiver(ctx, agentialId);
 			try
 			{
-				return m_recv.dumpTask_(taskId);
+				return receiver.dumpTask_(taskId);
 			}
 			finally
 			{
-				m_recv.dispose();
+				receiver.dispose();
 			}
 		}
 
