@@ -1074,8 +1074,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
             return ret;
         }
         /// <summary>
-        /// Adds a column only if it is not already present, so repeated calls on a reused m_results
-        /// do not throw on duplicate names.
+        /// Adds a column only if it is not already present in m_results.
         /// </summary>
         private void addColumn(string name, Type type)
         {

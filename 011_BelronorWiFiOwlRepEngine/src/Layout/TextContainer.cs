@@ -83,7 +83,7 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         int i = 0;
         foreach (IValue val in m_values)
         {
-          object obj = transformValueForCsv(val, ctx.CalculateContext);
+          object obj = transformValue(val, ctx.CalculateContext, false);
           pars[ i ] = obj;
           i++;
         }
@@ -119,7 +119,7 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         // Without a format, each value becomes its own CSV field.
         foreach (IValue val in m_values)
         {
-          object obj = transformValueForCsv(val, ctx.CalculateContext);
+          object obj = transformValue(val, ctx.CalculateContext, false);
           if (obj != null)
             ctx.CsvWriter.Write(removeTags( obj.ToString() ));
           ctx.CsvWriter.Write(";");
@@ -173,7 +173,7 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         int i = 0;
         foreach ( IValue val in m_values )
         {
-          object obj = transformValue( val, ctx.CalculateContext );
+          object obj = transformValue( val, ctx.CalculateContext, true );
           pars[ i ] = obj;
           i ++;
         }
@@ -184,7 +184,7 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
       {
         foreach ( IValue val in m_values )
         {
-          ctx.renderText( transformValue( val, ctx.CalculateContext ) );
+          ctx.renderText( transformValue( val, ctx.CalculateContext, true ) );
         }
       }
       base.endRender( ctx );
@@ -192,9 +192,10 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
 
     /// <summary>
     /// List-typed members are shown by their display text. Unknown keys and null values fall back
-    /// to the member's DefaultListValue.
+    /// to the member's DefaultListValue. Strings are HTML-encoded only for HTML output; CSV keeps
+    /// their original characters.
     /// </summary>
-    private object transformValue( IValue val, CalculateContext ctx )
+    private object transformValue( IValue val, CalculateContext ctx, bool htmlEncode )
     {
       object ret;
       ret = val.getValue( ctx );
@@ -228,23 +229,11 @@ namespace Belronor.WiFiOwl.RepEngine.Layout
         ret = (( DateTime )ret).ToLocalTime();
       }
 
-      if ( ret is string && val.isNeedHtmlEncode() )
+      if ( htmlEncode && ret is string && val.isNeedHtmlEncode() )
       {
         return HttpUtility.HtmlEncode( ret as string );
       }
 
-      return ret;
-    }
-
-    /// <summary>
-    /// Same as transformValue, but strings keep their original characters for CSV output.
-    /// </summary>
-    private object transformValueForCsv( IValue val, CalculateContext ctx )
-    {
-      object ret = transformValue( val, ctx );
-      ModelMember attr = val.getMember( ctx );
-      if ( ret is string && val.isNeedHtmlEncode() && ( attr == null || attr.ListValues == null ) )
-        return HttpUtility.HtmlDecode( ret as string );
       return ret;
     }
   }
