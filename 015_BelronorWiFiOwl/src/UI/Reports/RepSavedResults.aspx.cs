@@ -351,7 +351,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 					i++;
 					TableRow row = new TableRow();
 					string name = this.getResultsParam(item + "/","name");
-					addHyperLink( row, name, "",
+					addHyperLink( row, HttpUtility.HtmlEncode(name), "",
 						String.Format("javascript:openReport('{0}')", 
 							ConfigurationSettings.AppSettings["report_virtual_dir"] + catPath + "/" + 
 							reportIdToPath( id ) + "/" + Path.GetFileNameWithoutExtension(item) + "/" + 
@@ -365,10 +365,9 @@ namespace Belronor.WiFiOwl.UI.Reports
 					addHyperLink( row, "delete", "Delete this report results from repository",
 									"RepSavedResults.aspx?_cat=" + catPath + "&_rt=" + HttpUtility.UrlEncode(id) + 
 									"&act=delete&hld=" + Path.GetFileNameWithoutExtension(item), AccessLevel == AccessLevelWrite );
-					for(int zappy = 0; zappy < name.Length; zappy ++) if(name[ zappy ] == '\'')	{
-						name = name.Insert(zappy, "\\");
-						zappy ++;
-					}
+					// The name goes into a script string inside a javascript: link, which the browser
+					// URL-decodes first, so a percent sign is escaped as well.
+					name = HttpUtility.JavaScriptStringEncode(name).Replace("%", "\\u0025");
 					Url urlRename = new Url(SiteLayout.RepSavedResults);
 					urlRename["act"] = "rename";
 					urlRename["hld"] = Path.GetFileNameWithoutExtension(item);
@@ -773,7 +772,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 						if(m_action != null)
 							BTasks.setActionStatus(m_action, ActionStatus.Ok, DateTime.Now);
 					}
-					if (action == "DELETE") 
+					if (action == "DELETE" && AccessLevel == AccessLevelWrite) 
 					{
 						verifyParameters( VerifyParametersMode.vpmHolder );
 						deleteResults( 
@@ -781,7 +780,7 @@ namespace Belronor.WiFiOwl.UI.Reports
 							path, 
 							Request.Params["hld"].ToString() );
 					}
-					if (action == "RENAME") 
+					if (action == "RENAME" && AccessLevel == AccessLevelWrite) 
 					{
 						verifyParameters( VerifyParametersMode.vpmName );
 						verifyParameters( VerifyParametersMode.vpmHolder );
