@@ -55,6 +55,19 @@ namespace Web.Tests
             finally { AppDomain.Unload(domain); Directory.Delete(root, true); }
         }
 
+        // A remote user's password is kept as a salted hash; one stored in base64 before that still signs in.
+        [Fact]
+        public void RemoteUserPasswordIsStoredHashed()
+        {
+            RemoteUser user = new RemoteUser();
+            user.Password = "s3cret";
+            Assert.DoesNotContain(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("s3cret")), user.b64Password);
+            Assert.True(user.ComparePassword("s3cret"));
+            Assert.False(user.ComparePassword("s3cret "));
+            user.b64Password = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("old"));
+            Assert.True(user.ComparePassword("old"));
+        }
+
         static void CreateRenameRemove()
         {
             using (ScheduledTaskCollection tasks = new ScheduledTaskCollection(ScheduledTaskCategory.ReportGeneration))

@@ -4,6 +4,7 @@ using System.Data;
 using System.Text;
 using System.Collections;
 using System.Data.SqlClient;
+using System.Security.Cryptography;
 
 using Belronor.WiFiOwl.DbApi;
 using Belronor.WiFiOwl.CommonTools;
@@ -292,17 +293,34 @@ namespace Belronor.WiFiOwl.UI.Authentication
 			get { return m_b64Password; }
 		}
 
+		/// <summary>
+		/// Stores a salted PBKDF2 hash as "salt:hash" (both base64); the password itself is not kept.
+		/// </summary>
 		public string Password
 		{
-			set { m_b64Password = Convert.ToBase64String(
-					(new ASCIIEncoding()).GetBytes(value)); }
-			get { return (new ASCIIEncoding()).GetString(
-					Convert.FromBase64String(m_b64Password)); }
+			set
+			{
+				byte[] salt = new byte[16];
+				new RNGCryptoServiceProvider().GetBytes(salt);
+				m_b64Password = Convert.ToBase64String(salt) + ":" + hashPassword(value, salt);
+			}
 		}
 
+		/// <summary>
+		/// A value without a salt is one stored before hashing, the password in base64.
+		/// </summary>
 		public bool ComparePassword(string password)
 		{
-			return m_b64Password == Convert.ToBase64String((new ASCIIEncoding()).GetBytes(password));
+			int sep = m_b64Password.IndexOf(':');
+			if (sep < 0)
+				return m_b64Password == Convert.ToBase64String((new ASCIIEncoding()).GetBytes(password));
+			return m_b64Password.Substring(sep + 1) == hashPassword(password, Convert.FromBase64String(m_b64Password.Substring(0, sep)));
+		}
+
+		private static string hashPassword(string password, byte[] salt)
+		{
+			using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(password, salt, 10000))
+				return Convert.ToBase64String(kdf.GetBytes(32));
 		}
 
 		public bool IsAllowChgPassword
