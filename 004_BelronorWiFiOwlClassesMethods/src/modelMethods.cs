@@ -890,15 +890,19 @@ namespace Belronor.WiFiOwl.ClassesMethods
                             inTable["type"] = "siteAvailabilityHistorical";
                             inTable["id"] = instId;
                             int itCount = 0;
-                            // Only the side effect on m_results matters. The returned table is
-                            // disposed at once.
-                            using (DataTable tmp1 = (DataTable)siteValue(ctx, inTable, out itCount))
-                            {
-                            }
+                            // The nested call replaces m_results with the site's table; the site
+                            // tables are merged into the enterprise table like the APs of a site.
+                            DataTable enterpriseResults = m_results;
+                            DataTable siteResults = (DataTable)siteValue(ctx, inTable, out itCount);
+                            m_results = enterpriseResults;
                             inTable["period"] = period;
                             inTable["periods"] = periodsValue;
                             inTable["scopeItems"] = scopeItems;
                             inTable["_acuracy"] = acuracyValue;
+                            // A site without access points has no rows and is not counted.
+                            if (siteResults.Rows.Count == 0)
+                                continue;
+                            processHistoricalAvgResults(count, siteResults);
                             break;
                         }
                         #endregion enterpriseAvailabilityHistorical
@@ -926,7 +930,7 @@ namespace Belronor.WiFiOwl.ClassesMethods
                                 {
                                     // count is the number of APs already merged, so the first one
                                     // seeds m_results.
-                                    processHistoricalAvgResults(count, tdb);
+                                    processHistoricalAvgResults(count, tdb.m_results);
                                 }
                                 break;
                             }
@@ -952,13 +956,17 @@ namespace Belronor.WiFiOwl.ClassesMethods
                                 inTable["type"] = "siteThroughputVlanHistorical";
                             inTable["id"] = instId;
                             int itCount = 0;
-                            using (DataTable tmp1 = (DataTable)siteValue(ctx, inTable, out itCount))
-                            {
-                            }
+                            DataTable enterpriseResults = m_results;
+                            DataTable siteResults = (DataTable)siteValue(ctx, inTable, out itCount);
+                            m_results = enterpriseResults;
                             inTable["period"] = period;
                             inTable["periods"] = periodsValue;
                             inTable["scopeItems"] = scopeItems;
                             inTable["_acuracy"] = acuracyValue;
+                            // A site without access points has no rows and is not counted.
+                            if (siteResults.Rows.Count == 0)
+                                continue;
+                            processHistoricalAvgResults(count, siteResults);
                             break;
                         }
                         #endregion enterpriseThroughputHistorical
@@ -1030,6 +1038,10 @@ namespace Belronor.WiFiOwl.ClassesMethods
                 case "siteThroughputVlanHistorical":
                 case "siteThroughputHistorical":
                 case "siteUtilizationHistorical":
+                case "enterpriseAvailabilityHistorical":
+                case "enterpriseThroughputHistorical":
+                case "enterpriseUtilizationHistorical":
+                case "enterpriseThroughputVlanHistorical":
                     finishHistoricalAvgResults(count);
                     break;
 
@@ -1247,11 +1259,11 @@ namespace Belronor.WiFiOwl.ClassesMethods
         /// value weighted by its reliability. Later devices add weighted values and reliabilities
         /// in row order. Rows beyond the first device's row count are dropped.
         /// </summary>
-        private void processHistoricalAvgResults(int numberOfDevices, BaseDbVariable v)
+        private void processHistoricalAvgResults(int numberOfDevices, DataTable results)
         {
             if (numberOfDevices == 0)
             {
-                m_results = v.m_results;
+                m_results = results;
 
                 foreach (DataRow row in m_results.Rows)
                 {
@@ -1260,16 +1272,16 @@ namespace Belronor.WiFiOwl.ClassesMethods
             }
             else
             {
-                for (int j = 0; j < v.m_results.Rows.Count; j++)
+                for (int j = 0; j < results.Rows.Count; j++)
                 {
                     if (j < m_results.Rows.Count)
                     {
                         m_results.Rows[j]["value"] =
                             Convert.ToDouble(m_results.Rows[j]["value"]) +
-                            Convert.ToDouble(v.m_results.Rows[j]["value"]) * Convert.ToDouble(v.m_results.Rows[j][OUT_RELIABILITY]);
+                            Convert.ToDouble(results.Rows[j]["value"]) * Convert.ToDouble(results.Rows[j][OUT_RELIABILITY]);
                         m_results.Rows[j][OUT_RELIABILITY] =
                            Convert.ToDouble(m_results.Rows[j][OUT_RELIABILITY]) +
-                           Convert.ToDouble(v.m_results.Rows[j][OUT_RELIABILITY]);
+                           Convert.ToDouble(results.Rows[j][OUT_RELIABILITY]);
                     }
                 }
             }

@@ -267,5 +267,34 @@ namespace DbSchema.Tests
                 Assert.Equal(1.0, (double)pars["reliability"]);
             }
         }
+
+        // An enterprise series merges the series of its sites: one site's AP up the whole time, the
+        // other's without data, gives availability 1 at half the reliability.
+        [Fact]
+        public void EnterpriseAvailabilityHistoricalMergesEverySite()
+        {
+            using (Configuration cfg = new Configuration())
+            {
+                ICfgContext cctx = new CfgContext(ctx, cfg);
+                Instance up = Site(cfg, "Up"), silent = Site(cfg, "Silent");
+                Instance apUp = Add(cfg, up, "AccessPoints", "AccessPoint", "MacAddress", "00-11-22-33-44-90");
+                Instance apSilent = Add(cfg, silent, "AccessPoints", "AccessPoint", "MacAddress", "00-11-22-33-44-91");
+                DateTime t0 = new DateTime(2024, 6, 2);
+                // SysUpTime samples, hundredths of a second since a boot a minute before t0
+                for (int h = 1; h <= 2; h++)
+                    cfg.Db.executeNonQuery("INSERT INTO [drwifi_bigint](instanceId, attributeId, [timestamp], value) VALUES (@0, @1, @2, @3)",
+                        apUp.Id, ctx.DbModel.getMemberId("AccessPoint", "SysUpTime"), t0.AddHours(h), (long)(h * 3600 + 60) * 100);
+                Hashtable scope = new Hashtable { { up.Id, 1 }, { silent.Id, 1 }, { apUp.Id, 1 }, { apSilent.Id, 1 } };
+                Hashtable pars = new Hashtable { { "type", "enterpriseAvailabilityHistorical" }, { "id", cfg.getRootInstance(ctx).Id },
+                    { "period", new DateTimePeriod(t0, t0.AddHours(2)) }, { "periods", 2 }, { "scopeItems", scope } };
+                System.Data.DataTable series = (System.Data.DataTable)ctx.ModelMethods.value(cctx, pars);
+                Assert.Equal(2, series.Rows.Count);
+                foreach (System.Data.DataRow row in series.Rows)
+                {
+                    Assert.Equal(1.0, (double)row["value"], 6);
+                    Assert.Equal(0.5, (double)row["reliability"], 6);
+                }
+            }
+        }
     }
 }
