@@ -527,11 +527,9 @@ namespace Belronor.WiFiOwl.RepEngine.Dataset {
 										// equal.
 										if (!masterRow[rdr.ParentColumns[i]].Equals(detailRow[rdr.ChildColumns[i]])) { ok = false; break; }
 									}
-									// Only the first matching master is marked; a detail row
-									// matching several masters still marks just one, so the other
-									// masters count as unmatched unless some other detail row
-									// matches them first.
-									if (ok) { found = true; ht[masterRow] = true; break; }
+									// Every master matching the detail row is marked, since
+									// master keys may repeat.
+									if (ok) { found = true; ht[masterRow] = true; }
 								}
 								if (!found) ar.Add(detailRow);
 							}
