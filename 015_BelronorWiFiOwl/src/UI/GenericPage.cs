@@ -49,6 +49,7 @@ namespace Belronor.WiFiOwl.UI
         private ModelMethods m_mm = null;
         private System.Collections.ArrayList al = new System.Collections.ArrayList();
         private System.Timers.Timer m_tmr = null;
+        private System.Threading.Thread m_requestThread = null;
         public bool IsAutoDisconnect = false;
 
         public int Quote()
@@ -182,6 +183,7 @@ namespace Belronor.WiFiOwl.UI
             // Timer settings
             //
             m_tmr = new System.Timers.Timer(100);
+            m_requestThread = System.Threading.Thread.CurrentThread;
             // The timer polls every 100 ms but only starts when IsAutoDisconnect is set before
             // OnLoad, or when StartIsConnectedPolling is called later.
             if (m_tmr != null)
@@ -213,6 +215,7 @@ namespace Belronor.WiFiOwl.UI
             if (m_btasks != null)
                 m_btasks.Dispose();
             m_btasks = null;
+            m_requestThread = null;
             if (m_tmr != null)
                 m_tmr.Dispose();
         }
@@ -431,7 +434,13 @@ namespace Belronor.WiFiOwl.UI
                 ));
 
             // Ending the response aborts the rest of the page processing once the client has gone.
-            Response.End();
+            // On the polling timer's thread Response.End would abort that thread, so the request's
+            // own thread is aborted instead, unless the page has unloaded.
+            System.Threading.Thread requestThread = System.Threading.Interlocked.Exchange(ref m_requestThread, null);
+            if (requestThread == System.Threading.Thread.CurrentThread)
+                Response.End();
+            else if (requestThread != null)
+                requestThread.Abort();
         }
 
         protected void StartIsConnectedPolling()
