@@ -110,8 +110,8 @@ namespace Belronor.WiFiOwl.UI.Reports
 
 		/// <summary>
 		/// Reuses a context cached for 20 minutes of inactivity under a key made from the template,
-		/// _s, time, _p and _p2. "_state/" query values are applied on every request, including
-		/// cache hits.
+		/// _s, time, _p, _p2 and the page's _guid, so pages opened apart do not share one. "_state/"
+		/// query values are applied on every request, including cache hits.
 		/// </summary>
 		protected ReportContext RepCtx
 		{
@@ -242,7 +242,8 @@ namespace Belronor.WiFiOwl.UI.Reports
                     Request.QueryString["_s"] + "|" + 
                     Convert2.datetime2str(initialTime) + "|" +
                     Request.QueryString["_p"] + "|" + 
-                    Request.QueryString["_p2"] + "|";
+                    Request.QueryString["_p2"] + "|" +
+                    Request.QueryString[P_guid] + "|";
 
             return cacheKey;
         }
