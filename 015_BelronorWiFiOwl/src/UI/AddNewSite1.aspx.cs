@@ -46,6 +46,7 @@ namespace Belronor.WiFiOwl.UI
 							idSite = Convert.ToInt32 (Request.Params["idSite"]);
 
 							Config.Instance instance = Cfg.getInstance (this, idSite); 
+							hOwnerId.Value = instance.OwnerId.ToString();
 							Config.Attributes attributes = Cfg.getAttributes (this, instance);
 							
 							TextBoxSiteName.Text = attributes.getValue ("Name");
