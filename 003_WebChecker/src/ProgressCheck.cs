@@ -274,8 +274,8 @@ namespace WebChecker
 
 		/// <summary>
 		/// Arguments are: [1] probe path (default /SetupWizard.aspx), [2] setup path (defaults to
-		/// [1]), [3] base URL, [4..] extra hosts. They are tried in order: base URL with host
-		/// localhost, base URL as given, then each extra host.
+		/// [1]), [3] base URL (default http://localhost/), [4..] extra hosts. They are tried in
+		/// order: base URL with host localhost, base URL as given, then each extra host.
 		/// </summary>
 		public ProgressCheck()
 		{
@@ -297,6 +297,8 @@ namespace WebChecker
 
 			if (args.Length > 3)
 				m_baseUrl = new UriBuilder(args[3]);
+			else
+				m_baseUrl = new UriBuilder("http://localhost/");
 
 			// The same reference goes into m_urls. Application_Idle compares references to see
 			// whether another candidate answered.
