@@ -147,7 +147,7 @@ namespace Belronor.WiFiOwl.Rules
 				@"SELECT COUNT(inst.id) 
                 FROM [drwifi_instance] inst, [drwifi_class] class
                 WHERE inst.classId=class.id AND
-                class.name='rule' AND class.modelId=@0",
+                class.name='Rule' AND class.modelId=@0",
 				((IModelContext)ctx).DbModel.ModelId);
 			// COUNT yields one row; with no row or a null value the method returns 0 without
 			// logging success.
@@ -176,7 +176,7 @@ namespace Belronor.WiFiOwl.Rules
 				@"SELECT COUNT(inst.id)
                 FROM [drwifi_instance] inst, [drwifi_class] class, [{0}] obj
                 WHERE inst.classId=class.id AND obj.instanceId=inst.id AND
-                class.name='rule' AND class.modelId=@0 AND obj.Active=1",
+                class.name='Rule' AND class.modelId=@0 AND obj.Active=1",
 				((IModelContext)ctx).DbModel.getClassTable("Rule")),
 				((IModelContext)ctx).DbModel.ModelId);
 			if(dtResTable.Rows.Count > 0 && !dtResTable.Rows[0].IsNull(0))
