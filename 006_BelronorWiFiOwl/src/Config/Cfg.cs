@@ -31,7 +31,7 @@ namespace Belronor.WiFiOwl.Config{
 
 		public const string value_e = "value";
 		public const string value_attribute_a = "attribute";
-		public const string value_timestamp_a = "attribute";
+		public const string value_timestamp_a = "timestamp";
 
 		public class Exception:System.Exception{
 			/// <summary>
