@@ -51,7 +51,7 @@ namespace Belronor.WiFiOwl.RepEngine.Charting
             /// than true or false.
             /// </summary>
             protected bool m_is_non_sero = false;
-		    protected float prev_valx = 0;
+		    protected double prev_valx = 0;
             protected float prev_valy = 0;
 		    protected bool m_isFirstPoint = true;
             ChartDataPoint prev_dp = null;
@@ -69,12 +69,12 @@ namespace Belronor.WiFiOwl.RepEngine.Charting
                                             Belronor.WiFiOwl.RepEngine.Dataset.CalculateContext ctx, ChartTemplate.SeriesTemplate.SeriesPoint sp)
             {
                 object xval = sp != null ? sp.xValue.getValue( ctx ) : m_xValue.getValue( ctx );
-                float xvalReal = 0;
+                double xvalReal = 0;
                 if (xval is DateTime) 
                 {
-                    // DateTime X values are plotted as file time (100 ns ticks since 1601).
-                    // Converting to float loses precision, so points close in time can share the
-                    // same X.
+                    // DateTime X values are plotted as file time (100 ns ticks since 1601), kept
+                    // as double here so that points minutes apart stay apart; the chart point
+                    // itself takes a float.
                     xvalReal = ((DateTime)xval).ToFileTime();
                     xval = ((DateTime)xval).ToLocalTime();
                 }
@@ -122,7 +122,7 @@ namespace Belronor.WiFiOwl.RepEngine.Charting
                     prev_valx = xvalReal;
                     prev_valy = yvalReal;
                 }
-                ChartDataPoint cdp = new ChartDataPoint( xvalReal, yvalReal );
+                ChartDataPoint cdp = new ChartDataPoint( (float)xvalReal, yvalReal );
                 if (ctx.ReportContext.ParametersValues.WithActualData)
                 {
                     cdp.Description = string.Format("{0:0.##}", yvalReal );
