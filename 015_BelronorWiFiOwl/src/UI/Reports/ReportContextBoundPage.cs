@@ -110,8 +110,9 @@ namespace Belronor.WiFiOwl.UI.Reports
 
 		/// <summary>
 		/// Reuses a context cached for 20 minutes of inactivity under a key made from the template,
-		/// _s, time, _p, _p2 and the page's _guid, so pages opened apart do not share one. "_state/"
-		/// query values are applied on every request, including cache hits.
+		/// _s, time, _p, _p2 and the session, so users do not share one (ASP.NET runs one request of a
+		/// session at a time). "_state/" query values are applied on every request, including cache
+		/// hits.
 		/// </summary>
 		protected ReportContext RepCtx
 		{
@@ -243,7 +244,7 @@ namespace Belronor.WiFiOwl.UI.Reports
                     Convert2.datetime2str(initialTime) + "|" +
                     Request.QueryString["_p"] + "|" + 
                     Request.QueryString["_p2"] + "|" +
-                    Request.QueryString[P_guid] + "|";
+                    Session.SessionID + "|";
 
             return cacheKey;
         }
