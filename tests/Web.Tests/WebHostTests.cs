@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -83,9 +84,28 @@ namespace Web.Tests
             return page.ToString();
         }
 
+        static string Get(string url, CookieContainer cookies, Dictionary<string, string> form)
+        {
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+            req.CookieContainer = cookies;
+            req.Timeout = 120000;
+            if (form != null)
+            {
+                req.Method = "POST";
+                req.ContentType = "application/x-www-form-urlencoded";
+                using (StreamWriter w = new StreamWriter(req.GetRequestStream()))
+                    w.Write(string.Join("&", form.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value))));
+            }
+            using (WebResponse resp = req.GetResponse())
+            using (StreamReader r = new StreamReader(resp.GetResponseStream()))
+                return r.ReadToEnd();
+        }
+
         // The setup wizard, as the browser drives it: each post runs one stage and its page asks
         // for the next (connectToDb, then initDb after web.config is written and the application
-        // restarts, then the agent stages); a new database and the organization are made.
+        // restarts, then the agent stages); a new database and the organization are made. A user
+        // who may only read then signs in and can neither rename nor delete saved report results,
+        // whose name shows as text.
         [Fact]
         public void WizardInstallsTheDatabaseAndTheOrganization()
         {
@@ -134,7 +154,25 @@ namespace Web.Tests
                 {
                     c.Open();
                     Assert.Equal("Wizard Test Org", new SqlCommand("SELECT Name FROM Organization", c).ExecuteScalar());
+                    // a user who may read the pages but change nothing (Guest), password "pass" stored in base64
+                    new SqlCommand("INSERT INTO drwifi_users(name, longname, accessLevel, password, allowChgPassword) VALUES ('reader', 'Reader', 2, 'cGFzcw==', 0)", c).ExecuteNonQuery();
                 }
+                // saved report results named with markup, then the reader asks to rename and delete them
+                string held = Path.Combine(site, "reports", "Standard", "OUAgents", "r1");
+                Directory.CreateDirectory(held);
+                File.WriteAllText(Path.Combine(held, "start.html"), "<html/>");
+                File.WriteAllText(Path.Combine(held, "result.info.xml"), "<result><name>&lt;b&gt;Weekly&lt;/b&gt;</name><start_page>start.html</start_page></result>");
+                CookieContainer cookies = new CookieContainer();
+                string signIn = "http://127.0.0.1:18080/wifiowl/Authenticate.aspx", saved = "http://127.0.0.1:18080/wifiowl/RepSavedResults.aspx?_cat=Standard&_rt=OUAgents";
+                Dictionary<string, string> login = new Dictionary<string, string> { { "txtLogin", "reader" }, { "txtPassword", "pass" }, { "btnLogin", "Log in" } };
+                foreach (Match m in Regex.Matches(Get(signIn, cookies, null), "<input [^>]*type=\"hidden\"[^>]*>"))
+                    login[Regex.Match(m.Value, "name=\"([^\"]*)\"").Groups[1].Value] = HttpUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value);
+                Assert.Contains("successfully authenticated", Get(signIn, cookies, login));
+                Get(saved + "&act=rename&hld=r1&name=renamed", cookies, null);
+                Get(saved + "&act=delete&hld=r1", cookies, null);
+                string list = Get(saved, cookies, null);
+                Assert.Contains("&lt;b&gt;Weekly&lt;/b&gt;", list);
+                Assert.True(Directory.Exists(held));
             }
             finally
             {
